@@ -1,0 +1,12 @@
+using InsightConnect.ViewModels.Bluetooth;
+
+namespace InsightConnect.Pages.Bluetooth;
+
+public partial class BluetoothToolPage : BasePage
+{
+    public BluetoothToolPage()
+    {
+        // Builds the page from XAML, including the list templates and converters.
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,15 @@
+using InsightConnect.ViewModels.PSet;
+using InsightConnect.Classes;
+
+namespace InsightConnect.Pages.PSet;
+
+public partial class PSetLandingPage : BasePage
+{
+    /// <summary>
+    /// Binding context comes from ViewModelLocator in XAML, not set here.
+    /// </summary>
+    public PSetLandingPage()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,5 @@
+namespace InsightConnect.Pages.PSet;
+
+public partial class ReverseParameterPage : BasePage
+{
+}
