@@ -12,6 +12,8 @@ namespace InsightConnect.Models.PageParsers.QX;
 /// Response property provides read-only access to the underlying response data used for initialization.</remarks>
 public class GeneralSetting(ReadOnlyCollection<byte> response) : QXBasePage
 {
+    public GeneralSetting() : this(ReadOnlyCollection<byte>.Empty) { }
+
     /// <summary>
     /// The raw bytes of the settings page.
     /// </summary>

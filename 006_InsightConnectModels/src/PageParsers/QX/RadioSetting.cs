@@ -12,6 +12,8 @@ namespace InsightConnect.Models.PageParsers.QX;
 /// copying configuration or state to avoid unintended modifications to the original object.</remarks>
 public class RadioSetting(ReadOnlyCollection<byte> response) : QXBasePage
 {
+    public RadioSetting() : this(ReadOnlyCollection<byte>.Empty) { }
+
     /// <summary>
     /// The raw bytes of the radio page.
     /// </summary>

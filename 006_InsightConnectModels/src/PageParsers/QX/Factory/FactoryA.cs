@@ -8,6 +8,8 @@ namespace InsightConnect.Models.PageParsers.QX.Factory
     /// </summary>
     public class FactoryA(ReadOnlyCollection<byte> response) : QXBasePage
     {
+        public FactoryA() : this(ReadOnlyCollection<byte>.Empty) { }
+
         /// <summary>
         /// The raw bytes of factory page A.
         /// </summary>

@@ -7,6 +7,8 @@ namespace InsightConnect.Models.PageParsers.QX.Factory;
 /// </summary>
 public class FactoryB(ReadOnlyCollection<byte> response) : QXBasePage
 {
+    public FactoryB() : this(ReadOnlyCollection<byte>.Empty) { }
+
     /// <summary>
     /// The raw bytes of factory page B.
     /// </summary>

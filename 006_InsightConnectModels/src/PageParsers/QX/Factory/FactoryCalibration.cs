@@ -7,6 +7,8 @@ namespace InsightConnect.Models.PageParsers.QX.Factory;
 /// </summary>
 public class FactoryCalibration(ReadOnlyCollection<byte> response) : QXBasePage
 {
+    public FactoryCalibration() : this(ReadOnlyCollection<byte>.Empty) { }
+
     /// <summary>
     /// The raw bytes of the calibration page.
     /// </summary>

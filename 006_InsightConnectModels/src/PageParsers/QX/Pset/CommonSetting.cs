@@ -10,6 +10,8 @@ namespace InsightConnect.Models.PageParsers.QX.Pset;
 /// tightening modes, gang and step counts, and cycle control parameters. </remarks>
 public class CommonSetting(ReadOnlyCollection<byte> response) : QXBasePage
 {
+    public CommonSetting() : this(ReadOnlyCollection<byte>.Empty) { }
+
     /// <summary>
     /// The raw bytes of the common settings page. It is read-only and can only be set in the
     /// constructor.

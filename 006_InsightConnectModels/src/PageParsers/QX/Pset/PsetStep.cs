@@ -13,6 +13,8 @@ namespace InsightConnect.Models.PageParsers.QX.Pset;
 /// control over each stage is required.</remarks>
 public class PsetStep(ReadOnlyCollection<byte> response) : QXBasePage
 {
+    public PsetStep() : this(ReadOnlyCollection<byte>.Empty) { }
+
     /// <summary>
     /// The raw bytes of the step page.
     /// </summary>
