@@ -1,0 +1,5 @@
+namespace InsightConnect.Interfaces.Communications;
+
+public interface IBleCommunicator : IBaseCommunicator
+{
+}
