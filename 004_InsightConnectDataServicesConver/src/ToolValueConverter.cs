@@ -1,5 +1,4 @@
 using InsightConnect.Common.Enums;
-using InsightConnect.DataServices.DataModels;
 
 namespace InsightConnect.DataServices.Converters;
 

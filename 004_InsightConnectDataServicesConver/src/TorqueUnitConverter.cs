@@ -12,7 +12,7 @@ public static class TorqueUnitConverter
 			TorqueUnit.Nm => value,
 			TorqueUnit.In_lbs => value * 8.85075f,
 			TorqueUnit.Ft_lbs => value * 0.73756f,
-			TorqueUnit.NmTimes10 => value * 10,
+			TorqueUnit.d_Nm => value * 10,
 			_ => 0,
 		};
 
@@ -30,7 +30,7 @@ public static class TorqueUnitConverter
 			TorqueUnit.Nm => value,
 			TorqueUnit.In_lbs => value / 8.85075f,
 			TorqueUnit.Ft_lbs => value / 0.73756f,
-			TorqueUnit.NmTimes10 => value / 10,
+			TorqueUnit.d_Nm => value / 10,
 			_ => 0,
 		};
 	}
@@ -42,7 +42,7 @@ public static class TorqueUnitConverter
 			TorqueUnit.Nm => localizationService.GetValue("Common_TorqueUnit_Nm"),
 			TorqueUnit.In_lbs => localizationService.GetValue("Common_TorqueUnit_In_lbs"),
 			TorqueUnit.Ft_lbs => localizationService.GetValue("Common_TorqueUnit_Ft_lbs"),
-			TorqueUnit.NmTimes10 => localizationService.GetValue("Common_TorqueUnit_d_Nm"),
+			TorqueUnit.d_Nm => localizationService.GetValue("Common_TorqueUnit_d_Nm"),
 			_ => localizationService.GetValue("Common_Unkown"),
 		};
 	}
