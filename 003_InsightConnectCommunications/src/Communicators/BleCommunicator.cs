@@ -44,7 +44,7 @@ internal class BleCommunicator : IBleCommunicator
     #region Propeties
 
     public bool IsCurrentStateEnabled => CrossBluetoothLE.Current.IsOn;
-    public CommunicationMode CommunicationMode => CommunicationMode.Bluetooth;
+    public CommunicationMode CommunicationMode => CommunicationMode.BLE;
 
     #endregion Propeties
 
@@ -68,7 +68,7 @@ internal class BleCommunicator : IBleCommunicator
     public async Task<Response<ToolFamily>> Connect(IRDevice device)
     {
         _appLogger.InformationLog("BLE connection process started");
-        Response<ToolFamily> response = new() { Value = ToolFamily.NoneFamily };
+        Response<ToolFamily> response = new() { Value = ToolFamily.Unknown };
         try
         {
             if (_adapter.IsScanning)
@@ -307,13 +307,13 @@ internal class BleCommunicator : IBleCommunicator
     }
 
     /// <summary>
-    /// Matches on model number prefix, ignoring case; e.g. "QX-200" maps to WiFiFamily.
+    /// Matches on model number prefix, ignoring case; e.g. "QX-200" maps to QX.
     /// </summary>
     private ToolFamily GetToolFamilyType(string modelNumber)
     {
-        if (modelNumber.StartsWith("rts", StringComparison.OrdinalIgnoreCase)) return ToolFamily.RServiceFamily;
-        if (modelNumber.StartsWith("qx", StringComparison.OrdinalIgnoreCase)) return ToolFamily.WiFiFamily;
-        return ToolFamily.NoneFamily;
+        if (modelNumber.StartsWith("rts", StringComparison.OrdinalIgnoreCase)) return ToolFamily.Revolution;
+        if (modelNumber.StartsWith("qx", StringComparison.OrdinalIgnoreCase)) return ToolFamily.QX;
+        return ToolFamily.Unknown;
     }
 
     /// <summary>

@@ -57,7 +57,7 @@ namespace InsightConnect.Communications.Communicators
         /// <summary>
         /// Specifies family name of connected tool
         /// </summary>
-        public ToolFamily ToolFamily { get; private set; } = ToolFamily.None;
+        public ToolFamily ToolFamily { get; private set; } = ToolFamily.Unknown;
 
         /// <summary>
         /// Specifies current communication mode of connected tool
@@ -115,7 +115,7 @@ namespace InsightConnect.Communications.Communicators
             };
         }
 
-        public async Task<Response> ConnectAsync(IRDevice device)
+        public async Task<Response> ConnectAsync(IRDevice? device = null)
         {
             _appLogger.InformationLog("Connection process is started");
             // The handlers are attached before Connect, so packets and disconnects raised during
@@ -127,7 +127,7 @@ namespace InsightConnect.Communications.Communicators
             if (!response.IsSuccess)
                 UnSubscribe();
 
-            // On success the reported ToolFamily is stored. Granta selects the segmented reply
+            // On success the reported ToolFamily is stored. Revolution selects the segmented reply
             // path in OnDataReceived.
             SetToolConnectedState(response.IsSuccess, response.Value);
             _appLogger.InformationLog($"Connection process is completed | ToolFamily : {ToolFamily}");
@@ -269,7 +269,7 @@ namespace InsightConnect.Communications.Communicators
             _appLogger.InformationLog("Events are unSubscribed");
         }
 
-        private void SetToolConnectedState(bool isConnected, ToolFamily toolFamily = ToolFamily.None)
+        private void SetToolConnectedState(bool isConnected, ToolFamily toolFamily = ToolFamily.Unknown)
         {
             // When the state has not changed, no event is raised and ToolFamily keeps its value.
             if (IsToolConnected == isConnected)
@@ -289,9 +289,9 @@ namespace InsightConnect.Communications.Communicators
 
         private void OnDataReceived(object? sender, byte[] e)
         {
-            // Granta replies may arrive split across several packets, so they are buffered before
+            // Revolution replies may arrive split across several packets, so they are buffered before
             // any framing checks.
-            if (ToolFamily == ToolFamily.Granta)
+            if (ToolFamily == ToolFamily.Revolution)
             {
                 AddDelayForSegmentedResponse(e);
                 return;

@@ -31,15 +31,15 @@ namespace InsightConnect.Communications.Platforms.Windows.USB
 
         private readonly Dictionary<ToolFamily, List<string>> _toolFamilyPorts = new();
         /// <summary>
-        /// Each family maps to one vendor/product pair; PORTRAIT and INSIGHT_RTS_BASED share a
+        /// Each family maps to one vendor/product pair; QX and Revolution share a
         /// vendor and differ only by product ID.
         /// </summary>
         private readonly Dictionary<ToolFamily, (string vendorId, string productId)> _toolConfigurations = new()
         {
-            { ToolFamily.PORTRAIT, (_qxVendorId, _qxProductId) },
-            { ToolFamily.INSIGHT_RTS_BASED, (_qxVendorId, _rtsProductId) },
-            { ToolFamily.CLUTCH_TOOL, (_clutchToolVendorId, _clutchToolProductId) },
-            { ToolFamily.ACCESSORY, (_accessoryVendorId, _accessoryProductId) }
+            { ToolFamily.QX, (_qxVendorId, _qxProductId) },
+            { ToolFamily.Revolution, (_qxVendorId, _rtsProductId) },
+            { ToolFamily.ClutchTool, (_clutchToolVendorId, _clutchToolProductId) },
+            { ToolFamily.Accessory, (_accessoryVendorId, _accessoryProductId) }
         };
 
         private static readonly Lazy<UsbService> _lazyInstance = new(() => new UsbService());
@@ -55,10 +55,10 @@ namespace InsightConnect.Communications.Platforms.Windows.USB
         {
             _appLogger.InformationLog(message: $"Windows USB connection process started");
 
-            // _ordinalEnd is the "no tool" value returned on every failed path.
+            // Unknown is the "no tool" value returned on every failed path.
             var response = new Response<ToolFamily>
             {
-                Value = ToolFamily._ordinalEnd
+                Value = ToolFamily.Unknown
             };
 
             var toolPorts = await GetToolPorts().ConfigureAwait(false);
@@ -260,10 +260,10 @@ namespace InsightConnect.Communications.Platforms.Windows.USB
         private ToolFamily GetToolFamilyType()
         {
             // An unmatched search yields the default pair with a null list, which is mapped to
-            // _ordinalEnd below.
+            // Unknown below.
             var (type, ports) = _toolFamilyPorts
                 .FirstOrDefault(tp => tp.Value.Contains(_serialPort?.PortName, StringComparer.OrdinalIgnoreCase));
-            type = ports is not null ? type : ToolFamily._ordinalEnd;
+            type = ports is not null ? type : ToolFamily.Unknown;
 
             // The map is only valid for one Connect call.
             _toolFamilyPorts.Clear();
