@@ -1,0 +1,292 @@
+// Stands in for the torque tool: a QX or Accessory tool, a store of 64-byte pages.
+using System.Net;
+using InsightConnect.Common.Constants;
+using InsightConnect.Common.Enums;
+using InsightConnect.Common.Enums.Wifi;
+using InsightConnect.Common.Extensions;
+using InsightConnect.Common.Utils;
+using InsightConnect.DataServices.Converters;
+using InsightConnect.DataServices.Parsers.Accessory;
+using InsightConnect.DataServices.Parsers.Base;
+using InsightConnect.DataServices.Parsers.QX;
+using InsightConnect.DataServices.Parsers.QX.Factory;
+using InsightConnect.DataServices.Parsers.QX.Pset;
+using InsightConnect.Models.PageParsers;
+using InsightConnect.Models.PageParsers.Accessory;
+using InsightConnect.Models.PageParsers.QX;
+using InsightConnect.Models.PageParsers.QX.Factory;
+using InsightConnect.Models.PageParsers.QX.Pset;
+using QxFrame = InsightConnect.DataServices.Parsers.Base.QxBaseParser<InsightConnect.Models.PageParsers.QX.QXBasePage>;
+
+namespace ToolSimulator;
+
+/// <summary>
+/// Keeps every page (plain and extended pages apart) as the app last wrote it; a page never written reads as erased
+/// flash (0xFF). Frames are the app's own (<see cref="QxBaseParser{TResult}"/>); the first contents, the cycle results
+/// and the console's changes are models written and read with the app's page parsers.
+/// </summary>
+internal sealed class QxTool : SimulatedTool
+{
+    /// <summary>
+    /// The id of a pushed cycle result (Communicator tells one by 4 at this place).
+    /// </summary>
+    private const byte CycleResultId = 4;
+    private const byte ReadCommunicationType = 0xB4, WriteCommunicationType = 0xB3;
+    private const string QxModelNumber = "QXX2PT20PFH10";
+
+    /// <summary>
+    /// Location and message id come before the body of every frame.
+    /// </summary>
+    private const int BodyStart = ToolConstants.EorResponseParseStartIndex;
+
+    private readonly bool _isAccessory;
+    private readonly Dictionary<(bool IsExtended, ushort Page), byte[]> _pages = [];
+    private uint _location;
+    private ushort _communicationType;
+
+    public QxTool(ToolFamily family)
+    {
+        _isAccessory = family == ToolFamily.Accessory;
+        Seed();
+    }
+
+    private FlashMemory Map => Read(new FlashMemoryParser(), ToolConstants.Page_10);
+
+    #region Requests
+
+    protected override int GetRequestLength(List<byte> received)
+    {
+        if (received.Count <= BodyStart)
+            return 0;
+
+        int[] lengths = (MessageId)received[4] switch
+        {
+            MessageId.GetPage or MessageId.GetExtendedPage => [BodyStart + 3],
+            MessageId.SetPage or MessageId.SetExtendedPage => [.. Enumerable.Range(1, 16).Select(n => BodyStart + 3 + n * ToolConstants.PageDataSize)],
+            MessageId.SpecificCommand => [BodyStart + 4, BodyStart + 5],
+            MessageId.SetDateTime => [BodyStart + 9],
+            MessageId.QxCycleResultAck => [BodyStart + 1],
+            _ => [],
+        };
+        var bytes = received.ToArray();
+        bool IsFrame(int length) => length <= bytes.Length && bytes[length - 1] == QxFrame.GetChecksum(bytes, length - 1);
+
+        // A frame is cut by its checksum; the whole of what came in is tried first, as the app writes one request at a time.
+        return lengths.Length == 0 ? -1
+            : lengths.Contains(bytes.Length) && IsFrame(bytes.Length) ? bytes.Length
+            : lengths.FirstOrDefault(IsFrame) is > 0 and var length ? length
+            : bytes.Length < lengths.Max() ? 0 : -1;
+    }
+
+    protected override byte[]? Answer(byte[] request)
+    {
+        var body = request[BodyStart..^1];
+        switch ((MessageId)request[4])
+        {
+            case MessageId.GetPage:
+                return Reply(MessageAckId.GetPageAck, [.. body[..2], .. GetData((false, GetPageId(request)))]);
+            case MessageId.GetExtendedPage:
+                return Reply(MessageAckId.GetExtendedPageAck, [.. body[..2], .. GetData((true, GetPageId(request)))]);
+            case MessageId.SetPage:
+                _pages[(false, GetPageId(request))] = request[ToolConstants.ResponseParseStartIndex..^1];
+                return Reply(MessageAckId.SetPageAck, body[..2]);
+            case MessageId.SetExtendedPage:
+                _pages[(true, GetPageId(request))] = request[ToolConstants.ResponseParseStartIndex..^1];
+                return Reply(MessageAckId.SetExtendedPageAck, body[..2]);
+            case MessageId.SpecificCommand when _isAccessory && body.Length == 4:
+                var subCommand = (QXBaseSubCommandPage)new QxBaseSubCommandParser().Parse(request, true);
+                if (subCommand.SubCommand == WriteCommunicationType)
+                    _communicationType = subCommand.Data;
+                else if (subCommand.SubCommand == ReadCommunicationType)
+                    subCommand.Data = _communicationType;
+                return Reply(MessageAckId.AccessorySubCommand, [subCommand.Command, subCommand.SubCommand, .. subCommand.Data.GetBytes()]);
+            case MessageId.SpecificCommand:
+                Run((QXBaseCommandPage)new QxBaseCommandParser().Parse(request, true));
+                return Reply(MessageAckId.SpecificCommandAck, body);
+            case MessageId.SetDateTime:
+                ClockOffset = request.GetValue<DateTime>(BodyStart, 8) - DateTime.Now;
+                return Reply(MessageAckId.SetDateTimeAck, body);
+            default:
+                // The acknowledgement of a cycle result gets no reply.
+                return null;
+        }
+    }
+
+    private static ushort GetPageId(byte[] request) => request.GetValueFromResponse<ushort>((BodyStart, 2), 0);
+
+    private byte[] GetData((bool, ushort) page) =>
+        _pages.TryGetValue(page, out var data) ? data[..ToolConstants.PageDataSize] : [.. Enumerable.Repeat(byte.MaxValue, ToolConstants.PageDataSize)];
+
+    private byte[] Reply(MessageAckId ackId, byte[] body) => QxFrame.BuildFrame(_location, (byte)ackId, body);
+
+    private void Run(QXBaseCommandPage command)
+    {
+        switch ((SpecificCommand)command.Command)
+        {
+            case SpecificCommand.Configuration:
+                Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.ActivePset = (byte)command.Data);
+                break;
+            case SpecificCommand.ClearCycleLog:
+                Erase(Map.CycleLogStartPage, ToolConstants.ToolMaxCycleLogs);
+                Update(new CurrentStatusParser(), ToolConstants.Page_0, status => (status.CycleLogReference, status.CycleLogRolloverFlag) = (0, 0));
+                break;
+            case SpecificCommand.ClearToolLog:
+                Erase(Map.EventLogStartPage, 25);
+                break;
+            case SpecificCommand.FactoryReset or SpecificCommand.DevFactoryReset:
+                Seed();
+                break;
+        }
+    }
+
+    #endregion Requests
+
+    #region Store
+
+    private T Read<T>(QxPageParser<T> parser, ushort pageId) where T : QXBasePage =>
+        (T)parser.Parse(Reply(MessageAckId.GetPageAck, [.. pageId.GetBytes(), .. GetData((false, pageId))]), false);
+
+    /// <summary>
+    /// Stores <paramref name="page"/> as the app's write of it would.
+    /// </summary>
+    private void Write<T>(QxPageParser<T> parser, T page) where T : QXBasePage => Answer(parser.GetMessagePacket(page, true));
+
+    private void Update<T>(QxPageParser<T> parser, ushort pageId, Action<T> change) where T : QXBasePage
+    {
+        var page = Read(parser, pageId);
+        change(page);
+        Write(parser, page);
+    }
+
+    private void Erase(ushort firstPage, int count)
+    {
+        for (var page = firstPage; page < firstPage + count; page++)
+            _pages.Remove((false, page));
+    }
+
+    #endregion Store
+
+    #region Console
+
+    public override byte[] PushEor(bool isPass)
+    {
+        CurrentStatus status = null!;
+        Update(new CurrentStatusParser(), ToolConstants.Page_0, s =>
+        {
+            (s.CycleCount, s.LifetimeCycleCount, status) = (s.CycleCount + 1, s.LifetimeCycleCount + 1, s);
+            if (s.CycleLogReference == ToolConstants.ToolMaxCycleLogs)
+                s.CycleLogRolloverFlag = 1;
+            s.CycleLogReference = s.CycleLogReference % ToolConstants.ToolMaxCycleLogs + 1;
+        });
+        var psetPage = (ushort)ToolValueConverter.GetPsetStartPage(Math.Max(status.ActivePset, (byte)1) - 1);
+        var common = Read(new CommonSettingParser(), psetPage);
+        var step = Read(new PsetStepParser(), (ushort)(psetPage + 1));
+        var eor = new Eor
+        {
+            PageId = (ushort)(Map.CycleLogStartPage + status.CycleLogReference - 1), LifetimeCycleCount = status.LifetimeCycleCount,
+            CycleCount = status.CycleCount, PsetId = status.ActivePset, StepId = step.StepId, TorqueDisplayUnit = common.TorqueDisplayUnit,
+            TighteningMode = common.TighteningMode, TotalGang = common.TotalGang, GangCount = common.GangCount, Strategy = step.Strategy,
+            Target = step.Target, TorqueHighLimit = step.TorqueHightLimit, TorqueLowLimit = step.TorqueLowLimit,
+            AngleHighLimit = step.AngleHighLimit, AngleLowLimit = step.AngleLowLimit, FinalAngle = 90,
+            FinalTorque = isPass ? step.Target : step.TorqueHightLimit + 1, DateTime = Now, IsPassCycle = isPass, FaultCodes = [],
+        };
+
+        // The result goes to its cycle-log page and is pushed with that page's data.
+        Write(new EorParser(true), eor);
+        return QxFrame.BuildFrame(_location, CycleResultId, GetData((false, eor.PageId)));
+    }
+
+    public override bool SetControllerPaired(bool isPaired)
+    {
+        Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.IsControllerPaired = isPaired);
+        return true;
+    }
+
+    /// <summary>
+    /// The passcode in hex, as the app reads what the user types.
+    /// </summary>
+    public override bool SetPasscode(string? passcode)
+    {
+        if (!_isAccessory)
+            Update(new GeneralSettingParser(), Map.GeneralSettingStartPage,
+                setting => setting.Password = passcode is null ? (ushort)0 : ushort.Parse(passcode, System.Globalization.NumberStyles.HexNumber));
+        return !_isAccessory;
+    }
+
+    #endregion Console
+
+    #region Seed
+
+    /// <summary>
+    /// The first contents, built from the models: flash map (page 10), current status (page 0), factory pages, and for QX
+    /// the general and radio settings, calibration, every pset and one fault log entry; for Accessory its Ethernet page.
+    /// A factory reset comes back to them.
+    /// </summary>
+    private void Seed()
+    {
+        _pages.Clear();
+        _communicationType = 2;
+        _location = 1;
+        var map = new FlashMemory
+        {
+            PageId = ToolConstants.Page_10, FirmwareDataPage = 20, FactoryDataPage = 30, FactoryCalibrationPage = 40, UserCalibrationPage = 41,
+            PmAlarmsStartPage = 45, RadioSettingStartPage = 50, GeneralSettingStartPage = 60, EventLogStartPage = 70,
+            PsetStartPage = (ushort)ToolValueConverter.GetPsetStartPage(0), Pset_33_Page = (ushort)ToolValueConverter.GetPsetStartPage(32),
+            CycleLogStartPage = 3000, FlashImageStartPage = 5000, CurrentStatusExPage = 1,
+        };
+        Write(new FlashMemoryParser(), map);
+        Write(new CurrentStatusParser(), new CurrentStatus(null)
+        {
+            PageId = ToolConstants.Page_0, ToolLocation = _location, DisplayVersion = new Version(_isAccessory ? 1 : 125, 1, 0, 0),
+            MCEVersion = new Version(3, 2, 0, 0), RadioVersion = new Version(1, 0, 0, 0), WifiVersion = new Version(1, 0, 0, 0),
+            ToolMaxTorque = 20, MotorMaxSpeed = 1000, ToolType = ToolConstants.Virtual_20vPistolId, ActivePset = 1, IsToolEnabled = true,
+            IsValidConfigBitMap = true,
+        });
+        Write(new FactoryAParser(), new FactoryA
+        {
+            PageId = map.FactoryDataPage, ModelNumber = _isAccessory ? ToolConstants.StackLightModelName + "4" : QxModelNumber,
+            ToolSerialNumber = _isAccessory ? "A2400117" : "Q2400117", TransducerSerialNumber = "T2400117",
+        });
+        if (_isAccessory)
+        {
+            Write(new EthernetParser(), new Ethernet
+            {
+                PageId = ToolConstants.EthernetPage, DhcpMode = IpMode.Static, DeviceIp = IPAddress.Parse("192.168.1.60"),
+                GatewayIp = IPAddress.Parse("192.168.1.1"), NetmaskIp = IPAddress.Parse("255.255.255.0"),
+            });
+            return;
+        }
+
+        Write(new GeneralSettingParser(), new GeneralSetting
+        {
+            PageId = map.GeneralSettingStartPage, ToolLocationId = _location, IdleTimeout = 300, HeadlightTimeout = 10, IsHeadlightEnabled = true,
+        });
+        Write(new FactoryBParser(), new FactoryB { PageId = (ushort)(map.FactoryDataPage + 1), NumberofPoles = 8 });
+        foreach (var page in new[] { map.FactoryCalibrationPage, map.UserCalibrationPage })
+            Write(new FactoryCalibrationParser(), new FactoryCalibration { PageId = page, TrValue = 2.5f, AscValue = 1 });
+        Write(new RadioSettingParser(), new RadioSetting
+        {
+            PageId = map.RadioSettingStartPage, MacAddress = [0, 0x1B, 0x7B, 0, 0, 0x24, 0x01, 0x17], RemoteMacAddress = new byte[8],
+            RadioVersion = [1, 0, 0, 0], PanId = 0x1234, RfChannel = 11,
+        });
+        for (var pset = 0; pset < ToolUtil.GetMaxPset(QxModelNumber, ToolType.Tower, false); pset++)
+        {
+            var startPage = (ushort)ToolValueConverter.GetPsetStartPage(pset);
+            Write(new CommonSettingParser(), new CommonSetting { PageId = startPage, ConfigurationId = (byte)(pset + 1), NumberOfTighteningSteps = 1, TotalGang = 1 });
+            // Basic-mode psets have one step and no reverse step.
+            for (byte step = 1; step <= (ToolUtil.IsBasicMode(pset + 1) ? 1 : ToolConstants.ReverseStepId); step++)
+                Write(new PsetStepParser(), new PsetStep
+                {
+                    PageId = (ushort)(startPage + step), StepId = step, Strategy = Strategy.Torque, StepTimeOut = 5000, Threshold = 2, ShiftDownPoint = 8,
+                    Target = 10, TorqueHightLimit = 11, TorqueLowLimit = 9, AngleHighLimit = 720, MotorSpeed = 500, ShiftDownSpeed = 200,
+                    FreeSpeed = 800, Direction = step == ToolConstants.ReverseStepId ? Direction.CCW : Direction.CW,
+                });
+        }
+        Write(new QxToolLogParser(), new QxToolLog
+        {
+            PageId = map.EventLogStartPage, ToolLogs = [new ToolLog { DateTime = Now.AddDays(-1), FaultType = 1, FaultCode = 2 }, new(), new(), new()],
+        });
+    }
+
+    #endregion Seed
+}
