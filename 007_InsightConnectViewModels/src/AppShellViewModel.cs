@@ -132,15 +132,15 @@ namespace InsightConnect.ViewModels
             switch (_appToolState.ToolFamily)
             {
                 case ToolFamily.QX:
-                case ToolFamily.MT6:
-                    // QX and MT6 share one parameter type. If the parameter is not of the type the
+                case ToolFamily.Accessory:
+                    // QX and Accessory share one parameter type. If the parameter is not of the type the
                     // current family expects, the cast yields null and reading ModelNumber throws.
                     modelNumber = (parameter as FactoryA).ModelNumber;
                     break;
                 case ToolFamily.Revolution:
                     modelNumber = (parameter as ToolInformation).ModelNumber;
                     break;
-                case ToolFamily.Clutch:
+                case ToolFamily.ClutchTool:
                     modelNumber = (parameter as ClutchToolInformation).ModelNumber;
                     break;
             }

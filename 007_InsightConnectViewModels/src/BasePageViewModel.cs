@@ -167,9 +167,9 @@ public partial class BasePageViewModel : ObservableObject
         CanShowEor = true;
 
         // End-of-run acks use ForceWrite and IgnoreControllerPaired, so they skip the pairing
-        // block and the passcode prompt. Without ExecuteRetry or ForceRetry, a failed ack is not
+        // block and the passcode prompt. Without CanDoRetry or ForceRetry, a failed ack is not
         // retried.
-        ToolMessageOption toolMessageOption = ToolMessageOption.ForceWrite | ToolMessageOption.SendMessageToTool | ToolMessageOption.IgnoreControllerPaired;
+        ToolMessageOption toolMessageOption = ToolMessageOption.ForceWrite | ToolMessageOption.CanLogPacket | ToolMessageOption.IgnoreControllerPaired;
 
         if(Communicator.ToolFamily == ToolFamily.QX)
         {
@@ -184,7 +184,7 @@ public partial class BasePageViewModel : ObservableObject
                 },
                 ex => throw ex);
         }
-        else if(Communicator.ToolFamily == ToolFamily.RevolutionTorqueScrewdriver)
+        else if(Communicator.ToolFamily == ToolFamily.Revolution)
         {
             _rtsEorParser ??= new RtsEorParser();
             RtsEor = (RtsEor)_rtsEorParser.Parse(e, true);
@@ -234,13 +234,13 @@ public partial class BasePageViewModel : ObservableObject
     /// this method with the same options, so the connection, pairing and passcode checks all run
     /// again before the next send.
     /// </summary>
-    internal async Task<TOut?> SetToolMessage<TOut>(IToolMessageParser parser, IToolPage page, bool isSetPack = false,
-        int timeOutMs = 1000, int retryCount = 3, ToolMessageOption options = ToolMessageOption.SendMessageToTool | ToolMessageOption.ExecuteRetry)
+    internal async Task<TOut?> SetToolMessage<TOut>(IToolMessageParser parser, IToolPage? page = null, bool isSetPack = false,
+        int timeOutMs = 1000, int retryCount = 3, ToolMessageOption options = ToolMessageOption.CanLogPacket | ToolMessageOption.CanDoRetry)
     {
         bool ignoreControllerPaired = options.HasFlag(ToolMessageOption.IgnoreControllerPaired);
-        bool canDoRetry = options.HasFlag(ToolMessageOption.ExecuteRetry);
+        bool canDoRetry = options.HasFlag(ToolMessageOption.CanDoRetry);
         bool forceRetry = options.HasFlag(ToolMessageOption.ForceRetry);
-        bool sendMessageToTool = options.HasFlag(ToolMessageOption.SendMessageToTool);
+        bool canLogPacket = options.HasFlag(ToolMessageOption.CanLogPacket);
         bool forceWrite = options.HasFlag(ToolMessageOption.ForceWrite);
 
         // Returns default immediately when no tool is connected, without showing any alert.
@@ -254,7 +254,7 @@ public partial class BasePageViewModel : ObservableObject
         }
 
         Response<TOut> response = await Communicator
-            .SetToolMessage<TOut>(parser, page, isSetPack, timeOutMs, retryCount, sendMessageToTool)
+            .SetToolMessage<TOut>(parser, page!, isSetPack, timeOutMs, retryCount, canLogPacket)
             .ConfigureAwait(false);
 
         if(response.IsSuccess)
@@ -264,7 +264,7 @@ public partial class BasePageViewModel : ObservableObject
         }
 
         // Retrying is decided per failure. With ForceRetry the user gets only a Retry button, and
-        // with ExecuteRetry the user chooses Retry or Cancel. Without either flag, the failure
+        // with CanDoRetry the user chooses Retry or Cancel. Without either flag, the failure
         // returns default straight away.
         bool retry = await CanRetry(AlertService, forceRetry, canDoRetry, response.ErrorMessage!).ConfigureAwait(false);
 
@@ -273,6 +273,13 @@ public partial class BasePageViewModel : ObservableObject
 
         return await SetToolMessage<TOut>(parser, page, isSetPack, timeOutMs, retryCount, options);
     }
+
+    /// <summary>
+    /// The same exchange, with the result type taken from the parser.
+    /// </summary>
+    internal Task<TOut?> SetToolMessage<TOut>(IToolMessageParser<TOut> parser, IToolPage? page = null, bool isSetPack = false,
+        int timeOutMs = 1000, int retryCount = 3, ToolMessageOption options = ToolMessageOption.CanLogPacket | ToolMessageOption.CanDoRetry)
+        => SetToolMessage<TOut>((IToolMessageParser)parser, page, isSetPack, timeOutMs, retryCount, options);
 
     private async Task<bool> CanRetry(IAlertService alertService, bool forceRetry, bool canDoRetry, string errorMessage)
     {
@@ -348,7 +355,7 @@ public partial class BasePageViewModel : ObservableObject
             ToolFamily.QX => _appToolState.GeneralSetting?.Password != 0 &&
                         !_appToolState.IsWriteAuthenticated,
 
-            ToolFamily.RevolutionTorqueScrewdriver => (_appToolState.RtsToolSetting?.IsPasscodeEnabled ?? false) &&
+            ToolFamily.Revolution => (_appToolState.RtsToolSetting?.IsPasscodeEnabled ?? false) &&
                         !_appToolState.IsWriteAuthenticated,
 
             _ => false
@@ -400,7 +407,7 @@ public partial class BasePageViewModel : ObservableObject
                     isAuthenticated = _appToolState.GeneralSetting?.Password == enteredPasscode;
                     break;
 
-                case ToolFamily.RevolutionTorqueScrewdriver:
+                case ToolFamily.Revolution:
                     var rtsToolSetting = _appToolState.RtsToolSetting;
 
                     if(rtsToolSetting is not null)

@@ -34,7 +34,7 @@ using InsightConnect.ViewModels.Helpers;
 
 namespace InsightConnect.ViewModels
 {
-    public class DashboardPageViewModel : BasePageViewModel
+    public partial class DashboardPageViewModel : BasePageViewModel
     {
         #region Private Members
 
@@ -168,7 +168,7 @@ namespace InsightConnect.ViewModels
 
                     switch (mode)
                     {
-                        case CommunicationMode.Bluetooth:
+                        case CommunicationMode.BLE:
                             titledMode.Title = LocalizationService.GetValue("Common_Bluetooth");
                             break;
                         case CommunicationMode.USB:
@@ -215,7 +215,7 @@ namespace InsightConnect.ViewModels
         {
             switch (communicationMode)
             {
-                case CommunicationMode.Bluetooth:
+                case CommunicationMode.BLE:
                     AppLogger.InformationLog("BLE communication mode is selected and navigating to BluetoothToolPage");
 
                     await NavigationService.NavigateAsync("BluetoothToolPage").ConfigureAwait(false);
@@ -374,8 +374,8 @@ namespace InsightConnect.ViewModels
             var tasksMapping = new Dictionary<ToolFamily, Func<Task>>
             {
                 { ToolFamily.QX, FetchQxToolData },
-                { ToolFamily.RTS, FetchRtsToolData },
-                { ToolFamily.Clutch, FetchClutchToolData },
+                { ToolFamily.Revolution, FetchRtsToolData },
+                { ToolFamily.ClutchTool, FetchClutchToolData },
                 { ToolFamily.Accessory, FetchAccessoryToolData },
                 { ToolFamily.Unknown, FetchUnknownToolData }
             };
@@ -428,36 +428,34 @@ namespace InsightConnect.ViewModels
 
                 await AlertService.StartLoader(LocalizationService.GetValue("Dashboard_Loader_Fetching")).ConfigureAwait(false);
 
-                var toolMessageOptions = ToolMessageOption.ShowUserMessage |
+                var toolMessageOptions = ToolMessageOption.CanDoRetry |
                                          ToolMessageOption.IgnoreQXTool |
-                                         ToolMessageOption.ThrowExceptionOnRequestError;
+                                         ToolMessageOption.ForceRetry;
 
                 // The heartbeat response is discarded; only success matters here. With
-                // ThrowExceptionOnRequestError set, a tool that never answers aborts the rest of
-                // the fetch before any settings are read.
+                // ForceRetry set, losing the tool aborts the rest of the fetch
+                // before any settings are read.
                 _ = await SetToolMessage<BaseRtsMessage>(
                                    parser: new HeartBeatParser(),
-                                   isEmptyRequest: true,
-                                   timeout: 1000,
+                                   timeOutMs: 1000,
                                    retryCount: 3,
-                                   toolMessageOptions: toolMessageOptions | ToolMessageOption.LoggingDisabled
-                                                                          | ToolMessageOption.IgnoreInitialHeartBeatCheck
+                                   options: toolMessageOptions | ToolMessageOption.IgnoreInitialHeartBeatCheck
                                );
 
                 var toolInformation = await SetToolMessage<ToolInformation>(
                                                   parser: new ToolInfoParser(),
-                                                  timeout: 1000,
+                                                  timeOutMs: 1000,
                                                   retryCount: 3,
-                                                  toolMessageOptions: toolMessageOptions
+                                                  options: toolMessageOptions
                                               );
 
                 _appToolState.SetToolInformation(toolInformation);
 
                 var rtsToolSetting = await SetToolMessage<RtsToolSetting>(
                                                parser: new RtsToolSettingParser(),
-                                               timeout: 1000,
+                                               timeOutMs: 1000,
                                                retryCount: 3,
-                                               toolMessageOptions: toolMessageOptions
+                                               options: toolMessageOptions
                                            );
 
                 _appToolState.SetRtsToolSetting(rtsToolSetting);
@@ -466,7 +464,7 @@ namespace InsightConnect.ViewModels
 
                 _appSectionParameter = toolInformation;
 
-                LogToolDetails(ToolFamily.RTS, toolDynamicInfo);
+                LogToolDetails(ToolFamily.Revolution, toolDynamicInfo);
 
                 UpdateAppSections();
 
@@ -502,16 +500,16 @@ namespace InsightConnect.ViewModels
 
                 await Task.Delay(500);
 
-                var toolMessageOptions = ToolMessageOption.ShowUserMessage |
+                var toolMessageOptions = ToolMessageOption.CanDoRetry |
                                          ToolMessageOption.IgnoreQXTool |
-                                         ToolMessageOption.ThrowExceptionOnRequestError;
+                                         ToolMessageOption.ForceRetry;
 
                 var flashMemory = await SetToolMessage<FlashMemory>(
                                             parser: new FlashMemoryParser(),
-                                            basePage: new FlashMemory { PageId = 10 },
-                                            timeout: 1000,
+                                            page: new FlashMemory { PageId = 10 },
+                                            timeOutMs: 1000,
                                             retryCount: 3,
-                                            toolMessageOptions: toolMessageOptions
+                                            options: toolMessageOptions
                                         ).ConfigureAwait(false);
 
                 _appToolState.SetFlashMemory(flashMemory);
@@ -521,20 +519,20 @@ namespace InsightConnect.ViewModels
                 // from page 10.
                 var generalSetting = await SetToolMessage<GeneralSetting>(
                                                parser: new GeneralSettingParser(),
-                                               basePage: new GeneralSetting { PageId = flashMemory.GeneralSettingStartPage },
-                                               timeout: 1000,
+                                               page: new GeneralSetting { PageId = flashMemory.GeneralSettingStartPage },
+                                               timeOutMs: 1000,
                                                retryCount: 3,
-                                               toolMessageOptions: toolMessageOptions
+                                               options: toolMessageOptions
                                            ).ConfigureAwait(false);
 
                 _appToolState.SetGeneralSetting(generalSetting);
 
                 var factoryA = await SetToolMessage<FactoryA>(
                                          parser: new FactoryAParser(),
-                                         basePage: new FactoryA { PageId = flashMemory.FactoryDataPage },
-                                         timeout: 1000,
+                                         page: new FactoryA { PageId = flashMemory.FactoryDataPage },
+                                         timeOutMs: 1000,
                                          retryCount: 3,
-                                         toolMessageOptions: toolMessageOptions
+                                         options: toolMessageOptions
                                      ).ConfigureAwait(false);
 
                 _appToolState.SetFactoryA(factoryA);
@@ -545,20 +543,20 @@ namespace InsightConnect.ViewModels
 
                 var factoryB = await SetToolMessage<FactoryB>(
                                          parser: new FactoryBParser(),
-                                         basePage: new FactoryB { PageId = (ushort)(flashMemory.FactoryDataPage + 1) },
-                                         timeout: 1000,
+                                         page: new FactoryB { PageId = (ushort)(flashMemory.FactoryDataPage + 1) },
+                                         timeOutMs: 1000,
                                          retryCount: 3,
-                                         toolMessageOptions: toolMessageOptions
+                                         options: toolMessageOptions
                                      ).ConfigureAwait(false);
 
                 _appToolState.SetNumberofPoles(factoryB.NumberofPoles);
 
                 var factoryCalibration = await SetToolMessage<FactoryCalibration>(
                                                    parser: new FactoryCalibrationParser(),
-                                                   basePage: new FactoryCalibration { PageId = flashMemory.FactoryCalibrationPage },
-                                                   timeout: 1000,
+                                                   page: new FactoryCalibration { PageId = flashMemory.FactoryCalibrationPage },
+                                                   timeOutMs: 1000,
                                                    retryCount: 3,
-                                                   toolMessageOptions: toolMessageOptions
+                                                   options: toolMessageOptions
                                                ).ConfigureAwait(false);
 
                 _appToolState.SetFactoryCalibration(factoryCalibration);
@@ -614,30 +612,29 @@ namespace InsightConnect.ViewModels
 
                 await AlertService.StartLoader(LocalizationService.GetValue("Dashboard_Loader_Fetching")).ConfigureAwait(false);
 
-                var toolMessageOptions = ToolMessageOption.ShowUserMessage |
+                var toolMessageOptions = ToolMessageOption.CanDoRetry |
                                          ToolMessageOption.IgnoreQXTool |
-                                         ToolMessageOption.ThrowExceptionOnRequestError;
+                                         ToolMessageOption.ForceRetry;
 
                 _ = await SetToolMessage<BaseRtsMessage>(
                                    parser: new HeartBeatParser(),
-                                   isEmptyRequest: true,
-                                   timeout: 1000,
+                                   timeOutMs: 1000,
                                    retryCount: 3,
-                                   toolMessageOptions: toolMessageOptions | ToolMessageOption.LoggingDisabled
+                                   options: toolMessageOptions
                                );
 
                 var clutchToolInformation = await SetToolMessage<ClutchToolInformation>(
                                                             parser: new ClutchToolInformationParser(),
-                                                            timeout: 1000,
+                                                            timeOutMs: 1000,
                                                             retryCount: 3,
-                                                            toolMessageOptions: toolMessageOptions
+                                                            options: toolMessageOptions
                                                         ).ConfigureAwait(false);
 
                 _appToolState.SetClutchToolInformation(clutchToolInformation);
 
                 _appSectionParameter = clutchToolInformation;
 
-                LogToolDetails(ToolFamily.Clutch);
+                LogToolDetails(ToolFamily.ClutchTool);
 
                 UpdateAppSections();
 
@@ -682,26 +679,26 @@ namespace InsightConnect.ViewModels
 
                 await Task.Delay(500);
 
-                var toolMessageOptions = ToolMessageOption.ShowUserMessage |
+                var toolMessageOptions = ToolMessageOption.CanDoRetry |
                                          ToolMessageOption.IgnoreQXTool |
-                                         ToolMessageOption.ThrowExceptionOnRequestError;
+                                         ToolMessageOption.ForceRetry;
 
                 var flashMemory = await SetToolMessage<FlashMemory>(
                                             parser: new FlashMemoryParser(),
-                                            basePage: new FlashMemory { PageId = 10 },
-                                            timeout: 1000,
+                                            page: new FlashMemory { PageId = 10 },
+                                            timeOutMs: 1000,
                                             retryCount: 3,
-                                            toolMessageOptions: toolMessageOptions
+                                            options: toolMessageOptions
                                         ).ConfigureAwait(false);
 
                 _appToolState.SetFlashMemory(flashMemory);
 
                 var factoryA = await SetToolMessage<FactoryA>(
                                          parser: new FactoryAParser(),
-                                         basePage: new FactoryA { PageId = flashMemory.FactoryDataPage },
-                                         timeout: 1000,
+                                         page: new FactoryA { PageId = flashMemory.FactoryDataPage },
+                                         timeOutMs: 1000,
                                          retryCount: 3,
-                                         toolMessageOptions: toolMessageOptions
+                                         options: toolMessageOptions
                                      ).ConfigureAwait(false);
 
                 _appToolState.SetFactoryA(factoryA);
@@ -799,20 +796,18 @@ namespace InsightConnect.ViewModels
         /// <returns></returns>
         private async Task SetDateTimeToTool()
         {
-            var toolMessageOptions = ToolMessageOption.LoggingDisabled |
-                                     ToolMessageOption.ThrowExceptionOnRequestError |
+            var toolMessageOptions = ToolMessageOption.ForceRetry |
                                      ToolMessageOption.IgnoreInitialHeartBeatCheck;
 
             var dateTimeResponse = await SetToolMessage<QXBasePage>(
                                               parser: new DateTimeParser(),
-                                              isEmptyRequest: true,
-                                              timeout: 1000,
+                                              timeOutMs: 1000,
                                               retryCount: 3,
-                                              toolMessageOptions: toolMessageOptions
+                                              options: toolMessageOptions
                                           ).ConfigureAwait(false);
 
             // A null response counts as a failed sync. A request error still throws because
-            // ThrowExceptionOnRequestError is set.
+            // ForceRetry is set.
             var message = dateTimeResponse != null ? LocalizationService.GetValue("Common_Time_Sync_Success")
                                                    : LocalizationService.GetValue("Common_Time_Sync_Fail");
 
@@ -826,11 +821,13 @@ namespace InsightConnect.ViewModels
         #region Event Handlers
 
         /// <summary>
-        /// This method handles the tool state change event raised by communicator
+        /// This method handles the tool state change event raised by communicator. It is subscribed
+        /// for the view model's lifetime and hides the base handler, which runs only while the page
+        /// is shown.
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="isConnected"></param>
-        private void Communicator_ToolStateChanged(object sender, bool isConnected)
+        private new void Communicator_ToolStateChanged(object sender, bool isConnected)
         {
             // Only a disconnect resets the section parameter and rebuilds the sections. A connect
             // is handled by the fetch that follows it.
@@ -880,8 +877,8 @@ namespace InsightConnect.ViewModels
             var toolTypeValue = toolFamily switch
             {
                 ToolFamily.QX => LocalizationService.GetValue("Common_Tool_QX"),
-                ToolFamily.RTS => LocalizationService.GetValue("Common_Tool_RTS"),
-                ToolFamily.Clutch => LocalizationService.GetValue("Common_Tool_Clutch"),
+                ToolFamily.Revolution => LocalizationService.GetValue("Common_Tool_RTS"),
+                ToolFamily.ClutchTool => LocalizationService.GetValue("Common_Tool_Clutch"),
                 ToolFamily.Accessory => GetAccessoryToolTypeTitle(),
                 _ => LocalizationService.GetValue("Common_Unkown"),
             };
@@ -957,7 +954,7 @@ namespace InsightConnect.ViewModels
                            .AppendFormat(delimeter, "Is Tubenut tool", _appToolState.IsTubenutTool)
                            .AppendFormat(delimeter, "Is ETS capable", _appToolState.CurrentStatus?.IsEtsCapable);
                     break;
-                case ToolFamily.RTS:
+                case ToolFamily.Revolution:
                     var toolDynamicInfo = parameter as ToolDynamicInfo;
 
                     builder.AppendFormat(delimeter, modelNumberString, _appToolState.ToolInformation?.ModelNumber)
@@ -965,7 +962,7 @@ namespace InsightConnect.ViewModels
                            .AppendFormat(delimeter, firmwareVersionString, toolDynamicInfo?.FirmwareVersion)
                            .AppendFormat(delimeter, motorFirmwareString, _appToolState.ToolInformation?.HardwareVersion);
                     break;
-                case ToolFamily.Clutch:
+                case ToolFamily.ClutchTool:
                     builder.AppendFormat(delimeter, modelNumberString, _appToolState.ClutchToolInformation?.ModelNumber)
                            .AppendFormat(delimeter, serialNumberString, _appToolState.ClutchToolInformation?.SerialNumber)
                            .AppendFormat(delimeter, "Hardware Version", _appToolState.ClutchToolInformation?.HardwareVersion);
@@ -1046,7 +1043,7 @@ namespace InsightConnect.ViewModels
                 // The virtual mode section goes at index 0, and its route is refreshed because it
                 // depends on the current tool family.
                 AddOrRemoveAppSection(_appSectionHelper.GetVirtualModeSection(_appToolState.ToolFamily), _appToolState.IsVirtualModeEnabled, 0, true);
-                AddOrRemoveAppSection(_appSectionHelper.GetTorqueEstimatorSection(), _appToolState.ToolFamily == ToolFamily.RTS);
+                AddOrRemoveAppSection(_appSectionHelper.GetTorqueEstimatorSection(), _appToolState.ToolFamily == ToolFamily.Revolution);
             }
         }
 

@@ -7,5 +7,7 @@ public enum CommunicationMode
 {
     None,
     BLE,
-    USB
+    USB,
+    Wifi,
+    BootLoader
 }

@@ -6,9 +6,10 @@ namespace InsightConnect.Common.Enums;
 public enum MotorFaultCode : byte
 {
     /// <summary>
-    /// Unknown is 255, not 0, so default(MotorFaultCode) is an unnamed 0.
+    /// Unknown is 255, not 0, so default(MotorFaultCode) is NoFault.
     /// </summary>
     Unknown = 255,
+    NoFault = 0,
     Battery = 1,
     InvalidHallState = 2,
     I2T = 3,

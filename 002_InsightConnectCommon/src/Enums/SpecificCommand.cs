@@ -19,5 +19,9 @@ public enum SpecificCommand : byte
     ClearCycleLog = 159,
     WifiCertificateUpdate = 138,
     DevFactoryReset = 182,
-    ClearToolLog = 158
+    ClearToolLog = 158,
+    /// <summary>
+    /// Reboots an RTS tool after Assembly. The code gives no number for it; 183 is the next free one after DevFactoryReset.
+    /// </summary>
+    Reboot_Tool = 183
 }

@@ -31,4 +31,33 @@ public enum ToolMessageOption
     // Ignore the state of IsToolPaired when sending messages to the tool.
     // This is typically used when messages are sent before the pairing process is completed.
     IgnoreControllerPaired = 16,
+
+    // Options the callers pass for the message layer; BasePageViewModel.SetToolMessage reads none of them.
+    IgnoreQXTool = 1 << 5,
+    IgnoreInitialHeartBeatCheck = 1 << 6,
+    TraceSettingEnable = 1 << 7,
+    DynamicInfo_10 = 1 << 8,
+    Ack = 1 << 9,
+    Nak = 1 << 10,
+    Timeout = 1 << 11,
+    AckWithResultCode = 1 << 12,
+    DoMultiCast = 1 << 13,
+    DoValidateResponse = 1 << 14,
+    AwaitIndefinitely = 1 << 15,
+    DoValidateByPacketType = 1 << 16,
+    DisableMessageQueue = 1 << 17,
+    Disconnection = 1 << 18,
+    Fpw = 1 << 19,
+    RejectRequestWhenSetPageReceived = 1 << 20,
+    WiFiSetting = 1 << 21,
+    WriteUserCalibration = 1 << 22,
+    ReadUserCalibration = 1 << 23,
+    SkipModeCheck = 1 << 24,
+    SkipAliveCheck = 1 << 25,
+    SkipValidation = 1 << 26,
+    SkipDataInResponse = 1 << 27,
+    SkipNackResponse = 1 << 28,
+    SendCheckResponse = 1 << 29,
+    IgnoreMessageEventResponseBusyState = 1 << 30,
+    IgnoreBusy = 1 << 31,
 }

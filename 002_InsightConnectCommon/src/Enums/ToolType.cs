@@ -18,4 +18,9 @@ public enum ToolType
     Tower,
     Limitless,
     BladeRunner,
+    QX_WIFI6,
+    RemoteController,
+    ControllerQG6,
+    Iproandplus,
+    Sync,
 }

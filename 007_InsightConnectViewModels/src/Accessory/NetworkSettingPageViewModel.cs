@@ -337,7 +337,7 @@ public partial class NetworkSettingPageViewModel : BaseEditPageViewModel
             // The communication type is written first. The Ethernet page is sent only after that
             // write returns a response, so a failed type write never leaves new addresses on the
             // tool.
-            var response = await SetToolMessage(new QxBaseSubCommandParser(), communicationPage, true, toolMessageOptions: toolMessageOptions)
+            var response = await SetToolMessage(new QxBaseSubCommandParser(), communicationPage, true, options: toolMessageOptions)
                 .ConfigureAwait(false);
 
             if (response != null)
@@ -351,7 +351,7 @@ public partial class NetworkSettingPageViewModel : BaseEditPageViewModel
                     var ethernet = GetEthernetModel();
 
                     ethernet.PageId = 0x0270;
-                    var ethernetResponse = await SetToolMessage(new EthernetParser(), ethernet, true, toolMessageOptions: toolMessageOptions)
+                    var ethernetResponse = await SetToolMessage(new EthernetParser(), ethernet, true, options: toolMessageOptions)
                         .ConfigureAwait(false);
                     
                     // If the type write succeeded but the Ethernet write returned null, the save

@@ -65,7 +65,7 @@ namespace InsightConnect.ViewModels.AppSetting
             // Lazy query, evaluated only when ShareMultipleFiles enumerates it.
             var filePaths = LogFiles.Where(p => p.SwitchValue).Select(a => a.Value.FilePath);
             AppLogger.InformationLog("Sharing log files");
-            await _fileService.ShareMultipleFiles(subject: null!, filePaths).ConfigureAwait(false);
+            await _fileService.ShareMultipleFiles(title: null!, filePaths).ConfigureAwait(false);
         }
 
         #endregion

@@ -130,12 +130,12 @@ namespace InsightConnect.ViewModels.AppSetting
                     _appToolState.SetFactoryA(virtualModeFactories.FactoryA);
                     _appToolState.SetToolFamily(ToolFamily.QX);
                     break;
-                case ToolFamily.RTS:
+                case ToolFamily.Revolution:
                     AppLogger.InformationLog("ToolFamily selected : Revolution");
                     var rtsVirtualMode = VirtualModeHelper.GetDefaultRtsVirtualMode();
                     _appToolState.SetVirtualMode(rtsVirtualMode);
                     _appToolState.SetToolInformation(rtsVirtualMode.ToolInformation);
-                    _appToolState.SetToolFamily(ToolFamily.RTS);
+                    _appToolState.SetToolFamily(ToolFamily.Revolution);
                     break;
             }
         }

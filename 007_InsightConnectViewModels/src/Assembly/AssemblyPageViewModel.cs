@@ -105,8 +105,8 @@ namespace InsightConnect.ViewModels.Assembly
             }
 
             var isOkay = await AlertService.DisplayAlert(string.Empty, LocalizationService.GetValue("AssemblyPage_Alert_Description"),
-                                                LocalizationService.GetValue("Common_Alert_OK"), LocalizationService.GetValue("Common_Cancel"),
-                                                isCallOnBackPressed: true, isCallOnCancelled: false).ConfigureAwait(false);
+                                                LocalizationService.GetValue("Common_Alert_OK"), LocalizationService.GetValue("Common_Cancel")
+                                                ).ConfigureAwait(false);
             // Only a confirmed alert sends anything to the tool.
             if (isOkay)
             {
@@ -147,14 +147,14 @@ namespace InsightConnect.ViewModels.Assembly
             {
                 // The loader is dismissed in finally even if a send throws, but the exception then
                 // skips the result alerts below.
-                await AlertService.StartLoader(null!).ConfigureAwait(false);
+                await AlertService.StartLoader().ConfigureAwait(false);
                 var setToolInfoParser = new InsightConnect.DataServices.Parsers.Revolution.SetToolInfoParser();
                 //Set serial number
                 var result = await this.SetToolMessage<BaseRtsSetResponse>(setToolInfoParser, new SetToolInfo
                 {
-                    InfoParameter = ToolInfoParameter.Serial_Number,
+                    InfoParameter = ToolInfoParameter.ToolSerialNumber,
                     Data = SerialNumber.Value!
-                }).ConfigureAwait(false);
+                }, isSetPack: true).ConfigureAwait(false);
 
                 // The model is written only after the serial number succeeds, so a failed model
                 // write leaves the new serial already on the tool.
@@ -163,9 +163,9 @@ namespace InsightConnect.ViewModels.Assembly
                     //Set the model number
                     result = await this.SetToolMessage<BaseRtsSetResponse>(setToolInfoParser, new SetToolInfo
                     {
-                        InfoParameter = ToolInfoParameter.Model_Number,
+                        InfoParameter = ToolInfoParameter.ToolModelNumber,
                         Data = SelectedToolModel!.Title
-                    }).ConfigureAwait(false);
+                    }, isSetPack: true).ConfigureAwait(false);
                     isSuccess = result is not null && result.IsSuccess;
                 }
 
@@ -179,7 +179,7 @@ namespace InsightConnect.ViewModels.Assembly
                     };
 
                     var parser = new InsightConnect.DataServices.Parsers.Revolution.McCommandParser(ToolFamily.Revolution);
-                    var rebootCommandResult = await this.SetToolMessage<McCommand>(parser, command).ConfigureAwait(false);
+                    var rebootCommandResult = await this.SetToolMessage<McCommand>(parser, command, isSetPack: true).ConfigureAwait(false);
                     isSuccess = rebootCommandResult?.IsSuccess == true;
                     // Disconnect happens only after the reboot command reports success.
                     if (isSuccess)
@@ -202,9 +202,9 @@ namespace InsightConnect.ViewModels.Assembly
                     //Add some delay for iOS
                     await Task.Delay(500);
                 }
-                await AlertService.DisplayAlert(string.Empty, LocalizationService.GetValue("FactoryReset_Alert_Success_Note"), LocalizationService.GetValue("Common_Alert_OK"), isCallOnBackPressed: false, isCallOnCancelled: false);
+                await AlertService.DisplayAlert(string.Empty, LocalizationService.GetValue("FactoryReset_Alert_Success_Note"), LocalizationService.GetValue("Common_Alert_OK"));
                 // Reached only after the tool was disconnected.
-                await NavigationService.NavigateAsync("DashboardPage", isClearNavigation: true, isPopup: true).ConfigureAwait(false);
+                await NavigationService.NavigateAsync("DashboardPage", animate: true, isRootNavigation: true).ConfigureAwait(false);
             }
             else
             {
@@ -228,9 +228,9 @@ namespace InsightConnect.ViewModels.Assembly
             {
                 return false;
             }
-            // The whole address array is combined into one long, read with isBigEndian set, before
+            // The whole address array is combined into one long, read with isReverseResponse set, before
             // comparing with the range.
-            var  macAddressInLongFormat = _macAddressBytes.GetValue<long>(0, _macAddressBytes.Length, isBigEndian: true);
+            var  macAddressInLongFormat = _macAddressBytes.GetValue<long>(0, _macAddressBytes.Length, isReverseResponse: true);
             return macAddressInLongFormat > _rtsMacRangeMinValue && macAddressInLongFormat < _rtsMacRangeMaxValue;
         }
 

@@ -11,6 +11,7 @@ using InsightConnect.Interfaces.DataServices.Database.DataStore;
 using InsightConnect.Interfaces.DataServices.ToolCommunication;
 using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.Database;
+using InsightConnect.Models.PageParsers.Revolution;
 using System.Collections.ObjectModel;
 
 namespace InsightConnect.ViewModels.Bluetooth
@@ -51,7 +52,7 @@ namespace InsightConnect.ViewModels.Bluetooth
         [RelayCommand]
         private void TagColorSelect(string color)
         {
-            AppLogger.InformationLog("Tag color selected", AppFilePath, nameof(TagColorSelect));
+            AppLogger.InformationLog("Tag color selected");
 
             // This only changes the object in memory; nothing is stored until Save.
             BluetoothTool.TagColor = color;
@@ -60,7 +61,7 @@ namespace InsightConnect.ViewModels.Bluetooth
         [RelayCommand]
         private async Task Save()
         {
-            AppLogger.InformationLog("Save button clicked", AppFilePath, nameof(Save));
+            AppLogger.InformationLog("Save button clicked");
 
             await OnSaveExecuted().ConfigureAwait(false);
         }
@@ -68,7 +69,7 @@ namespace InsightConnect.ViewModels.Bluetooth
         [RelayCommand]
         private async Task ForgetAsync()
         {
-            AppLogger.InformationLog("Forget button clicked", AppFilePath, nameof(ForgetAsync));
+            AppLogger.InformationLog("Forget button clicked");
 
             await OnForgetExecuted().ConfigureAwait(false);
         }
@@ -83,7 +84,7 @@ namespace InsightConnect.ViewModels.Bluetooth
                 return;
             }
 
-            AppLogger.InformationLog("Forgetting device", AppFilePath, nameof(OnForgetExecuted));
+            AppLogger.InformationLog("Forgetting device");
 
             // The record is deleted before unpairing. If UnPairDevice fails, the system Bluetooth
             // settings are opened so the user can forget the device there.
@@ -91,8 +92,7 @@ namespace InsightConnect.ViewModels.Bluetooth
 
             if (!Communicator.UnPairDevice(BluetoothTool))
             {
-                AppLogger.InformationLog("Opening bluetooth settings to forget the device",
-                                                  AppFilePath, nameof(OnForgetExecuted));
+                AppLogger.InformationLog("Opening bluetooth settings to forget the device");
 
                 _appServices.OpenBluetoothSettings();
             }
@@ -110,7 +110,7 @@ namespace InsightConnect.ViewModels.Bluetooth
 
         private async Task OnSaveExecuted()
         {
-            AppLogger.InformationLog("Saving the bluetooth tool", AppFilePath, nameof(OnSaveExecuted));
+            AppLogger.InformationLog("Saving the bluetooth tool");
 
             // A null name stays null; only surrounding whitespace is removed.
             BluetoothTool.TagName = BluetoothTool.TagName?.Trim();
@@ -123,8 +123,8 @@ namespace InsightConnect.ViewModels.Bluetooth
             {
                 var actions = new Dictionary<ToolFamily, Func<bool, Task<bool>>>
                 {
-                    { ToolFamily.QxFamily, SetKeepAliveForQx },
-                    { ToolFamily.RtsFamily, SetKeepAliveForRts }
+                    { ToolFamily.QX, SetKeepAliveForQx },
+                    { ToolFamily.Revolution, SetKeepAliveForRts }
                 };
                 // A family with no entry gives false, so the failure toast shows even though the
                 // tool record was already saved above.
@@ -133,7 +133,7 @@ namespace InsightConnect.ViewModels.Bluetooth
 
             if (isSuccess)
             {
-                AppLogger.InformationLog("Successfully saved the bluetooth tool", AppFilePath, nameof(OnSaveExecuted));
+                AppLogger.InformationLog("Successfully saved the bluetooth tool");
 
                 await AlertService.DisplayToast(LocalizationService.GetValue("BluetoothSettingPage_Save_Success")).ConfigureAwait(false);
 
@@ -146,7 +146,7 @@ namespace InsightConnect.ViewModels.Bluetooth
             }
             else
             {
-                AppLogger.InformationLog("Failed to save the bluetooth tool", AppFilePath, nameof(OnSaveExecuted));
+                AppLogger.InformationLog("Failed to save the bluetooth tool");
 
                 await AlertService.DisplayToast(LocalizationService.GetValue("Common_SaveToolData_Failed")).ConfigureAwait(false);
             }
@@ -176,7 +176,7 @@ namespace InsightConnect.ViewModels.Bluetooth
             // nothing is sent and the incoming isSuccess is returned unchanged.
             if (KeepAlive && settings.IdleTimeout != 0 || !KeepAlive && settings.IdleTimeout == 0)
             {
-                AppLogger.InformationLog("Setting keep alive for QX tool started", AppFilePath, nameof(SetKeepAliveForQx));
+                AppLogger.InformationLog("Setting keep alive for QX tool started");
 
                 // Zero means stay awake; turning keep-alive off restores a 60-second idle timeout,
                 // converted to milliseconds.
@@ -187,10 +187,10 @@ namespace InsightConnect.ViewModels.Bluetooth
 
                     var result = await SetToolMessage(new GeneralSettingParser(),
                                                       settings,
-                                                      expectReadAfterWrite: true,
-                                                      dueTime: 1000,
-                                                      messageRetry: 3,
-                                                      toolOption: ToolMessageOption.DisableMessageQueue).ConfigureAwait(false);
+                                                      isSetPack: true,
+                                                      timeOutMs: 1000,
+                                                      retryCount: 3,
+                                                      options: ToolMessageOption.DisableMessageQueue).ConfigureAwait(false);
                     // For QX any reply counts as success, while the RTS path checks IsSuccess on
                     // the reply.
                     isSuccess = result != null;
@@ -199,7 +199,7 @@ namespace InsightConnect.ViewModels.Bluetooth
 
                     if (isSuccess)
                     {
-                        AppLogger.InformationLog("Set keep alive success", AppFilePath, nameof(SetKeepAliveForQx));
+                        AppLogger.InformationLog("Set keep alive success");
 
                         _appToolState.SetGeneralSetting(settings);
                     }
@@ -210,7 +210,7 @@ namespace InsightConnect.ViewModels.Bluetooth
                     await AlertService.DismissLoader().ConfigureAwait(false);
                 }
 
-                AppLogger.InformationLog("Setting keep alive for QX tool completed", AppFilePath, nameof(SetKeepAliveForQx));
+                AppLogger.InformationLog("Setting keep alive for QX tool completed");
             }
 
             return isSuccess;
@@ -231,7 +231,7 @@ namespace InsightConnect.ViewModels.Bluetooth
 
             if (KeepAlive && settings.SleepTime != 0 || !KeepAlive && settings.SleepTime == 0)
             {
-                AppLogger.InformationLog("Setting keep alive for RTS tool started", AppFilePath, nameof(SetKeepAliveForRts));
+                AppLogger.InformationLog("Setting keep alive for RTS tool started");
 
                 // Zero means stay awake; 300 is the sleep time written when keep-alive is turned
                 // off.
@@ -240,17 +240,17 @@ namespace InsightConnect.ViewModels.Bluetooth
                 {
                     await AlertService.StartLoader(LocalizationService.GetValue("Common_Loader_Saving")).ConfigureAwait(false);
 
-                    var result = await SetToolMessage(new RtsToolSettingParser(),
+                    var result = await SetToolMessage<BaseRtsSetResponse>(new RtsToolSettingParser(),
                                                      settings,
-                                                     expectReadAfterWrite: true,
-                                                     dueTime: 1000,
-                                                     messageRetry: 3,
-                                                     toolOption: ToolMessageOption.DisableMessageQueue).ConfigureAwait(false);
+                                                     isSetPack: true,
+                                                     timeOutMs: 1000,
+                                                     retryCount: 3,
+                                                     options: ToolMessageOption.DisableMessageQueue).ConfigureAwait(false);
                     isSuccess = result?.IsSuccess ?? false;
 
                     if (isSuccess)
                     {
-                        AppLogger.InformationLog("Set keep alive success", AppFilePath, nameof(SetKeepAliveForRts));
+                        AppLogger.InformationLog("Set keep alive success");
 
                         _appToolState.SetRtsToolSetting(settings);
                     }
@@ -260,7 +260,7 @@ namespace InsightConnect.ViewModels.Bluetooth
                     await AlertService.DismissLoader().ConfigureAwait(false);
                 }
 
-                AppLogger.InformationLog("Setting keep alive for RTS tool completed", AppFilePath, nameof(SetKeepAliveForRts));
+                AppLogger.InformationLog("Setting keep alive for RTS tool completed");
             }
 
             return isSuccess;
@@ -309,14 +309,14 @@ namespace InsightConnect.ViewModels.Bluetooth
                 // A missing cached setting compares as not equal to zero, so KeepAlive starts off.
                 KeepAlive = _appToolState.ToolFamily switch
                 {
-                    ToolFamily.QxFamily => _appToolState.GeneralSetting?.IdleTimeout == 0,
-                    ToolFamily.RtsFamily => _appToolState.RtsToolSetting?.SleepTime == 0,
+                    ToolFamily.QX => _appToolState.GeneralSetting?.IdleTimeout == 0,
+                    ToolFamily.Revolution => _appToolState.RtsToolSetting?.SleepTime == 0,
                     _ => false
                 };
             }
 
             // Recomputed on every navigation, so the switch hides as soon as the connection drops.
-            CanDisplayKeepAlive = IsToolConnected && (_appToolState.ToolFamily == ToolFamily.QxFamily || _appToolState.ToolFamily == ToolFamily.RtsFamily);
+            CanDisplayKeepAlive = IsToolConnected && (_appToolState.ToolFamily == ToolFamily.QX || _appToolState.ToolFamily == ToolFamily.Revolution);
         }
 
         #endregion
@@ -325,7 +325,7 @@ namespace InsightConnect.ViewModels.Bluetooth
 
         public override void OnApplyQueryAttributes(IDictionary<string, object> query)
         {
-            AppLogger.InformationLog("Query attributes received", AppFilePath, nameof(OnApplyQueryAttributes));
+            AppLogger.InformationLog("Query attributes received");
 
             if (query.ContainsKey("BluetoothTool"))
             {

@@ -27,7 +27,7 @@ public partial class BluetoothToolPageViewModel : BasePageViewModel
   private List<BluetoothTool> _recentTools;
   private List<BluetoothTool> _availableTools;
 
-  private int _filterType = (int)BluetoothTools.All;
+  private int _filterType = _defaultAllToolId;
   private const int _recentToolsIndex = 0;
   private const int _availableToolsIndex = 1;
   private const int _defaultAllToolId = -1;
@@ -57,7 +57,7 @@ public partial class BluetoothToolPageViewModel : BasePageViewModel
     _toolDataStore = dataStore;
     _availableTools = [];
 
-    Communicator.Initialise(CommunicationMode.BluetoothLe);
+    Communicator.Initialise(CommunicationMode.BLE);
 
     AllDevices = new ObservableCollection<GroupedItem<string, BluetoothTool>>
     {
@@ -192,15 +192,15 @@ public partial class BluetoothToolPageViewModel : BasePageViewModel
 
     if (type == LocalizationService.GetValue("Common_All"))
     {
-      filterType = (int)BluetoothTools.All;
+      filterType = _defaultAllToolId;
     }
     else if (type == LocalizationService.GetValue("Common_Tool_QX"))
     {
-      filterType = (int)BluetoothTools.Qx;
+      filterType = (int)ToolFamily.QX;
     }
     else if (type == LocalizationService.GetValue("Common_Tool_RTS"))
     {
-      filterType = (int)BluetoothTools.Rts;
+      filterType = (int)ToolFamily.Revolution;
     }
 
     return filterType;
@@ -331,15 +331,15 @@ public partial class BluetoothToolPageViewModel : BasePageViewModel
     }
 
     string message =
-      $"{LocalizationService.GetValue(key: "BluetoothToolPage_Alert_Steps_1")} " +
+      $"{LocalizationService.GetValue(resourceKey: "BluetoothToolPage_Alert_Steps_1")} " +
       $"{Environment.NewLine}" +
       $"{Environment.NewLine}" +
-      $"{LocalizationService.GetValue(key: "BluetoothToolPage_Alert_Steps_2")}";
+      $"{LocalizationService.GetValue(resourceKey: "BluetoothToolPage_Alert_Steps_2")}";
 
     await AlertService.DisplayAlert(
       title: LocalizationService.GetValue("BluetoothToolPage_Alert_Steps_Title"),
       message: message,
-      accept: LocalizationService.GetValue("Common_Alert_OK"))
+      cancel: LocalizationService.GetValue("Common_Alert_OK"))
       .ConfigureAwait(continueOnCapturedContext: false);
 
     await ConnectToTool(device, true)
@@ -399,8 +399,7 @@ public partial class BluetoothToolPageViewModel : BasePageViewModel
         title: LocalizationService.GetValue("BluetoothToolPage_Alert_Connection_Error"),
         message: LocalizationService.GetValue("BluetoothToolPage_Alert_Forget_Message"),
         accept: LocalizationService.GetValue("BluetoothSettingPage_Forget"),
-        cancel: LocalizationService.GetValue("Common_Cancel"),
-        isActionSheet: false)
+        cancel: LocalizationService.GetValue("Common_Cancel"))
         .ConfigureAwait(continueOnCapturedContext: false);
 
       if (isSuccess)

@@ -103,11 +103,11 @@ public partial class BackupPageViewModel : BasePageViewModel, ILoader
 
             Dictionary<ToolFamily, Func<string, Task<bool>>> saveToolDataDictionary = new()
             {
-                { ToolFamily.Q, SaveQxToolDataToFile },
-                { ToolFamily.R, SaveRtsToolDataToFile }
+                { ToolFamily.QX, SaveQxToolDataToFile },
+                { ToolFamily.Revolution, SaveRtsToolDataToFile }
             };
 
-            // Only Q and R are mapped. Any other family throws KeyNotFoundException here, which
+            // Only QX and Revolution are mapped. Any other family throws KeyNotFoundException here, which
             // the catch below turns into a false result and the failure toast.
             return await saveToolDataDictionary[_appToolState.ToolFamily](filePath).ConfigureAwait(false);
         }

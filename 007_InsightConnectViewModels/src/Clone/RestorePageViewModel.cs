@@ -9,13 +9,11 @@ using InsightConnect.DataServices.Parsers.QX;
 using InsightConnect.DataServices.Parsers.QX.Factory;
 using InsightConnect.DataServices.Parsers.QX.Pset;
 using InsightConnect.DataServices.Parsers.Revolution;
-using InsightConnect.DataServices.ToolCommunication.AppTool;
 using InsightConnect.DataServices.Validators;
 using InsightConnect.Interfaces;
 using InsightConnect.Interfaces.Communications;
 using InsightConnect.Interfaces.DataServices.ToolCommunication;
 using InsightConnect.Interfaces.Services;
-using InsightConnect.Models.Commands;
 using InsightConnect.Models.Files;
 using InsightConnect.Models.Files.Revolution;
 using InsightConnect.Models.PageParsers.QX;
@@ -23,11 +21,10 @@ using InsightConnect.Models.PageParsers.QX.Factory;
 using InsightConnect.Models.PageParsers.QX.Pset;
 using InsightConnect.Models.PageParsers.Revolution;
 using InsightConnect.Models.Responses;
-using System.ComponentModel;
 
 namespace InsightConnect.ViewModels.Clone
 {
-    public class RestorePageViewModel : BasePageViewModel, ILoader
+    public partial class RestorePageViewModel : BasePageViewModel, ILoader
     {
         private readonly IAppToolState _appToolState;
         private readonly IFileService _fileService;
@@ -190,7 +187,7 @@ namespace InsightConnect.ViewModels.Clone
             Dictionary<ToolFamily, Func<FileDetail, Task<(bool, string?)>>> loadBackupFileMappings = new Dictionary<ToolFamily, Func<FileDetail, Task<(bool, string?)>>>
             {
                 {ToolFamily.QX,LoadQxBackupFile},
-                {ToolFamily.REV,LoadRtsBackupFile}
+                {ToolFamily.Revolution,LoadRtsBackupFile}
             };
             if (!loadBackupFileMappings.ContainsKey(_appToolState.ToolFamily))
             {
@@ -255,7 +252,7 @@ namespace InsightConnect.ViewModels.Clone
             Dictionary<ToolFamily, Func<FileDetail, string, Task<(bool, string?)>>> fileImportMappings = new Dictionary<ToolFamily, Func<FileDetail, string, Task<(bool, string?)>>>
             {
                 {ToolFamily.QX,OnQxFileImported},
-                {ToolFamily.REV,OnRtsFileImported}
+                {ToolFamily.Revolution,OnRtsFileImported}
             };
             (bool isSuccess, string? failureMsg) = fileImportMappings.ContainsKey(_appToolState.ToolFamily)
                 ? await fileImportMappings[_appToolState.ToolFamily].Invoke(fileDetail, filePath)
@@ -342,11 +339,11 @@ namespace InsightConnect.ViewModels.Clone
                 backupResponse.RadioSetting.PageId = flashMemory.RadioSettingStartPage;
                 // A null reply means the write failed, and the restore stops at the first failed
                 // page, leaving earlier pages already written to the tool.
-                if (await this.SetToolMessage<RadioSetting>(_radioSettingParser!, backupResponse.RadioSetting).ConfigureAwait(false) == null) return false;
+                if (await this.SetToolMessage<RadioSetting>(_radioSettingParser!, backupResponse.RadioSetting, isSetPack: true).ConfigureAwait(false) == null) return false;
             }
             SetLoaderTitleInPercentage(++currentProgres, maxProgres);
             backupResponse.GeneralSetting.PageId = flashMemory.GeneralSettingStartPage;
-            if (await this.SetToolMessage<GeneralSetting>(_generalSettingParser!, backupResponse.GeneralSetting).ConfigureAwait(false) == null) return false;
+            if (await this.SetToolMessage<GeneralSetting>(_generalSettingParser!, backupResponse.GeneralSetting, isSetPack: true).ConfigureAwait(false) == null) return false;
 
             for (int i = 0; i < backupResponse.Psets.Count; i++)
             {
@@ -358,18 +355,18 @@ namespace InsightConnect.ViewModels.Clone
                 // next pages and the reverse step is always start page plus 9. Example: start page
                 // 40 puts steps on 41, 42 and so on and the reverse on 49.
                 pset.CommonSetting.PageId = (ushort)psetStartPage;
-                if (await this.SetToolMessage<CommonSetting>(_commonSettingParser!, pset.CommonSetting).ConfigureAwait(false) == null) return false;
+                if (await this.SetToolMessage<CommonSetting>(_commonSettingParser!, pset.CommonSetting, isSetPack: true).ConfigureAwait(false) == null) return false;
 
                 for (int j = 0; j < pset.Steps.Count; j++)
                 {
                     pset.Steps[j].PageId = (ushort)(psetStartPage + j + 1);
-                    if (await this.SetToolMessage<PsetStep>(_stepParser!, pset.Steps[j]).ConfigureAwait(false) == null) return false;
+                    if (await this.SetToolMessage<PsetStep>(_stepParser!, pset.Steps[j], isSetPack: true).ConfigureAwait(false) == null) return false;
                 }
 
                 if (pset.Reverse != null)
                 {
                     pset.Reverse.PageId = (ushort)(psetStartPage + 9);
-                    if (await this.SetToolMessage<PsetStep>(_stepParser!, pset.Reverse).ConfigureAwait(false) == null) return false;
+                    if (await this.SetToolMessage<PsetStep>(_stepParser!, pset.Reverse, isSetPack: true).ConfigureAwait(false) == null) return false;
                 }
             }
             AppLogger.InformationLog("Sending backup data to QX tool : completed");
@@ -602,14 +599,14 @@ namespace InsightConnect.ViewModels.Clone
             int maxProgres = psets.Count;
             int currentProgres = 0;
             SetLoaderTitleInPercentage(currentProgres, maxProgres);
-            var response = await this.SetToolMessage<BaseRtsSetResponse>(toolSettingParser, rtsToolSetting).ConfigureAwait(false);
+            var response = await this.SetToolMessage<BaseRtsSetResponse>(toolSettingParser, rtsToolSetting, isSetPack: true).ConfigureAwait(false);
             // A reply that arrives but reports failure stops the restore just like a missing
             // reply.
             if (response == null || !response.IsSuccess) return false;
             foreach (var pset in psets)
             {
                 SetLoaderTitleInPercentage(++currentProgres, maxProgres);
-                response = await this.SetToolMessage<BaseRtsSetResponse>(rtsPsetParser, pset).ConfigureAwait(false);
+                response = await this.SetToolMessage<BaseRtsSetResponse>(rtsPsetParser, pset, isSetPack: true).ConfigureAwait(false);
                 if (response == null || !response.IsSuccess) return false;
             }
             AppLogger.InformationLog("Sending the backup data to Rts tool : completed");

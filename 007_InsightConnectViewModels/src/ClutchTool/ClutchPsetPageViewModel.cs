@@ -331,7 +331,7 @@ namespace InsightConnect.ViewModels.ClutchTool
                 
                 // The loader is dismissed in the finally block, so it closes even when the send
                 // throws.
-                var setResponse = await SetToolMessage<BaseRtsSetResponse>(_clutchPsetParser, clutchPset, isRetryRequired: true).ConfigureAwait(false);
+                var setResponse = await SetToolMessage<BaseRtsSetResponse>(_clutchPsetParser, clutchPset, isSetPack: true).ConfigureAwait(false);
                 isSuccess = setResponse?.IsSuccess ?? false;
             }
             finally
@@ -468,7 +468,7 @@ namespace InsightConnect.ViewModels.ClutchTool
         protected override async Task OnInitialDataFetchFailed()
         {
             await AlertService.DisplayToast(LocalizationService.GetValue("Common_Fetch_Failed"));
-            await NavigationService.NavigateAsync("DashboardPage", isPopRequired: false, isShellNavigation: true).ConfigureAwait(false);
+            await NavigationService.NavigateAsync("DashboardPage", animate: false, isRootNavigation: true).ConfigureAwait(false);
         }
 
         public override void OnNavigatedTo()

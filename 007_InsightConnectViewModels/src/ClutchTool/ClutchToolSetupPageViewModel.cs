@@ -9,6 +9,7 @@ using InsightConnect.Models.PageParsers.ClutchTool;
 using InsightConnect.Models.PageParsers.Revolution;
 using InsightConnect.Models.UiModels;
 using System.Collections.ObjectModel;
+using InsightConnect.Common.Constants;
 
 namespace InsightConnect.ViewModels.ClutchTool;
 
@@ -68,10 +69,10 @@ public partial class ClutchToolSetupPageViewModel : BaseEditPageViewModel
         // re-localized titles. Each Id is an Indicator value, which OnSave casts back.
         Indicators =
         [
-            new TitleId { Id = (int)Indicator.Off, Title = LocalizationService.GetValue(Constants.ResourceKeys.Common_Off) },
-            new TitleId { Id = (int)Indicator.Low, Title = LocalizationService.GetValue(Constants.ResourceKeys.Common_Indicator_Low) },
-            new TitleId { Id = (int)Indicator.Medium, Title = LocalizationService.GetValue(Constants.ResourceKeys.Common_Indicator_Medium) },
-            new TitleId { Id = (int)Indicator.High, Title = LocalizationService.GetValue(Constants.ResourceKeys.Common_Indicator_High) }
+            new TitleId { Id = (int)Indicator.Off, Title = LocalizationService.GetValue(LocalizationKeys.Common_Off) },
+            new TitleId { Id = (int)Indicator.Low, Title = LocalizationService.GetValue(LocalizationKeys.Common_Indicator_Low) },
+            new TitleId { Id = (int)Indicator.Medium, Title = LocalizationService.GetValue(LocalizationKeys.Common_Indicator_Medium) },
+            new TitleId { Id = (int)Indicator.High, Title = LocalizationService.GetValue(LocalizationKeys.Common_Indicator_High) }
         ];
     }
 
@@ -91,7 +92,7 @@ public partial class ClutchToolSetupPageViewModel : BaseEditPageViewModel
         {
             AppLogger.InformationLog("Initialise data started");
 
-            _ = await AlertService.StartLoader(LocalizationService.GetValue(Constants.ResourceKeys.Common_Loader_Title)).ConfigureAwait(false);
+            await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title)).ConfigureAwait(false);
 
             // A null result means the read failed. The page then shows a toast and goes back to
             // the dashboard without filling any fields.
@@ -141,7 +142,7 @@ public partial class ClutchToolSetupPageViewModel : BaseEditPageViewModel
         bool isSuccess = false;
         try
         {
-            _ = await AlertService.StartLoader(LocalizationService.GetValue(Constants.ResourceKeys.Common_Loader_Saving)).ConfigureAwait(false);
+            await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Saving)).ConfigureAwait(false);
 
             // Edits go onto a copy, so a failed write leaves the stored read untouched. Fields
             // this page does not show keep the values read from the tool.
@@ -161,14 +162,14 @@ public partial class ClutchToolSetupPageViewModel : BaseEditPageViewModel
         }
         finally
         {
-            _ = await AlertService.DismissLoader().ConfigureAwait(false);
+            await AlertService.DismissLoader().ConfigureAwait(false);
         }
 
         // The toast is shown only after the loader has been dismissed in the finally block.
-        string message = isSuccess ? LocalizationService.GetValue(Constants.ResourceKeys.Common_SaveToolData_Success)
-                                            : LocalizationService.GetValue(Constants.ResourceKeys.Common_SaveToolData_Failed);
+        string message = isSuccess ? LocalizationService.GetValue(LocalizationKeys.Common_SaveToolData_Success)
+                                            : LocalizationService.GetValue(LocalizationKeys.Common_SaveToolData_Failed);
 
-        _ = await AlertService.DisplayToast(message).ConfigureAwait(false);
+        await AlertService.DisplayToast(message).ConfigureAwait(false);
         AppLogger.InformationLog("Save clutch tool setting data toast message : " + message);
 
         // After a failed save the page stays editable, so the user can retry without re-entering
@@ -187,8 +188,8 @@ public partial class ClutchToolSetupPageViewModel : BaseEditPageViewModel
 
     protected override async Task OnInitialDataFetchFailed()
     {
-        _ = await AlertService.DisplayToast(LocalizationService.GetValue(Constants.ResourceKeys.Common_Fetch_Failed));
-        _ = await NavigationService.NavigateAsync(Constants.NavigationKeys.DashboardPage, false, true).ConfigureAwait(false);
+        await AlertService.DisplayToast(LocalizationService.GetValue(LocalizationKeys.Common_Fetch_Failed));
+        await NavigationService.NavigateAsync(PageRoutes.DashboardPage, false, true).ConfigureAwait(false);
     }
 
     #endregion

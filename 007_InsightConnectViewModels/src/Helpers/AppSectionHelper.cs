@@ -86,7 +86,7 @@ namespace InsightConnect.ViewModels.Helpers
         {
             var dashboardSection = new List<AppSection>();
 
-            if (toolFamily == ToolFamily.Mid)
+            if (toolFamily == ToolFamily.QX)
             {
                 dashboardSection.Add(GetActivePsetSection());
                 dashboardSection.Add(GetMorePsetSection());
@@ -96,7 +96,7 @@ namespace InsightConnect.ViewModels.Helpers
                 dashboardSection.Add(GetAppSettingSection());
                 dashboardSection.Add(GetAboutAppSection());
             }
-            else if (toolFamily == ToolFamily.Rts)
+            else if (toolFamily == ToolFamily.Revolution)
             {
                 // Rts and Clutch share GetPsetSection and differ only in route, so the title and
                 // icon are the same for both.
@@ -108,7 +108,7 @@ namespace InsightConnect.ViewModels.Helpers
                 dashboardSection.Add(GetAboutAppSection());
                 dashboardSection.Add(GetTorqueEstimatorSection());
             }
-            else if (toolFamily == ToolFamily.Clutch && parameter is ClutchToolInformation clutchToolInformation)
+            else if (toolFamily == ToolFamily.ClutchTool && parameter is ClutchToolInformation clutchToolInformation)
             {
                 dashboardSection.Add(GetToolInfoSection());
                 if (clutchToolInformation.IsProgrammableTool)
@@ -121,7 +121,7 @@ namespace InsightConnect.ViewModels.Helpers
                 dashboardSection.Add(GetAppSettingSection());
                 dashboardSection.Add(GetAboutAppSection());
             }
-            else if (toolFamily == ToolFamily.Other)
+            else if (toolFamily == ToolFamily.Accessory)
             {
                 dashboardSection.Add(GetNetworkSettingsSection());
                 dashboardSection.Add(GetToolInfoSection());
@@ -136,13 +136,13 @@ namespace InsightConnect.ViewModels.Helpers
             // Unknown is left out because its list comes only from
             // GetUnknownToolDashboardSections. The communication mode only affects the online
             // dashboard; the menu and offline lists never look at it.
-            if (toolFamily != ToolFamily.Unknown && communicationMode == CommunicationMode.Bluetooth)
+            if (toolFamily != ToolFamily.Unknown && communicationMode == CommunicationMode.BLE)
             {
                 // Needs at least three entries already in the list, or Insert throws
                 // ArgumentOutOfRangeException. That rules out an empty list, which happens when
                 // the family is Clutch but parameter is not a ClutchToolInformation. Index 3 lands
-                // in a different place for each family: after ToolInfo for Mid, after Result for
-                // Rts, after AppSetting for Other and for programmable Clutch, and at the very end
+                // in a different place for each family: after ToolInfo for QX, after Result for
+                // Rts, after AppSetting for Accessory and for programmable Clutch, and at the very end
                 // for non-programmable Clutch.
                 dashboardSection.Insert(3, GetBluetoothToolSettingSection());
             }
@@ -156,17 +156,17 @@ namespace InsightConnect.ViewModels.Helpers
             // AppSetting and About. Unknown, or any family without a branch, gets only those
             // three.
             List<AppSection> dashboardSection = [GetDashboardSection()];
-            if (toolFamily == ToolFamily.Mid)
+            if (toolFamily == ToolFamily.QX)
             {
                 dashboardSection.Add(GetActivePsetSection());
                 dashboardSection.Add(GetMorePsetSection());
                 dashboardSection.Add(GetCloneSection());
                 dashboardSection.Add(GetToolLogsSection());
                 dashboardSection.Add(GetUtilitiesSection());
-                // Mid and Rts both use "ToolSetupPage"; Clutch passes its own route on line 150.
+                // QX and Rts both use "ToolSetupPage"; Clutch passes its own route on line 150.
                 dashboardSection.Add(GetToolSetupSection("ToolSetupPage"));
             }
-            else if (toolFamily == ToolFamily.Rts)
+            else if (toolFamily == ToolFamily.Revolution)
             {
                 dashboardSection.Add(GetPsetSection("RtsPsetPage"));
                 dashboardSection.Add(GetCloneSection());
@@ -174,7 +174,7 @@ namespace InsightConnect.ViewModels.Helpers
                 dashboardSection.Add(GetUtilitiesSection());
                 dashboardSection.Add(GetToolSetupSection("ToolSetupPage"));
             }
-            else if (toolFamily == ToolFamily.Clutch && parameter is ClutchToolInformation clutchToolInformation)
+            else if (toolFamily == ToolFamily.ClutchTool && parameter is ClutchToolInformation clutchToolInformation)
             {
                 if (clutchToolInformation.IsProgrammableTool)
                 {
@@ -183,7 +183,7 @@ namespace InsightConnect.ViewModels.Helpers
                 dashboardSection.Add(GetUtilitiesSection());
                 dashboardSection.Add(GetToolSetupSection("ClutchToolSetupPage"));
             }
-            else if (toolFamily == ToolFamily.Other)
+            else if (toolFamily == ToolFamily.Accessory)
             {
                 dashboardSection.Add(GetUtilitiesSection());
             }
@@ -405,7 +405,7 @@ namespace InsightConnect.ViewModels.Helpers
         /// </summary>
         public AppSection GetVirtualModeSection(ToolFamily toolFamily)
         {
-            string route = toolFamily == ToolFamily.Rts ? "RtsVirtualModePage" : "PSetLandingPage";
+            string route = toolFamily == ToolFamily.Revolution ? "RtsVirtualModePage" : "PSetLandingPage";
 
             return new AppSection
             {

@@ -58,9 +58,9 @@ public class CycleLogHelper
             GetConfig<Eor>(_dateTimeId, "ToolLogPage_DateAndTime", log => GetDateTimeString(log.DateTime), 30),
             GetConfig<Eor>(_cycleResultId, "Eor_Parameter_Cycle_Result", log => log.FaultCodes.Any() ? GetLocalizedValue("Common_Fail") : GetLocalizedValue("Common_Pass"), 20),
             GetConfig<Eor>(7, "Eor_Parameter_Peak_Torque", log => $"{GetTorqueValue(log.FinalTorque, (TorqueUnit)log.TorqueDisplayUnit)}", 20),
-            GetConfig<Eor>(8, "Eor_Parameter_Torque_Result", log => log.FaultCodes.Contains(MotorFaultCode.LowTorque) ? GetLocalizedValue("Common_Indicator_Low") : log.FaultCodes.Contains(MotorFaultCode.HighTorque) ? GetLocalizedValue("Common_Indicator_High") : GetLocalizedValue("Common_Pass"), 20),
+            GetConfig<Eor>(8, "Eor_Parameter_Torque_Result", log => log.FaultCodes.Contains(MotorFaultCode.UnderTorque) ? GetLocalizedValue("Common_Indicator_Low") : log.FaultCodes.Contains(MotorFaultCode.OverTorque) ? GetLocalizedValue("Common_Indicator_High") : GetLocalizedValue("Common_Pass"), 20),
             GetConfig<Eor>(9, "Eor_Parameter_Peak_Angle", log => $"{log.FinalAngle}", 20),
-            GetConfig<Eor>(10, "Eor_Parameter_Angle_Result", log => log.FaultCodes.Contains(MotorFaultCode.LowAngle) ? GetLocalizedValue("Common_Indicator_Low") : log.FaultCodes.Contains(MotorFaultCode.HighAngle) ? GetLocalizedValue("Common_Indicator_High") : GetLocalizedValue("Common_Pass"), 20),
+            GetConfig<Eor>(10, "Eor_Parameter_Angle_Result", log => log.FaultCodes.Contains(MotorFaultCode.UnderAngle) ? GetLocalizedValue("Common_Indicator_Low") : log.FaultCodes.Contains(MotorFaultCode.OverAngle) ? GetLocalizedValue("Common_Indicator_High") : GetLocalizedValue("Common_Pass"), 20),
             GetConfig<Eor>(_currentBatchCountId, "Eor_Parameter_Current_Batch_Count", log => $"{log.GangCount}", 20),
             GetConfig<Eor>(_totalBatchCountId, "Eor_Parameter_Total_Batch_Count", log => $"{log.TotalGang}", 20),
             GetConfig<Eor>(13, "PsetCommonPage_Torque_Units", log => GetDisplayUnit((TorqueUnit)log.TorqueDisplayUnit), 25),
@@ -108,7 +108,7 @@ public class CycleLogHelper
             TorqueUnit.Nm => GetLocalizedValue("Common_TorqueUnit_Nm"),
             TorqueUnit.In_lbs => GetLocalizedValue("Common_TorqueUnit_In_lbs"),
             TorqueUnit.Ft_lbs => GetLocalizedValue("Common_TorqueUnit_Ft_lbs"),
-            TorqueUnit.dNm => GetLocalizedValue("Common_TorqueUnit_d_Nm"),
+            TorqueUnit.d_Nm => GetLocalizedValue("Common_TorqueUnit_d_Nm"),
             _ => GetLocalizedValue("Common_Unkown")
         };
     }
@@ -174,14 +174,14 @@ public class CycleLogHelper
         return faultCode switch
         {
             MotorFaultCode.EarlyTriggerRelease => GetLocalizedValue("MotorFault_EarlyTriggerRelease"),
-            MotorFaultCode.RehitDetected => GetLocalizedValue("RtsPsetPage_Rehit_Detection"),
-            MotorFaultCode.MotorCore => GetLocalizedValue("MotorFault_Core"),
-            MotorFaultCode.AdcOffset => GetLocalizedValue("MotorFault_CurrentOffsetFault"),
-            MotorFaultCode.OutputOvercurrent => GetLocalizedValue("MotorFault_OverCurrent"),
-            MotorFaultCode.InputShort => GetLocalizedValue("MotorFault_ShortInput"),
+            MotorFaultCode.RehitDetection => GetLocalizedValue("RtsPsetPage_Rehit_Detection"),
+            MotorFaultCode.Core => GetLocalizedValue("MotorFault_Core"),
+            MotorFaultCode.CurrentOffsetFault => GetLocalizedValue("MotorFault_CurrentOffsetFault"),
+            MotorFaultCode.OverCurrent => GetLocalizedValue("MotorFault_OverCurrent"),
+            MotorFaultCode.ShortInput => GetLocalizedValue("MotorFault_ShortInput"),
             MotorFaultCode.InvalidHallState => GetLocalizedValue("MotorFault_InvalidHallState"),
-            MotorFaultCode.DirectionSet => GetLocalizedValue("MotorFault_DirSet"),
-            MotorFaultCode.TestPinActive => GetLocalizedValue("MotorFault_MotorStall"),
+            MotorFaultCode.DirSet => GetLocalizedValue("MotorFault_DirSet"),
+            MotorFaultCode.MotorStall => GetLocalizedValue("MotorFault_MotorStall"),
             MotorFaultCode.McuHot => GetLocalizedValue("MotorFault_McuHot"),
             MotorFaultCode.MosHot => GetLocalizedValue("MotorFault_MosHot"),
             MotorFaultCode.Adok => GetLocalizedValue("MotorFault_Adok"),
@@ -201,7 +201,7 @@ public class CycleLogHelper
         return motorFaultCode switch
         {
             MotorFaultCode.EarlyTriggerRelease => $"{StringConverter.GetHexStringFromValue(262144)}",
-            MotorFaultCode.RehitDetected => "0x4000000",
+            MotorFaultCode.RehitDetection => "0x4000000",
             _ => $"{StringConverter.GetHexStringFromValue(toolStatus)}",
         };
     }

@@ -343,12 +343,12 @@ public partial class BaseStepViewModel : BaseEditPageViewModel
         }
         else
         {
-            // HoldingTorque is edited as Angle and TorquePlusAngle as Torque, so only the Torque,
+            // AngleWithTare is edited as Angle and TorqueWithTare as Torque, so only the Torque,
             // Angle and Delay layouts are ever shown.
             StepStrategy = PsetStep.Strategy switch
             {
-                Strategy.HoldingTorque => Strategy.Angle,
-                Strategy.TorquePlusAngle => Strategy.Torque,
+                Strategy.AngleWithTare => Strategy.Angle,
+                Strategy.TorqueWithTare => Strategy.Torque,
                 _ => PsetStep.Strategy
             };
         }
@@ -387,7 +387,7 @@ public partial class BaseStepViewModel : BaseEditPageViewModel
         {
             step.PageId = (ushort)StepId;
             // A null reply from the tool counts as a failed save.
-            return await SetToolMessage(new PsetStepParser(), step).ConfigureAwait(false) != null;
+            return await SetToolMessage(new PsetStepParser(), step, isSetPack: true).ConfigureAwait(false) != null;
         }
     }
 
@@ -760,7 +760,7 @@ public partial class BaseStepViewModel : BaseEditPageViewModel
     private double GetMaxValueForShiftDownPoint(double torqueValue)
     {
         // When ETS is disabled or ETS not capable then use the torque directly
-        if (CommonSetting!.ETSMode != ETSMode.Disable && _currentStatus is { IsEtsCapable: true })
+        if (CommonSetting!.ETSMode != ETSMode.Direct && _currentStatus is { IsEtsCapable: true })
         {
             // Check the calculated shift down point torque is greater than ETS max torque
             return torqueValue < _etsMaxTorque ? torqueValue : _etsMaxTorque;

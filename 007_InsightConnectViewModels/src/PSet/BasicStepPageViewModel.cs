@@ -35,10 +35,10 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
     {
         _appToolState = appToolState;
         Units = [
-            new TitleId { Id = (int)TorqueUnit.NM, Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.NM,LocalizationService) },
-            new TitleId { Id = (int)TorqueUnit.FTLB, Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.FTLB, LocalizationService) },
-            new TitleId { Id = (int)TorqueUnit.INCH_LB, Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.INCH_LB, LocalizationService) },
-            new TitleId { Id = (int)TorqueUnit.KG_CM, Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.KG_CM, LocalizationService) }
+            new TitleId { Id = (int)Common.Enums.TorqueUnit.Nm, Title = TorqueUnitConverter.GetDisplayUnit(Common.Enums.TorqueUnit.Nm,LocalizationService) },
+            new TitleId { Id = (int)Common.Enums.TorqueUnit.Ft_lbs, Title = TorqueUnitConverter.GetDisplayUnit(Common.Enums.TorqueUnit.Ft_lbs, LocalizationService) },
+            new TitleId { Id = (int)Common.Enums.TorqueUnit.In_lbs, Title = TorqueUnitConverter.GetDisplayUnit(Common.Enums.TorqueUnit.In_lbs, LocalizationService) },
+            new TitleId { Id = (int)Common.Enums.TorqueUnit.d_Nm, Title = TorqueUnitConverter.GetDisplayUnit(Common.Enums.TorqueUnit.d_Nm, LocalizationService) }
         ];
     }
 
@@ -133,7 +133,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
     {
         base.OnDataInitialised();
         SetTitle();
-        TargetTitle = StepStrategy == Strategy.AngleControl ? LocalizationService.GetValue("StepPage_Target_Angle") : LocalizationService.GetValue("StepPage_Target_Torque");
+        TargetTitle = StepStrategy == Strategy.Angle ? LocalizationService.GetValue("StepPage_Target_Angle") : LocalizationService.GetValue("StepPage_Target_Torque");
 
         // _currentUnit records the unit the displayed values are in; unit changes and saving both
         // depend on it.
@@ -156,7 +156,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
             // The unit message is addressed to StepId, while the step message below uses StepId +
             // 1; the two writes target different pages.
             unitConfiguration.PageId = (ushort)StepId;
-            var setUnitMessage = await SetToolMessage(new CommonSettingParser(), unitConfiguration).ConfigureAwait(false);
+            var setUnitMessage = await SetToolMessage(new CommonSettingParser(), unitConfiguration, isSetPack: true).ConfigureAwait(false);
 
             if (setUnitMessage == null)
             {
@@ -169,7 +169,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
         }
 
         // Update Target
-        if (StepStrategy == Strategy.TorqueControl)
+        if (StepStrategy == Strategy.Torque)
         {
             // The field holds text in the unit currently shown, so it is converted back to the
             // tool's root unit before sending; the tool only ever receives root-unit torque.
@@ -179,7 +179,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
             psetStep.TorqueHightLimit = (float)ToolValueConverter.GetValueInPercent(psetStep.Target, 120);
             psetStep.TorqueLowLimit = (float)ToolValueConverter.GetValueInPercent(psetStep.Target, 80);
         }
-        else if (StepStrategy == Strategy.AngleControl)
+        else if (StepStrategy == Strategy.Angle)
         {
             psetStep.TorqueHightLimit = GetTorqueValueInRootUnit(StepUiModel.TorqueHightLimit.Value, _currentUnit);
 
@@ -190,7 +190,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
         }
 
         psetStep.PageId = (ushort)(StepId + 1);
-        var setPsetStepMessage = await SetToolMessage(new PsetStepParser(), psetStep).ConfigureAwait(false);
+        var setPsetStepMessage = await SetToolMessage(new PsetStepParser(), psetStep, isSetPack: true).ConfigureAwait(false);
         return setPsetStepMessage != null;
     }
 
@@ -199,7 +199,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
         AppLogger.InformationLog("Validating the fields started");
         // A missing unit selection makes the form invalid, since saving reads SelectedUnit.Id.
         bool areFieldsValid = StepUiModel.Target.Validate() && SelectedUnit != null;
-        if (areFieldsValid && StepStrategy == Strategy.AngleControl)
+        if (areFieldsValid && StepStrategy == Strategy.Angle)
         {
             areFieldsValid = StepUiModel.TorqueHightLimit.Validate();
         }
@@ -216,7 +216,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
 
     private void SetTitle()
     {
-        Title = StepStrategy == Strategy.AngleControl ? LocalizationService.GetValue("BasicStepPage_Title_Angle") : LocalizationService.GetValue("BasicStepPage_Title_Torque");
+        Title = StepStrategy == Strategy.Angle ? LocalizationService.GetValue("BasicStepPage_Title_Angle") : LocalizationService.GetValue("BasicStepPage_Title_Torque");
         if (_isActivePset)
         {
             Title = string.Format(LocalizationService.GetValue("BasicStepPage_Title_Active"), Title);
@@ -235,7 +235,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
 
         // Note : Unit Change need to update the value also
         TorqueUnit = GetDisplayUnit(_currentUnit);
-        if (StepStrategy == Strategy.TorqueControl)
+        if (StepStrategy == Strategy.Torque)
         {
             // Range bounds are converted along with the value so validation compares numbers in
             // the same unit as the field.
@@ -248,7 +248,7 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
             StepUiModel.Target.Value = GetConvertedTorqueValue(targetValue, _currentUnit, oldUnit).ToString();
             UpdateTargetValidations();
         }
-        else if (StepStrategy == Strategy.AngleControl)
+        else if (StepStrategy == Strategy.Angle)
         {
             TorqueHighRange.MinValue = GetConvertedTorqueValue(TorqueHighRange.MinValue, _currentUnit, oldUnit);
             TorqueHighRange.MaxValue = GetConvertedTorqueValue(TorqueHighRange.MaxValue, _currentUnit, oldUnit);

@@ -102,23 +102,23 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new()
             {
-                Id = (int)TorqueUnit.NewtonMeter,
-                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.NewtonMeter, LocalizationService),
+                Id = (int)TorqueUnit.Nm,
+                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.Nm, LocalizationService),
             },
             new()
             {
-                Id = (int)TorqueUnit.FootPound,
-                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.FootPound, LocalizationService),
+                Id = (int)TorqueUnit.Ft_lbs,
+                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.Ft_lbs, LocalizationService),
             },
             new()
             {
-                Id = (int)TorqueUnit.InchPound,
-                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.InchPound, LocalizationService),
+                Id = (int)TorqueUnit.In_lbs,
+                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.In_lbs, LocalizationService),
             },
             new()
             {
-                Id = (int)TorqueUnit.KilogramCentimeter,
-                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.KilogramCentimeter, LocalizationService),
+                Id = (int)TorqueUnit.d_Nm,
+                Title = TorqueUnitConverter.GetDisplayUnit(TorqueUnit.d_Nm, LocalizationService),
             },
         };
         var offTitle = LocalizationService.GetValue("Common_Off");
@@ -145,7 +145,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             new()
             {
                 // Disable shares the localized "off" title with the audible alert list.
-                Id = (int)TareCompensation.Disable,
+                Id = (int)TareCompensation.Off,
                Title = offTitle,
             },
             new()
@@ -276,7 +276,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
 
         // Current plausibility is hidden on older QX tools. Its values are then neither validated
         // nor written back.
-        CanDisplayCurrentPlausibility = !_appToolState.ToolType.IsOldQxTool();
+        CanDisplayCurrentPlausibility = !ToolUtil.IsOldQxTool(_appToolState.ToolType);
         CommonSettingUiModel.IsCPEnabled = _commonSetting.IsCPEnabled;
         CommonSettingUiModel.CPLowLimit.Value = $"{_commonSetting.CPLowLimit}";
         CommonSettingUiModel.CPHighLimit.Value = $"{_commonSetting.CPHighLimit}";
@@ -304,7 +304,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             // The common setting is sent to the page given by the step id received on navigation.
             commonSetting.PageId = (ushort)_stepId;
-            isSuccess = await SetToolMessage(new CommonSettingParser(), commonSetting)
+            isSuccess = await SetToolMessage(new CommonSettingParser(), commonSetting, isSetPack: true)
                             .ConfigureAwait(false)
                         is not null;
             // If the common setting write fails, neither the reverse step nor the program steps
@@ -334,7 +334,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             _reverseStep.Acceleration = 0.9f;
             // This result replaces the one from the common setting write. When the steps below are
             // written, their result replaces it again.
-            isSuccess = await SetToolMessage(stepParser, _reverseStep)
+            isSuccess = await SetToolMessage(stepParser, _reverseStep, isSetPack: true)
                 .ConfigureAwait(false)
                 is not null;
         }
@@ -349,14 +349,14 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         if (IsPrevailingTorque)
         {
             var tareId = CommonSettingUiModel.TareCompensation!.Id;
-            var tareStrategy1 = Strategy.AngleToMeasuredTorque;
-            var tareStrategy2 = Strategy.TorqueToMeasuredAngle;
+            var tareStrategy1 = Strategy.Angle;
+            var tareStrategy2 = Strategy.Torque;
             // With tare compensation on, the strategies switch to the measured-angle variants.
             // With it off, the plain torque and angle strategies are kept.
-            if (tareId != (int)TareCompensation.Disable)
+            if (tareId != (int)TareCompensation.Off)
             {
-                tareStrategy1 = Strategy.TorqueToMeasuredAngleThenAngleToMeasuredTorque;
-                tareStrategy2 = Strategy.MeasuredAngleToMeasuredTorque;
+                tareStrategy1 = Strategy.AngleWithTare;
+                tareStrategy2 = Strategy.TorqueWithTare;
             }
 
             // Prevailing torque programs need at least three steps. The first two share one
@@ -385,7 +385,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             }
             else
             {
-                isSuccess = await SetToolMessage(stepParser, step)
+                isSuccess = await SetToolMessage(stepParser, step, isSetPack: true)
                     .ConfigureAwait(false)
                     is not null;
                 if (!isSuccess)

@@ -17,6 +17,7 @@ using InsightConnect.Models.PageParsers.QX.Pset;
 using InsightConnect.Models.UiModels;
 using InsightConnect.Models.UiModels.PSet;
 using InsightConnect.ViewModels.Helpers;
+using InsightConnect.Common.Constants;
 
 namespace InsightConnect.ViewModels.PSet;
 
@@ -113,7 +114,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         {
             AppLogger.InformationLog($"Pset mode changing is started");
             
-            await AlertService.StartLoader(LocalizationService.GetValue(Constants.Common_Loader_Title))
+            await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title))
                 .ConfigureAwait(false);
             
             if (await SetPsetActive(psetNumber).ConfigureAwait(false))
@@ -153,20 +154,20 @@ public partial class MorePsetPageViewModel : BasePageViewModel
             // Tubenut tools get the torque strategy with no prompt.
             if (_appToolState.IsTubenutTool)
             {
-                action = LocalizationService.GetValue(StepConstants.Common_Strategy_Torque);
+                action = LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Torque);
             }
             else
             {
                 action = await AlertService.DisplayActionSheet(LocalizationService.GetValue("StepPage_Strategy"),
-                    LocalizationService.GetValue(Constants.Common_Cancel),
-                    LocalizationService.GetValue(StepConstants.Common_Strategy_Torque),
-                    LocalizationService.GetValue(StepConstants.Common_Strategy_Angle), 
-                    LocalizationService.GetValue(StepConstants.Common_TighteningMode_Prevailing_Torque));
+                    LocalizationService.GetValue(LocalizationKeys.Common_Cancel),
+                    LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Torque),
+                    LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Angle), 
+                    LocalizationService.GetValue(LocalizationKeys.Common_TighteningMode_Prevailing_Torque));
                 
                 AppLogger.InformationLog($"Pset strategy selected from action sheet : {action ?? "Not Selected"}");
 
                 // Both a dismissed sheet and the Cancel button leave the set untouched.
-                if (action == null || action == LocalizationService.GetValue(Constants.Common_Cancel))
+                if (action == null || action == LocalizationService.GetValue(LocalizationKeys.Common_Cancel))
                 {
                     return;
                 }
@@ -180,7 +181,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
                 //Accessing Common setting page will update the count of Steps
                 //Accessing Common setting page means, number of steps configuring the tool
                 
-                await AlertService.StartLoader(LocalizationService.GetValue(Constants.Common_Loader_Title)).ConfigureAwait(false);
+                await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title)).ConfigureAwait(false);
                 
                 AppLogger.InformationLog($"Creating the Pset is started");
                 
@@ -216,12 +217,12 @@ public partial class MorePsetPageViewModel : BasePageViewModel
                 { LocalizationService.GetValue("ModifyStepPage_View_Pset"), ViewNonActivePset },
             };
 
-            var action = await AlertService.DisplayActionSheet(morePset.Title, LocalizationService.GetValue(Constants.Common_Cancel),
+            var action = await AlertService.DisplayActionSheet(morePset.Title, LocalizationService.GetValue(LocalizationKeys.Common_Cancel),
                 morePsetActionMappings.Keys.ToArray()).ConfigureAwait(false);
             
             AppLogger.InformationLog($"Pset action selected from action sheet : {action ?? "Not Selected"}");
 
-            if (action == null || action == LocalizationService.GetValue(Constants.Common_Cancel))
+            if (action == null || action == LocalizationService.GetValue(LocalizationKeys.Common_Cancel))
             {
                 return;
             }
@@ -238,7 +239,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
             AppLogger.InformationLog($"Set to active pset is started");
             
             await AlertService.StartLoader(
-                LocalizationService.GetValue(Constants.Common_Loader_Title)).ConfigureAwait(false);
+                LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title)).ConfigureAwait(false);
 
             // SetPsetActive takes a one-based number, so the zero-based id gets +1. For example,
             // basic-mode position 2 becomes id 33 and then number 34.
@@ -269,8 +270,8 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         var psetPath = isActivePset ? "ActivePsetPage" : "PSetLandingPage";
         var state = new Dictionary<string, object>
         {
-            { StepConstants.PsetId, isActivePset ? -1 : psetId },
-            { StepConstants.PageRoute, MorePsetPage }
+            { ParameterKeys.PsetId, isActivePset ? -1 : psetId },
+            { ParameterKeys.PageRoute, PageRoutes.MorePsetPage }
         };
         
         return NavigationService.NavigateAsync(psetPath, true, isActivePset, state);
@@ -294,7 +295,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         // written.
         if (maxSpeed == null) return false;
         
-        if (strategy == LocalizationService.GetValue(StepConstants.Common_Strategy_Torque))
+        if (strategy == LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Torque))
         {
             var (commonSetting, psetStep) = DefaultStrategies.GetTorqueStrategy(maxSpeed.Value, psetId, _appToolState.ToolMaxTorque);
             
@@ -311,7 +312,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
             commonSettingUpdateSuccess =
                 await SetToolMessage(_stepParser, psetStep, true).ConfigureAwait(false) != null;
         }
-        else if (strategy == LocalizationService.GetValue(StepConstants.Common_Strategy_Angle))
+        else if (strategy == LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Angle))
         {
             var (commonSetting, psetStep) = DefaultStrategies.GetAngleStrategy(maxSpeed.Value,
                 psetId, _appToolState.ToolMaxTorque);
@@ -327,7 +328,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
             commonSettingUpdateSuccess =
                 await SetToolMessage(_stepParser, psetStep, true).ConfigureAwait(false) != null;
         }
-        else if (strategy == LocalizationService.GetValue(StepConstants.Common_TighteningMode_Prevailing_Torque))
+        else if (strategy == LocalizationService.GetValue(LocalizationKeys.Common_TighteningMode_Prevailing_Torque))
         {
             var (commonSetting, psetSteps) = DefaultStrategies.GetPrevailingTorqueStrategy(maxSpeed.Value,
                 _appToolState.ToolMaxTorque, psetId);
@@ -406,8 +407,8 @@ public partial class MorePsetPageViewModel : BasePageViewModel
     protected override async Task OnInitialDataFetchFailed()
     {
         IsModeVisible = false;
-        await AlertService.DisplayToast(LocalizationService.GetValue(Constants.Common_Fetch_Failed));
-        await NavigationService.NavigateAsync(DashboardPage, false, true).ConfigureAwait(false);
+        await AlertService.DisplayToast(LocalizationService.GetValue(LocalizationKeys.Common_Fetch_Failed));
+        await NavigationService.NavigateAsync(PageRoutes.DashboardPage, false, true).ConfigureAwait(false);
     }
 
     private void InitialiseItemsSource()
@@ -418,9 +419,9 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         [
             new TitleId
             {
-                Id = _modeStandardId, Title = LocalizationService.GetValue(Constants.MorePsetPage_Mode_Standard)
+                Id = _modeStandardId, Title = LocalizationService.GetValue(LocalizationKeys.MorePsetPage_Mode_Standard)
             },
-            new TitleId { Id = _modeBasicId, Title = LocalizationService.GetValue(Constants.MorePsetPage_Mode_Basic) }
+            new TitleId { Id = _modeBasicId, Title = LocalizationService.GetValue(LocalizationKeys.MorePsetPage_Mode_Basic) }
         ];
     }
     
@@ -539,19 +540,19 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         var value = psetStep.Target;
         if (isPrevailingTorque)
         {
-            var displayUnit = LocalizationService.GetValue(StepConstants.Common_TighteningMode_Prevailing_Torque);
+            var displayUnit = LocalizationService.GetValue(LocalizationKeys.Common_TighteningMode_Prevailing_Torque);
             // The prevailing-torque title shows the step target with a degree sign.
-            return $"{displayUnit} - {value}{StepConstants.Common_Degree}";
+            return $"{displayUnit} - {value}{ToolConstants.AngleUnit}";
         }
 
         // Any strategy other than torque is labelled as angle, in degrees.
         if (psetStep.Strategy != Strategy.Torque)
         {
-            var displayUnit = LocalizationService.GetValue(StepConstants.Common_Strategy_Angle);
-            return $"{displayUnit} - {value} {StepConstants.Common_Degree}";
+            var displayUnit = LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Angle);
+            return $"{displayUnit} - {value} {ToolConstants.AngleUnit}";
         }
         
-        return $"{LocalizationService.GetValue(StepConstants.Common_Strategy_Torque)} - {GetTorqueValue(commonSetting, value)}";
+        return $"{LocalizationService.GetValue(LocalizationKeys.Common_Strategy_Torque)} - {GetTorqueValue(commonSetting, value)}";
     }
 
     private string GetTorqueValue(CommonSetting commonSetting, float value)
@@ -569,7 +570,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
     {
         try
         {
-            await AlertService.StartLoader(LocalizationService.GetValue(Constants.Common_Loader_Title))
+            await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title))
                 .ConfigureAwait(false);
             await InitialiseData().ConfigureAwait(false);
         }

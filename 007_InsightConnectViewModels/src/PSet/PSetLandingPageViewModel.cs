@@ -207,7 +207,7 @@ namespace InsightConnect.ViewModels.PSet
                 {
                     // The trace page receives the program start page, not the trace entry's id.
                     parameters["StepId"] = stepData.Id - _traceSettingId;
-                    await NavigationService.NavigateAsync("TraceSettingPage", isAnimationEnabled: true,
+                    await NavigationService.NavigateAsync("TraceSettingPage", animate: true,
                         parameters).ConfigureAwait(false);
                 }
                 else if (configId == 0)
@@ -216,13 +216,13 @@ namespace InsightConnect.ViewModels.PSet
                     parameters.Add("PsetSteps", _stepDatas.Skip(1).SkipLast(1));
                     parameters.Add("IsPrevailingTorque", _isPrevailingTorque);
                     parameters.Add("StepData", _stepDatas.Last());
-                    await NavigationService.NavigateAsync("CommonSettingPage", isAnimationEnabled: true,
+                    await NavigationService.NavigateAsync("CommonSettingPage", animate: true,
                          parameters).ConfigureAwait(false);
                 }
                 else if (configId == _reverseParameterId)
                 {
                     parameters.Add("StepData", _stepDatas.Last());
-                    await NavigationService.NavigateAsync("ReverseParameterPage", isAnimationEnabled: true,
+                    await NavigationService.NavigateAsync("ReverseParameterPage", animate: true,
                         parameters).ConfigureAwait(false);
                 }
                 else
@@ -239,7 +239,7 @@ namespace InsightConnect.ViewModels.PSet
                         parameters.Add("IsPrevailingTorque", _isPrevailingTorque);
                     }
 
-                    await NavigationService.NavigateAsync("StepPage", isAnimationEnabled: true,
+                    await NavigationService.NavigateAsync("StepPage", animate: true,
                         parameters: parameters).ConfigureAwait(false);
                 }
             }
@@ -323,8 +323,8 @@ namespace InsightConnect.ViewModels.PSet
                 ? _appToolState.VirtualMode.CommonSetting
                 : await this.SetToolMessage<CommonSetting>(_commonSettingParser,
                     new CommonSetting { PageId = (ushort)psetStartPage },
-                    keepPreviousValue: false, delayInMilliseconds: 1000, retryLimit: 3,
-                    toolMessageOption: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false);
+                    isSetPack: false, timeOutMs: 1000, retryCount: 3,
+                    options: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false);
 
             if (commonSetting is null)
             {
@@ -463,7 +463,7 @@ namespace InsightConnect.ViewModels.PSet
                 // are not sent.
                 existingCommonSettingData.PageId = (ushort)_psetStartPage;
                 isValueSet =
-                    await this.SetToolMessage(_commonSettingParser, existingCommonSettingData, true, 1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false) is not null;
+                    await this.SetToolMessage(_commonSettingParser, existingCommonSettingData, true, 1000, 3, options: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false) is not null;
 
                 if (!isValueSet)
                 {
@@ -472,7 +472,7 @@ namespace InsightConnect.ViewModels.PSet
 
                 // The single step goes to page start + 1.
                 defaultStep.PageId = (ushort)(_psetStartPage + 1);
-                isValueSet = await this.SetToolMessage(stepParser, defaultStep, true, 1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable)
+                isValueSet = await this.SetToolMessage(stepParser, defaultStep, true, 1000, 3, options: ToolMessageOption.TraceSettingEnable)
                                        .ConfigureAwait(false) is not null;
             }
             else if (Equals(mode.Id, _prevailingModeId))
@@ -508,7 +508,7 @@ namespace InsightConnect.ViewModels.PSet
 
                 existingCommonSetting.PageId = (ushort)_psetStartPage;
                 isValueSet = await this.SetToolMessage(_commonSettingParser, existingCommonSetting, true,
-                    1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false) is not null;
+                    1000, 3, options: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false) is not null;
 
                 if (!isValueSet)
                 {
@@ -523,7 +523,7 @@ namespace InsightConnect.ViewModels.PSet
                     step.PageId = (ushort)(_psetStartPage + i + 1);
 
                     isValueSet =
-                        await this.SetToolMessage(stepParser, step, true, 1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable)
+                        await this.SetToolMessage(stepParser, step, true, 1000, 3, options: ToolMessageOption.TraceSettingEnable)
                             .ConfigureAwait(false) is not null;
                 }
             }
@@ -547,7 +547,7 @@ namespace InsightConnect.ViewModels.PSet
             // aborts, and _stepDatas is left partly filled.
             for (int i = 1; i <= numberOfTighteningSteps; i++)
             {
-                var stepData = await this.SetToolMessage(stepParser, new PsetStep { PageId = (ushort)(i + psetStartPage) }, false, 1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable)
+                var stepData = await this.SetToolMessage(stepParser, new PsetStep { PageId = (ushort)(i + psetStartPage) }, false, 1000, 3, options: ToolMessageOption.TraceSettingEnable)
                     .ConfigureAwait(false);
                 if (stepData is null)
                 {
@@ -559,7 +559,7 @@ namespace InsightConnect.ViewModels.PSet
 
             //Reverse Parameter setting id is constant
             var reverseParameterStep = await this.SetToolMessage(stepParser, new PsetStep { PageId = (ushort)(psetStartPage + _reverseParameterId) },
-                false, 1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false);
+                false, 1000, 3, options: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false);
             if (reverseParameterStep is null)
             {
                 return false;
@@ -574,8 +574,8 @@ namespace InsightConnect.ViewModels.PSet
         {
             string strategyIcon = strategy switch
             {
-                Strategy.RundenAngle => "angle.png",
-                Strategy.Convergence => "torque.png",
+                Strategy.Angle => "angle.png",
+                Strategy.Torque => "torque.png",
                 Strategy.Delay => "delay.png",
                 _ => null
             };
@@ -631,9 +631,9 @@ namespace InsightConnect.ViewModels.PSet
         {
             AppLogger.InformationLog("Initialise basic mode started");
             var commonSetting = await this.SetToolMessage<CommonSetting>(_commonSettingParser, new CommonSetting { PageId = (ushort)startPage }, false,
-                1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false);
+                1000, 3, options: ToolMessageOption.TraceSettingEnable).ConfigureAwait(false);
             var stepParser = new PsetStepParser();
-            var stepData = await this.SetToolMessage<PsetStep>(stepParser, new PsetStep { PageId = (ushort)(startPage + 1) }, false, 1000, 3, toolMessageOption: ToolMessageOption.TraceSettingEnable)
+            var stepData = await this.SetToolMessage<PsetStep>(stepParser, new PsetStep { PageId = (ushort)(startPage + 1) }, false, 1000, 3, options: ToolMessageOption.TraceSettingEnable)
                 .ConfigureAwait(false);
 
             if (commonSetting is null || stepData is null)
@@ -649,7 +649,7 @@ namespace InsightConnect.ViewModels.PSet
             // over this page.
             Dictionary<string, object> parameters = new() { { "StepId", startPage }, { "CommonStepData", commonSetting }, { "StepData", stepData }, { "IsActivePset", _isActivePset } };
             await NavigationService
-                .NavigateAsync($"{_previousPageKey}/BasicStepPage", isAnimationEnabled: true, isModal: true,
+                .NavigateAsync($"{_previousPageKey}/BasicStepPage", animate: true,
                     parameters);
         }
 
@@ -755,6 +755,21 @@ namespace InsightConnect.ViewModels.PSet
         private bool CanExecuteCommands()
         {
             return _isDataInitialised;
+        }
+
+        /// <summary>
+        /// Commands are re-evaluated on the main thread, because loading continues off the UI
+        /// thread after ConfigureAwait(false).
+        /// </summary>
+        private void UpdateDataInitialised(bool isDataInitialised)
+        {
+            _isDataInitialised = isDataInitialised;
+            _mainThreadService.InvokeOnMainThread(() =>
+            {
+                StepSelectedCommand.NotifyCanExecuteChanged();
+                TighteningModeChangedCommand.NotifyCanExecuteChanged();
+                ToolbarCommand.NotifyCanExecuteChanged();
+            });
         }
 
         protected override async Task OnRefresh()

@@ -10,7 +10,7 @@ namespace InsightConnect.ViewModels.PSet;
 
 /// @file
 /// @brief Reverse Function Parameter Selection Screen
-public class ReverseParameterPageViewModel : BaseStepViewModel
+public partial class ReverseParameterPageViewModel : BaseStepViewModel
 {
     #region >>-------------- Observable Property ----------------<<
     [ObservableProperty]

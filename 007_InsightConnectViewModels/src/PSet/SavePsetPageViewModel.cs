@@ -109,8 +109,8 @@ public partial class SavePsetPageViewModel : BasePageViewModel
         var filePath = _fileService.GetFilePath("Configuration", fileName + ".cfg");
         Dictionary<ToolFamily, Func<string, Task<bool>>> dictActions = new()
         {
-            { ToolFamily.Qx, SaveQxPsetToFile },
-            { ToolFamily.Rts, SaveRtsPsetToFile }
+            { ToolFamily.QX, SaveQxPsetToFile },
+            { ToolFamily.Revolution, SaveRtsPsetToFile }
         };
         // A tool family with no entry here counts as a failed save, so the user sees the failure
         // toast.

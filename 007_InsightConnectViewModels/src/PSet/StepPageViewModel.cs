@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using InsightConnect.Common.Enums;
-using InsightConnect.Common.Helpers;
 using InsightConnect.Common.Logger;
 using InsightConnect.DataServices.Parsers.QX.Pset;
 using InsightConnect.Interfaces.Communications;
@@ -148,7 +147,7 @@ public partial class StepPageViewModel : BaseStepViewModel
 				// 21 gives page 22.
 				prevailingSecondStep.PageId = (ushort)(StepId + 1);
 				isSuccess =
-					(await SetToolMessage<PsetStep>(new PsetStepParser(), prevailingSecondStep
+					(await SetToolMessage<PsetStep>(new PsetStepParser(), prevailingSecondStep, isSetPack: true
 					)
 					.ConfigureAwait(false)) != null;
 			}

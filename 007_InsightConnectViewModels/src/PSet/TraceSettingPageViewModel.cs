@@ -89,20 +89,20 @@ public partial class TraceSettingPageViewModel : BaseEditPageViewModel
 
         TraceTypes = new ObservableCollection<TitleId>
         {
-            new() { Id = (int)TraceType.TorqueAngle, Title = LocalizationService.GetValue("Common_Strategy_Torque") },
+            new() { Id = (int)TraceType.Torque_Time, Title = LocalizationService.GetValue("Common_Strategy_Torque") },
             new()
             {
-                Id = (int)TraceType.TorqueAngleGraph,
+                Id = (int)TraceType.Torque_Angle,
                 Title = LocalizationService.GetValue("TraceSettingPage_TraceType_TorqueAngle")
             },
             new()
             {
-                Id = (int)TraceType.CurrentTimeGraph,
+                Id = (int)TraceType.Current_Time,
                 Title = LocalizationService.GetValue("TraceSettingPage_TraceType_CurrentTime")
             },
             new()
             {
-                Id = (int)TraceType.TorqueCurrentAngleGraph,
+                Id = (int)TraceType.Torque_Current_Angle,
                 Title = LocalizationService.GetValue("TraceSettingPage_TraceType_TorqueCurrentAngle")
             }
         };
@@ -140,7 +140,7 @@ public partial class TraceSettingPageViewModel : BaseEditPageViewModel
             // attributes is written into every save, both edited and default.
             commonSettingForSave.PageId = (ushort)_stepId;
 
-            var result = await SetToolMessage(new CommonSettingParser(), commonSettingForSave).ConfigureAwait(false);
+            var result = await SetToolMessage(new CommonSettingParser(), commonSettingForSave, isSetPack: true).ConfigureAwait(false);
             // A null reply from the tool counts as failure; any non-null result counts as success.
             isSuccess = result != null;
         }
@@ -324,7 +324,7 @@ public partial class TraceSettingPageViewModel : BaseEditPageViewModel
         defaultCommonSetting.TraceTime = 1;
         defaultCommonSetting.TracePoints = 1000;
         defaultCommonSetting.TraceThreshold = 0;
-        defaultCommonSetting.TraceType = TraceType.TorqueAngle;
+        defaultCommonSetting.TraceType = TraceType.Torque_Time;
         defaultCommonSetting.IsCurveSettingsForAllCycle = true;
 
         AppLogger.InformationLog("Get default trace setting completed");

@@ -9,7 +9,6 @@ using InsightConnect.DataServices.Validators;
 using InsightConnect.Interfaces.Communications;
 using InsightConnect.Interfaces.DataServices.ToolCommunication;
 using InsightConnect.Interfaces.Services;
-using InsightConnect.Models.Common;
 using InsightConnect.Models.PageParsers.Revolution;
 using InsightConnect.Models.UiModels;
 using InsightConnect.Models.UiModels.PSet;
@@ -97,7 +96,7 @@ namespace InsightConnect.ViewModels.Revolution
                 new TitleId { Id = (byte)7, Title = "7" }
             ];
 
-            var offString = LocalizationService.GetValue(CommonStringConstants.Common_Off);
+            var offString = LocalizationService.GetValue(LocalizationKeys.Common_Off);
 
             // Values are milliseconds; titles show seconds.
             RehitPreventions =
@@ -187,7 +186,7 @@ namespace InsightConnect.ViewModels.Revolution
 
             try
             {
-                await AlertService.StartLoader(LocalizationService.GetValue(CommonStringConstants.Common_Loader_Saving)).ConfigureAwait(false);
+                await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Saving)).ConfigureAwait(false);
 
                 RtsPsetParser parser = new();
                 RtsPset psetPage = GetRtsPsetFromUiModel();
@@ -236,8 +235,8 @@ namespace InsightConnect.ViewModels.Revolution
             }
 
             string toastMessage = isSuccess
-                  ? LocalizationService.GetValue(CommonStringConstants.Common_SaveToolData_Success)
-                  : LocalizationService.GetValue(CommonStringConstants.Common_SaveToolData_Failed);
+                  ? LocalizationService.GetValue(LocalizationKeys.Common_SaveToolData_Success)
+                  : LocalizationService.GetValue(LocalizationKeys.Common_SaveToolData_Failed);
 
             AppLogger.InformationLog($"Save Rts pset data toast message : {toastMessage}");
 
@@ -258,7 +257,7 @@ namespace InsightConnect.ViewModels.Revolution
             {
                 AppLogger.InformationLog("Set to active pset started");
 
-                await AlertService.StartLoader(LocalizationService.GetValue(CommonStringConstants.Common_Loader_Title)).ConfigureAwait(false);
+                await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title)).ConfigureAwait(false);
 
                 if (await this.SetRtsPsetActive(psetNumber,
                                            AlertService,

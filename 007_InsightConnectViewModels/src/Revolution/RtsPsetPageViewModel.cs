@@ -11,6 +11,7 @@ using static InsightConnect.ViewModels.Helpers.ViewModelHelper;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Models.UiModels;
 using System.Collections.Generic;
+using InsightConnect.Common.Constants;
 
 namespace InsightConnect.ViewModels.Revolution;
 
@@ -101,8 +102,8 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
 
         var actionItems = new List<TitleId>
         {
-            new() {Id = _pset_View, Title = LocalizationService.GetValue(nameof(AppResources.ModifyStepPage_View_Pset))},
-            new() {Id = _pset_Edit, Title = LocalizationService.GetValue(nameof(AppResources.Common_Edit_Pset))}
+            new() {Id = _pset_View, Title = LocalizationService.GetValue(LocalizationKeys.ModifyStepPage_View_Pset)},
+            new() {Id = _pset_Edit, Title = LocalizationService.GetValue(LocalizationKeys.Common_Edit_Pset)}
         };
 
         // Set Active is only offered for a pset that is not already the active one.
@@ -111,11 +112,11 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
                 .Add(new TitleId
                 {
                     Id = _toolbarId_SetActive,
-                    Title = LocalizationService.GetValue(nameof(AppResources.Title_Set_Active))
+                    Title = LocalizationService.GetValue(LocalizationKeys.Title_Set_Active)
                 });
 
-        actionItems.Add(new TitleId {Id = _toolbarId_LoadPset, Title = LocalizationService.GetValue(nameof(AppResources.Title_Load_Pset))});
-        actionItems.Add(new TitleId {Id = _toolbarId_SavePset, Title = LocalizationService.GetValue(nameof(AppResources.Title_Save_Pset))});
+        actionItems.Add(new TitleId {Id = _toolbarId_LoadPset, Title = LocalizationService.GetValue(LocalizationKeys.Title_Load_Pset)});
+        actionItems.Add(new TitleId {Id = _toolbarId_SavePset, Title = LocalizationService.GetValue(LocalizationKeys.Title_Save_Pset)});
 
         var action = await AlertService.DisplayMoreAction(actionItems);
         AppLogger.InformationLog("Pset action selected from action sheet : " + (action?.Title ?? "Not Selected"));
@@ -138,9 +139,9 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
         if (SelectedTab == _psetSetupTabIndex)
         {
             actionItems.Add(new TitleId
-                {Id = _toolbarId_LoadPset, Title = LocalizationService.GetValue(nameof(AppResources.Title_Load_Pset))});
+                {Id = _toolbarId_LoadPset, Title = LocalizationService.GetValue(LocalizationKeys.Title_Load_Pset)});
             actionItems.Add(new TitleId
-                {Id = _toolbarId_SavePset, Title = LocalizationService.GetValue(nameof(AppResources.Title_Save_Pset))});
+                {Id = _toolbarId_SavePset, Title = LocalizationService.GetValue(LocalizationKeys.Title_Save_Pset)});
             // Reads SelectedPset without a null check, which relies on FetchAllPsets having
             // defaulted it to the first pset.
             if (ActivePsetNumber != SelectedPset.PsetNumber)
@@ -148,14 +149,14 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
                     .Add(new TitleId
                     {
                         Id = _toolbarId_SetActive,
-                        Title = LocalizationService.GetValue(nameof(AppResources.Title_Set_Active))
+                        Title = LocalizationService.GetValue(LocalizationKeys.Title_Set_Active)
                     });
         }
 
         actionItems.Add(new TitleId
         {
             Id = _toolbarId_Result,
-            Title = LocalizationService.GetValue(nameof(AppResources.ResultPage_Title))
+            Title = LocalizationService.GetValue(LocalizationKeys.ResultPage_Title)
         });
 
 
@@ -290,7 +291,7 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
         try
         {
             AppLogger.InformationLog("Initialise data started");
-            await AlertService.StartLoader(LocalizationService.GetValue(nameof(AppResources.Common_Loader_Title))).ConfigureAwait(false);
+            await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Title)).ConfigureAwait(false);
 
             // The active pset is only queried once every pset has loaded.
             if (await FetchAllPsets().ConfigureAwait(false))
@@ -307,7 +308,7 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
 
     protected override async Task OnInitialDataFetchFailed()
     {
-        await AlertService.DisplayToast(LocalizationService.GetValue(nameof(AppResources.Common_Fetch_Failed)))
+        await AlertService.DisplayToast(LocalizationService.GetValue(LocalizationKeys.Common_Fetch_Failed))
             .ConfigureAwait(false);
         // A failed initial fetch leaves this page and returns to the dashboard after the toast.
         await NavigationService.NavigateAsync("DashboardPage", false, true).ConfigureAwait(false);

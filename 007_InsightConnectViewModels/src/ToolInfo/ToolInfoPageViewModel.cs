@@ -64,8 +64,8 @@ public partial class ToolInfoPageViewModel : BasePageViewModel
             var toolFamilyDataLoaders = new Dictionary<ToolFamily, Func<Task<IEnumerable<TitleValue>>>>
             {
                 [ToolFamily.QX] = GetQxToolInfo,
-                [ToolFamily.RTS] = GetRtsToolInfo,
-                [ToolFamily.Clutch] = GetClutchToolInfo,
+                [ToolFamily.Revolution] = GetRtsToolInfo,
+                [ToolFamily.ClutchTool] = GetClutchToolInfo,
                 [ToolFamily.Accessory] = GetAccessoryToolInfo
             };
 
@@ -377,7 +377,7 @@ public partial class ToolInfoPageViewModel : BasePageViewModel
     /// </summary>
     private string GetFreeSpeed(uint motorMaxSpeed, float ascValue)
     {
-        var speed = motorMaxSpeed.GetToolSpeedInRpm(ascValue, _appToolState.NumberofPoles);
+        var speed = ToolValueConverter.GetToolSpeedInRpm(motorMaxSpeed, ascValue, _appToolState.NumberofPoles);
         return $"{(int)speed} {LocalizationService.GetValue("Unit_RPM")}";
     }
 
@@ -393,8 +393,8 @@ public partial class ToolInfoPageViewModel : BasePageViewModel
     {
         return Communicator.CommunicationType switch
         {
-            CommunicationMode.Bluetooth => LocalizationService.GetValue("Common_Bluetooth"),
-            CommunicationMode.Usb => LocalizationService.GetValue("Common_USB"),
+            CommunicationMode.BLE => LocalizationService.GetValue("Common_Bluetooth"),
+            CommunicationMode.USB => LocalizationService.GetValue("Common_USB"),
             _ => LocalizationService.GetValue("Common_Unkown")
         };
     }

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.Common.Observable;
@@ -189,25 +190,25 @@ public partial class CycleLogPageViewModel : BasePageViewModel
             // Stays false for tool families other than Qx and Rts, so those always get the failure
             // toast.
             var isSuccess = false;
-            if (_appToolState.ToolFamily == ToolFamily.Qx)
+            if (_appToolState.ToolFamily == ToolFamily.QX)
             {
                 AppLogger.InformationLog("Clearing QX tool cycle logs");
 
                 var cmdRequest = new QXBaseCommandPage { Command = (byte)SpecificCommand.ClearCycleLog };
 
-                var cycleLogsResponse = await SetToolMessage(new QxBaseCommandParser(), cmdRequest)
+                var cycleLogsResponse = await SetToolMessage(new QxBaseCommandParser(), cmdRequest, isSetPack: true)
                     .ConfigureAwait(false);
                 // For Qx, any non-null response counts as success; the response content is not
                 // inspected.
                 isSuccess = cycleLogsResponse != null;
             }
-            else if (_appToolState.ToolFamily == ToolFamily.Rts)
+            else if (_appToolState.ToolFamily == ToolFamily.Revolution)
             {
                 AppLogger.InformationLog("Clearing Rts tool cycle logs");
 
                 var cmdRequest = new McCommand { Command = SpecificCommand.ClearCycleLog };
 
-                var getResponse = await SetToolMessage(new McCommandParser(ToolFamily.Rts), cmdRequest)
+                var getResponse = await SetToolMessage(new McCommandParser(ToolFamily.Revolution), cmdRequest, isSetPack: true)
                     .ConfigureAwait(false);
                 // For Rts, a null response means no reply and is treated as failure; otherwise the
                 // tool's own success flag decides.
@@ -240,7 +241,7 @@ public partial class CycleLogPageViewModel : BasePageViewModel
         AppLogger.InformationLog("Initialise data started");
         // Replaces the whole list with the tool log files currently saved on the device, so
         // repeated calls do not duplicate entries.
-        ClearAndAddObservableRangeCollection(CycleLogs, _fileService.GetFileDetails(FileType.ToolLog));
+        ClearAndAddObservableRangeCollection(CycleLogs, _fileService.GetFileDetails(FileConstants.ToolLogFolder));
         AppLogger.InformationLog("Initialise data ended");
     }
 

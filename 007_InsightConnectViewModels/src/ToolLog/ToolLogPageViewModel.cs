@@ -167,7 +167,7 @@ public partial class ToolLogPageViewModel : BasePageViewModel
             Dictionary<ToolFamily, Func<Task<IEnumerable<ToolLogUiModel>?>>> operationMap = new()
             {
                 { ToolFamily.QX, GetQxLogs },
-                { ToolFamily.RTS, GetRtsLogs }
+                { ToolFamily.Revolution, GetRtsLogs }
             };
 
             IEnumerable<ToolLogUiModel>? toolLogs = null;
@@ -419,19 +419,19 @@ public partial class ToolLogPageViewModel : BasePageViewModel
                 QxBaseCommandParser qxBaseCommandParser = new();
                 QXBaseCommandPage? qXBaseCommand = await SetToolMessage(
                     qxBaseCommandParser,
-                    new QXBaseCommandPage { Command = (byte)QxCommand.FtClear },
-                    isWrite: true).ConfigureAwait(false);
+                    new QXBaseCommandPage { Command = (byte)SpecificCommand.ClearToolLog },
+                    isSetPack: true).ConfigureAwait(false);
 
                 isSuccess = qXBaseCommand is not null;
             }
-            else if (_toolFamily == ToolFamily.RTS)
+            else if (_toolFamily == ToolFamily.Revolution)
             {
                 AppLogger.InformationLog("Clearing Rts tool logs");
-                McCommandParser revolutionMcCommandParser = new(ToolFamily.RTS);
+                McCommandParser revolutionMcCommandParser = new(ToolFamily.Revolution);
                 McCommand? rtsMcCommand = await SetToolMessage(
                     revolutionMcCommandParser,
-                    new McCommand { Command = SpecificCommand.ClearFaultLog },
-                    isWrite: true).ConfigureAwait(false);
+                    new McCommand { Command = SpecificCommand.ClearToolLog },
+                    isSetPack: true).ConfigureAwait(false);
 
                 if (rtsMcCommand is not null)
                 {
@@ -515,7 +515,7 @@ public partial class ToolLogPageViewModel : BasePageViewModel
                     modelNumber = factoryA.ModelNumber;
                 }
                 break;
-            case ToolFamily.RTS:
+            case ToolFamily.Revolution:
                 ToolInformation? toolInformation = _appToolState.ToolInformation;
                 if (toolInformation is not null)
                 {

@@ -1,3 +1,11 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Extensions;
+using InsightConnect.Common.Logger;
+using InsightConnect.Common.Observable;
+using InsightConnect.Interfaces.Communications;
+using InsightConnect.Interfaces.Services;
+
 namespace InsightConnect.ViewModels.ToolSetup
 {
 

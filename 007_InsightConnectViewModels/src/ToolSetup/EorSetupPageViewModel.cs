@@ -1,3 +1,10 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using InsightConnect.Common.Logger;
+using InsightConnect.Interfaces.Communications;
+using InsightConnect.Interfaces.DataServices.ToolCommunication;
+using InsightConnect.Interfaces.Services;
+using InsightConnect.Models.UiModels;
+
 namespace InsightConnect.ViewModels.ToolSetup
 {
 

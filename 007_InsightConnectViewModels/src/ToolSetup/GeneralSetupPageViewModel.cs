@@ -135,7 +135,7 @@ public partial class GeneralSetupPageViewModel : BaseEditPageViewModel
             if (startPageId.HasValue)
             {
                 toolSetting.PageId = startPageId.Value;
-                var savedGeneralSetting = await this.SetToolMessage(new GeneralSettingParser(), toolSetting).ConfigureAwait(false);
+                var savedGeneralSetting = await this.SetToolMessage(new GeneralSettingParser(), toolSetting, isSetPack: true).ConfigureAwait(false);
                 isSuccess = savedGeneralSetting is not null;
             }
         }

@@ -116,9 +116,9 @@ namespace InsightConnect.ViewModels.ToolSetup
                 return;
             }
 
-            // Display options apply only to Impulse tools of type Iproandplus; this flag also
+            // Display options apply only to QX tools of type Iproandplus; this flag also
             // decides whether that field is validated and saved.
-            this.CanShowToolDisplayOptions = _appToolState.ToolFamily == ToolFamily.Impulse && _appToolState.ToolType == ToolType.Iproandplus;
+            this.CanShowToolDisplayOptions = _appToolState.ToolFamily == ToolFamily.QX && _appToolState.ToolType == ToolType.Iproandplus;
             this.IsTubenutTool = _appToolState.IsTubenutTool;
 
             var sleepTimeoutInSeconds = TimeConverter.ConvertMillisecondToSeconds(_generalSetting.IdleTimeout);
@@ -198,7 +198,7 @@ namespace InsightConnect.ViewModels.ToolSetup
                 {
                     generalSetting.PageId = generalSettingStartPageAddress.Value;
                     // A null result counts as a failed write.
-                    var result = await SetToolMessage(new GeneralSettingParser(), generalSetting, raiseToolShouldReconnectEvent: true).ConfigureAwait(false);
+                    var result = await SetToolMessage(new GeneralSettingParser(), generalSetting, isSetPack: true).ConfigureAwait(false);
                     isSuccess = result != null;
                 }
             }

@@ -76,7 +76,7 @@ public partial class PasscodeSetupPageViewModel : BasePageViewModel
 
             switch (_appToolState.ToolFamily)
             {
-                case ToolFamily.Qx:
+                case ToolFamily.QX:
                     isSuccess = await SaveQxPasscode().ConfigureAwait(false);
                     break;
 
@@ -212,7 +212,7 @@ public partial class PasscodeSetupPageViewModel : BasePageViewModel
         // Tool families other than Qx and Revolution never authenticate.
         switch (_appToolState.ToolFamily)
         {
-            case ToolFamily.Qx:
+            case ToolFamily.QX:
 
                 if (ushort.TryParse(OldPasscode, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var oldPasscode))
                 {

@@ -78,7 +78,7 @@ public partial class ToolSetupLandingPageViewModel : BasePageViewModel
             // still dismissed through finally.
             var actions = new Dictionary<ToolFamily, Func<Task>>
             {
-                { ToolFamily.Qx, InitialiseQxData },
+                { ToolFamily.QX, InitialiseQxData },
                 { ToolFamily.Revolution, InitialiseRtsData }
             };
 
@@ -106,7 +106,7 @@ public partial class ToolSetupLandingPageViewModel : BasePageViewModel
             new() { Id = _interfaceSetupId, Title = LocalizationService.GetValue("InterfaceSetupPage_Title") },
         };
 
-        if (toolFamily == ToolFamily.Qx)
+        if (toolFamily == ToolFamily.QX)
         {
             sections.Add(new TitleId { Id = _eorSetupId, Title = LocalizationService.GetValue("EorSetupPage_Title") });
 
@@ -159,7 +159,7 @@ public partial class ToolSetupLandingPageViewModel : BasePageViewModel
         // handed to the wireless page as a parameter.
         _appToolState.SetGeneralSetting(_generalSetting);
 
-        SetSections(ToolFamily.Qx);
+        SetSections(ToolFamily.QX);
 
         AppLogger.InformationLog($"Initialise Qx tool data completed");
     }
@@ -196,7 +196,7 @@ public partial class ToolSetupLandingPageViewModel : BasePageViewModel
         {
             // General and interface pages depend on the family. For any other family, page stays
             // null and nothing opens.
-            case _generalSetupId when _toolFamily == ToolFamily.Qx:
+            case _generalSetupId when _toolFamily == ToolFamily.QX:
                 page = "GeneralSetupPage";
                 break;
 
@@ -204,7 +204,7 @@ public partial class ToolSetupLandingPageViewModel : BasePageViewModel
                 page = "RtsGeneralSetupPage";
                 break;
 
-            case _interfaceSetupId when _toolFamily == ToolFamily.Qx:
+            case _interfaceSetupId when _toolFamily == ToolFamily.QX:
                 page = "InterfaceSetupPage";
                 break;
 

@@ -9,8 +9,6 @@ using InsightConnect.DataServices.Parsers.QX;
 using InsightConnect.Interfaces.Communications;
 using InsightConnect.Interfaces.DataServices.ToolCommunication;
 using InsightConnect.Interfaces.Services;
-using InsightConnect.Models.Base;
-using InsightConnect.Models.Helpers;
 using InsightConnect.Models.PageParsers.Wifi;
 using InsightConnect.Models.UiModels;
 using System.Collections.ObjectModel;
@@ -70,7 +68,7 @@ public partial class WifiChannelPageViewModel : BaseEditPageViewModel
         // stays null and only automatic can be saved.
         var toolFamilySetupActions = new Dictionary<ToolFamily, Action>
         {
-            {ToolFamily.QxTool, InitialiseQxData},
+            {ToolFamily.QX, InitialiseQxData},
         };
         if (toolFamilySetupActions.ContainsKey(_toolFamily))
         {
@@ -91,9 +89,9 @@ public partial class WifiChannelPageViewModel : BaseEditPageViewModel
     private void InitialiseQxData()
     {
         AppLogger.InformationLog("Initialise Qx tool data started");
-        var twoPointFourGhzChannels = _wifiHelper.GetWifiChannels(ToolFamily.QxTool)
+        var twoPointFourGhzChannels = _wifiHelper.GetWifiChannels(ToolFamily.QX)
             .Select(c => new TitleValueSwitch { Id = c }).ToList();
-        var fiveGhzChannels = _wifiHelper.GetWifiChannels(ToolFamily.QxTool, Common.Enums.Wifi.BandType.FiveGHz)
+        var fiveGhzChannels = _wifiHelper.GetWifiChannels(ToolFamily.QX, Common.Enums.Wifi.BandType.Five_Ghz)
             .Select(c => new TitleValueSwitch { Id = c }).ToList();
 
         // A stored channel is matched against the 2.4 GHz list first and only then the 5 GHz list,
@@ -142,7 +140,7 @@ public partial class WifiChannelPageViewModel : BaseEditPageViewModel
         // parser below.
         wiFiSetting.PageId = 623;
         var response = await SetToolMessage(new WiFiSettingParser(2, 623), wiFiSetting, true,
-            communicationRepeatPeriod: 3000, options: option).ConfigureAwait(false);
+            timeOutMs: 3000, options: option).ConfigureAwait(false);
         // A null response is treated as a failed save.
         return response != null;
     }
@@ -193,7 +191,7 @@ public partial class WifiChannelPageViewModel : BaseEditPageViewModel
             var saveToolDataDict = new Dictionary<ToolFamily, Func<Task<bool>>>
             {
                 {
-                    ToolFamily.QxTool, () => SaveQxSetting(wiFiSetting)
+                    ToolFamily.QX, () => SaveQxSetting(wiFiSetting)
                 },
             };
             if (saveToolDataDict.ContainsKey(_toolFamily))

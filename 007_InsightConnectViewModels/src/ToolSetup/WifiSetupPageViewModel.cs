@@ -26,6 +26,7 @@ using InsightConnect.Models.PageParsers.Wifi;
 using InsightConnect.Models.UiModels;
 using InsightConnect.Models.UiModels.ToolSetup;
 using WiFiSetting = InsightConnect.Models.PageParsers.Wifi.WiFiSetting;
+using Wifi = InsightConnect.Common.Enums.Wifi;
 
 namespace InsightConnect.ViewModels.ToolSetup;
 
@@ -120,7 +121,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
         switch (_toolFamily)
         {
-            case ToolFamily.Qx:
+            case ToolFamily.QX:
                 _wifiParseVersion = WiFiSettingParser.KnowWifiParseVersion(appToolState.CurrentStatus.WifiVersion);
                 // Parse version 1 splits the settings over two pages, and other versions split
                 // them over four. Saving and loading both loop over this count, so it must match
@@ -128,7 +129,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
                 _wifiMaxPages = _wifiParseVersion == 1 ? 2 : 4;
                 // The channel and roaming controls are shown only on Wifi6 Qx tools.
                 // GetWiFiSettingModels writes roaming and RSSI back only when this flag is set.
-                CanDisplayChannel = CanDisplayRoaming = _toolType == ToolType.Wifi6;
+                CanDisplayChannel = CanDisplayRoaming = _toolType == ToolType.QX_WIFI6;
                 CanDisplayRegion = _wifiParseVersion != 1;
                 break;
             // Revolution leaves _wifiParseVersion and _wifiMaxPages at 0, because it reads and
@@ -136,7 +137,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
             case ToolFamily.Revolution:
                 CanDisplayRegion = true;
                 break;
-            case ToolFamily.WavePro:
+            case ToolFamily.Accessory:
                 _wifiParseVersion = 2;
                 _wifiMaxPages = 4;
                 break;
@@ -167,12 +168,12 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
         switch ((Wifi.ServerType)value.Id)
         {
-            case Wifi.ServerType.QcxController:
+            case Wifi.ServerType.Qcx_Controller:
                 // Direct pairing is hidden only on Qx tools that use parse version 1.
-                CanDisplayDirectPair = _toolFamily != ToolFamily.Qx || _wifiParseVersion > 1;
+                CanDisplayDirectPair = _toolFamily != ToolFamily.QX || _wifiParseVersion > 1;
                 DeviceIpAddressTitle = LocalizationService.GetValue("WifiSetupPage_Controller_IP_Address");
                 DevicePortNumberTitle = LocalizationService.GetValue("WifiSetupPage_Controller_Port_Number");
-                // A controller server allows the tool only as a client, and ViavipProGo allows it
+                // A controller server allows the tool only as a client, and VpgPlus allows it
                 // only as a server. User-defined servers allow both roles.
                 ClearAndAddObservableRangeCollection(Tools, [_toolAsClient]);
 
@@ -181,12 +182,12 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
                     WifiSetting.CanDirectPair = true;
                 }
                 break;
-            case Wifi.ServerType.UserDefined:
+            case Wifi.ServerType.OpenProtocol:
                 DeviceIpAddressTitle = LocalizationService.GetValue("WifiSetupPage_Server_IP_Address");
                 DevicePortNumberTitle = LocalizationService.GetValue("WifiSetupPage_ServerPortNumber");
                 ClearAndAddObservableRangeCollection(Tools, [_toolAsServer, _toolAsClient]);
                 break;
-            case Wifi.ServerType.ViavipProGo:
+            case Wifi.ServerType.VpgPlus:
                 DeviceIpAddressTitle = LocalizationService.GetValue("WifiSetupPage_Server_IP_Address");
                 DevicePortNumberTitle = LocalizationService.GetValue("WifiSetupPage_ServerPortNumber");
                 ClearAndAddObservableRangeCollection(Tools, [_toolAsServer]);
@@ -325,9 +326,9 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
             new() { Id = 2, Title = LocalizationService.GetValue("WifiSetupPage_RoamingMode_Fast") }
         };
 
-        // WPA3 and TTLS are offered only on WavePro and Wifi6 Qx tools. Their Ids (6, 7 and EAP 2)
+        // WPA3 and TTLS are offered only on Accessory and QX_WIFI6 QX tools. Their Ids (6, 7 and EAP 2)
         // must stay in step with SecurityTypeChanged.
-        if (_toolFamily == ToolFamily.WavePro || (_toolFamily == ToolFamily.Qx && _toolType == ToolType.Wifi6))
+        if (_toolFamily == ToolFamily.Accessory || (_toolFamily == ToolFamily.QX && _toolType == ToolType.QX_WIFI6))
         {
             SecurityTypes.Add(new TitleId { Id = 6, Title = LocalizationService.GetValue("WifiSetupPage_SecurityType_Wpa3_Psk") });
             SecurityTypes.Add(new TitleId { Id = 7, Title = LocalizationService.GetValue("WifiSetupPage_SecurityType_Wpa3_Eap") });
@@ -336,7 +337,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
             AppLogger.InformationLog($"Wifi6 tool connected | Tool family : {_toolFamily}");
         }
 
-        if (_toolFamily == ToolFamily.Revolution || (_toolFamily == ToolFamily.Qx && _toolType == ToolType.RemoteController))
+        if (_toolFamily == ToolFamily.Revolution || (_toolFamily == ToolFamily.QX && _toolType == ToolType.RemoteController))
         {
             SecurityTypes.Add(new TitleId { Id = 5, Title = LocalizationService.GetValue("WifiSetupPage_SecurityType_Wep") });
         }
@@ -373,16 +374,16 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
         // Remote controllers and non-Qx families offer only the controller server type. The other
         // types depend on the licenses reported on page 621.
-        if (_toolFamily == ToolFamily.Qx && _toolType != ToolType.RemoteController)
+        if (_toolFamily == ToolFamily.QX && _toolType != ToolType.RemoteController)
         {
             // This needs _setting to be loaded first, so GetServerTypes must run after the tool
             // read succeeds.
-            if (_setting.ToolProtocolLicenses.Contains(Wifi.ToolProtocolLicense.ViavipProGo))
+            if (_setting.ToolProtocolLicenses.Contains(Wifi.ToolProtocolLicense.VPG))
             {
                 serverTypeItems.Add(new TitleId { Id = 1, Title = LocalizationService.GetValue("WifiSetupPage_ServerType_Vpg") });
             }
 
-            if (_setting.ToolProtocolLicenses.Contains(Wifi.ToolProtocolLicense.PfopForQcx))
+            if (_setting.ToolProtocolLicenses.Contains(Wifi.ToolProtocolLicense.PFOP))
             {
                 serverTypeItems.Add(new TitleId { Id = 2, Title = LocalizationService.GetValue("WifiSetupPage_ServerType_PFOP") });
             }
@@ -405,9 +406,9 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
             var initialiseActions = new Dictionary<ToolFamily, Func<Task<bool>>>
             {
-                { ToolFamily.Qx, InitialiseQxData },
+                { ToolFamily.QX, InitialiseQxData },
                 { ToolFamily.Revolution, InitialiseRtsData },
-                { ToolFamily.WavePro, InitialiseQxData }
+                { ToolFamily.Accessory, InitialiseQxData }
             };
 
             if (initialiseActions.ContainsKey(_toolFamily))
@@ -430,9 +431,9 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
             // constructor.
             WifiSetting = GetWifiUiModel();
 
-            // The blank-data check runs only for the Qx and WavePro families. When defaults are
+            // The blank-data check runs only for the QX and Accessory families. When defaults are
             // loaded, editing is forced on so the user can write a working configuration.
-            if (_toolFamily is ToolFamily.Qx or ToolFamily.WavePro)
+            if (_toolFamily is ToolFamily.QX or ToolFamily.Accessory)
             {
                 if (AreToolDataInvalid())
                 {
@@ -601,7 +602,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
         // Direct pairing is sent as set only with a controller server type, whatever the checkbox
         // says.
-        wiFiSetting.DirectPairing = wiFiSetting.ServerType == Wifi.ServerType.QcxController && WifiSetting.CanDirectPair;
+        wiFiSetting.DirectPairing = wiFiSetting.ServerType == Wifi.ServerType.Qcx_Controller && WifiSetting.CanDirectPair;
         
         if (CanDisplayRoaming)
         {
@@ -629,8 +630,8 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
         switch (_toolFamily)
         {
-            case ToolFamily.Qx:
-            case ToolFamily.WavePro:
+            case ToolFamily.QX:
+            case ToolFamily.Accessory:
                 userIdentityMaxLength = 30;
                 // Lengths depend on the page layout. Version 1 fields are shorter, for example
                 // SSID 20 against 32. Any other version leaves the maximums at 0.
@@ -965,9 +966,9 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
 
         Dictionary<ToolFamily, Func<Task<bool>>> saveActions = new()
         {
-            { ToolFamily.Qx, () => SaveQxSetting(wiFiSetting) },
+            { ToolFamily.QX, () => SaveQxSetting(wiFiSetting) },
             { ToolFamily.Revolution, () => SaveRtsSetting(wiFiSetting) },
-            { ToolFamily.WavePro, () => SaveQxSetting(wiFiSetting) }
+            { ToolFamily.Accessory, () => SaveQxSetting(wiFiSetting) }
         };
 
         try

@@ -5,16 +5,13 @@ using CommunityToolkit.Mvvm.Input;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.DataServices.Converters;
-using InsightConnect.DataServices.Extensions;
 using InsightConnect.DataServices.Parsers.QX;
 using InsightConnect.DataServices.Validators;
 using InsightConnect.Interfaces.Communications;
 using InsightConnect.Interfaces.DataServices.ToolCommunication;
-using InsightConnect.Interfaces.Repositories;
 using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.Interfaces;
 using InsightConnect.Models.PageParsers.QX;
-using InsightConnect.Models.Tools;
 using InsightConnect.Models.UiModels;
 
 namespace InsightConnect.ViewModels.ToolSetup;
@@ -170,8 +167,8 @@ public partial class WirelessSetupPageViewModel : BaseEditPageViewModel
             {
                 // The copy is sent with the page id taken from the tool's current flash layout, so
                 // any page id that came in with the query is not used.
-                radioSetting.PageId = _appToolState.FlashMemory.RadioSettingStartPage.Value;
-                var radioSettingData = await this.SetToolMessage(new RadioSettingParser(), radioSetting)
+                radioSetting.PageId = _appToolState.FlashMemory.RadioSettingStartPage;
+                var radioSettingData = await this.SetToolMessage(new RadioSettingParser(), radioSetting, isSetPack: true)
                     .ConfigureAwait(false);
                 // A null reply from the tool counts as a failed save.
                 isSuccess = radioSettingData != null;

@@ -79,7 +79,7 @@ public partial class ErrorCodePageViewModel : BasePageViewModel
     {
         var faultsHelper = new ErrorCodeHelper(LocalizationService);
 
-        _qxErrorCodes = faultsHelper.GetErrorCodes(ToolFamily.Qx);
+        _qxErrorCodes = faultsHelper.GetErrorCodes(ToolFamily.QX);
         _rtsErrorCodes = faultsHelper.GetErrorCodes(ToolFamily.Revolution);
     }
     #endregion

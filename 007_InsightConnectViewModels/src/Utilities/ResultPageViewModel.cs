@@ -169,41 +169,40 @@ public partial class ResultPageViewModel : BasePageViewModel
     {
         return new Dictionary<MotorFaultCode, string>
         {
-            { MotorFaultCode.FAULT_BATTERY_LOW, LocalizationService.GetValue("MotorFault_Battery") },
-            { MotorFaultCode.FAULT_INVALID_HALL_STATE, LocalizationService.GetValue("MotorFault_InvalidHallState") },
-            { MotorFaultCode.FAULT_I2T, LocalizationService.GetValue("MotorFault_I2T") },
-            { MotorFaultCode.FAULT_MOTOR_STALL, LocalizationService.GetValue("MotorFault_MotorStall") },
-            { MotorFaultCode.FAULT_OVER_CURRENT, LocalizationService.GetValue("MotorFault_OverCurrent") },
-            { MotorFaultCode.FAULT_OVER_TEMPERATURE, LocalizationService.GetValue("MotorFault_OverTemperature") },
-            { MotorFaultCode.FAULT_CURRENT_OFFSET, LocalizationService.GetValue("MotorFault_CurrentOffsetFault") },
-            { MotorFaultCode.FAULT_SHUNT_CAL, LocalizationService.GetValue("MotorFault_ShuntCal") },
-            { MotorFaultCode.FAULT_TORQUE_OFFSET, LocalizationService.GetValue("MotorFault_TorqueOffsetFault") },
-            { MotorFaultCode.FAULT_TRANSDUCER, LocalizationService.GetValue("MotorFault_TransducerFault") },
-            { MotorFaultCode.FAULT_STEP_TIMEOUT, LocalizationService.GetValue("StepPage_Step_Timeout") },
-            { MotorFaultCode.FAULT_CONFIG_TIMEOUT, LocalizationService.GetValue("MotorFault_ConfigurationTimeout") },
-            { MotorFaultCode.FAULT_OVER_TORQUE, LocalizationService.GetValue("MotorFault_OverTorque") },
-            { MotorFaultCode.FAULT_OVER_ANGLE, LocalizationService.GetValue("MotorFault_OverAngle") },
-            { MotorFaultCode.FAULT_UNDER_TORQUE, LocalizationService.GetValue("MotorFault_UnderTorque") },
-            { MotorFaultCode.FAULT_UNDER_ANGLE, LocalizationService.GetValue("MotorFault_UnderAngle") },
-            { MotorFaultCode.FAULT_EARLY_TRIGGER_RELEASE, LocalizationService.GetValue("MotorFault_EarlyTriggerRelease")},
-            { MotorFaultCode.FAULT_WATCHDOG, LocalizationService.GetValue("MotorFault_Watchdog") },
-            { MotorFaultCode.FAULT_MISSED_RUN_STEPS, LocalizationService.GetValue("MotorFault_MissedRunSteps") },
-            { MotorFaultCode.FAULT_CORE, LocalizationService.GetValue("MotorFault_Core") },
-            { MotorFaultCode.FAULT_SHORT_INPUT, LocalizationService.GetValue("MotorFault_ShortInput") },
-            { MotorFaultCode.FAULT_DIR_SET, LocalizationService.GetValue("MotorFault_DirSet") },
-            { MotorFaultCode.FAULT_MCU_HOT, LocalizationService.GetValue("MotorFault_McuHot") },
-            { MotorFaultCode.FAULT_MOS_HOT, LocalizationService.GetValue("MotorFault_MosHot") },
-            { MotorFaultCode.FAULT_ADOK, LocalizationService.GetValue("MotorFault_Adok") },
-            { MotorFaultCode.FAULT_UNDERV, LocalizationService.GetValue("MotorFault_UnderVoltage") },
-            { MotorFaultCode.FAULT_OVER_DISCHARGE, LocalizationService.GetValue("MotorFault_OverDischarge") },
-            { MotorFaultCode.FAULT_REHIT_DETECT, LocalizationService.GetValue("RtsPsetPage_Rehit_Detection") },
+            { MotorFaultCode.Battery, LocalizationService.GetValue("MotorFault_Battery") },
+            { MotorFaultCode.InvalidHallState, LocalizationService.GetValue("MotorFault_InvalidHallState") },
+            { MotorFaultCode.I2T, LocalizationService.GetValue("MotorFault_I2T") },
+            { MotorFaultCode.MotorStall, LocalizationService.GetValue("MotorFault_MotorStall") },
+            { MotorFaultCode.OverCurrent, LocalizationService.GetValue("MotorFault_OverCurrent") },
+            { MotorFaultCode.OverTemperature, LocalizationService.GetValue("MotorFault_OverTemperature") },
+            { MotorFaultCode.CurrentOffsetFault, LocalizationService.GetValue("MotorFault_CurrentOffsetFault") },
+            { MotorFaultCode.ShuntCal, LocalizationService.GetValue("MotorFault_ShuntCal") },
+            { MotorFaultCode.TorqueOffsetFault, LocalizationService.GetValue("MotorFault_TorqueOffsetFault") },
+            { MotorFaultCode.TransducerFault, LocalizationService.GetValue("MotorFault_TransducerFault") },
+            { MotorFaultCode.StepTimeOut, LocalizationService.GetValue("StepPage_Step_Timeout") },
+            { MotorFaultCode.ConfigurationTimeout, LocalizationService.GetValue("MotorFault_ConfigurationTimeout") },
+            { MotorFaultCode.OverTorque, LocalizationService.GetValue("MotorFault_OverTorque") },
+            { MotorFaultCode.OverAngle, LocalizationService.GetValue("MotorFault_OverAngle") },
+            { MotorFaultCode.UnderTorque, LocalizationService.GetValue("MotorFault_UnderTorque") },
+            { MotorFaultCode.UnderAngle, LocalizationService.GetValue("MotorFault_UnderAngle") },
+            { MotorFaultCode.EarlyTriggerRelease, LocalizationService.GetValue("MotorFault_EarlyTriggerRelease")},
+            { MotorFaultCode.Watchdog, LocalizationService.GetValue("MotorFault_Watchdog") },
+            { MotorFaultCode.MissedRunSteps, LocalizationService.GetValue("MotorFault_MissedRunSteps") },
+            { MotorFaultCode.Core, LocalizationService.GetValue("MotorFault_Core") },
+            { MotorFaultCode.ShortInput, LocalizationService.GetValue("MotorFault_ShortInput") },
+            { MotorFaultCode.DirSet, LocalizationService.GetValue("MotorFault_DirSet") },
+            { MotorFaultCode.McuHot, LocalizationService.GetValue("MotorFault_McuHot") },
+            { MotorFaultCode.MosHot, LocalizationService.GetValue("MotorFault_MosHot") },
+            { MotorFaultCode.Adok, LocalizationService.GetValue("MotorFault_Adok") },
+            { MotorFaultCode.UnderVoltage, LocalizationService.GetValue("MotorFault_UnderVoltage") },
+            { MotorFaultCode.OverDischarge, LocalizationService.GetValue("MotorFault_OverDischarge") },
+            { MotorFaultCode.RehitDetection, LocalizationService.GetValue("RtsPsetPage_Rehit_Detection") },
         };
     }
 
     private void InitialiseData(Eor eor)
     {
-        AppLogger.InformationLog("Initialising QX Eor started", nameof(ResultPageViewModel),
-            nameof(InitialiseData));
+        AppLogger.InformationLog("Initialising QX Eor started");
         UpdateViewVisibility();
 
         Eor = eor;
@@ -220,7 +219,7 @@ public partial class ResultPageViewModel : BasePageViewModel
 
         // Any strategy other than TORQUE is handled as angle-targeted. Torque values go through
         // the unit converter, while angle values are shown as received.
-        if (GetStrategy(eor) == Strategy.TORQUE)
+        if (GetStrategy(eor) == Strategy.Torque)
         {
             TargetTitle = torqueText;
             NonTargetTitle = angleText;
@@ -298,14 +297,13 @@ public partial class ResultPageViewModel : BasePageViewModel
         }
 
         IsViewVisible = true;
-        AppLogger.InformationLog("Initialising QX Eor ended", nameof(ResultPageViewModel),
-            nameof(InitialiseData));
+        AppLogger.InformationLog("Initialising QX Eor ended");
     }
 
     private void SetTargetColors(Eor eor)
     {
         var strategy = GetStrategy(eor);
-        AppLogger.InformationLog($"Updating target view colors | Strategy : {strategy}", nameof(ResultPageViewModel), nameof(SetTargetColors));
+        AppLogger.InformationLog($"Updating target view colors | Strategy : {strategy}");
 
         // These are the defaults for a failed target. The else branch below sets the pass state
         // only when neither the under nor the over fault is present.
@@ -313,13 +311,13 @@ public partial class ResultPageViewModel : BasePageViewModel
         TargetHighColor = _blackColor;
         TargetStatus = _failText;
 
-        var underFault = strategy == Strategy.TORQUE
-            ? MotorFaultCode.FAULT_UNDER_TORQUE
-            : MotorFaultCode.FAULT_UNDER_ANGLE;
+        var underFault = strategy == Strategy.Torque
+            ? MotorFaultCode.UnderTorque
+            : MotorFaultCode.UnderAngle;
 
-        var overFault = strategy == Strategy.TORQUE
-            ? MotorFaultCode.FAULT_OVER_TORQUE
-            : MotorFaultCode.FAULT_OVER_ANGLE;
+        var overFault = strategy == Strategy.Torque
+            ? MotorFaultCode.OverTorque
+            : MotorFaultCode.OverAngle;
 
         // The under-limit fault is checked before the over-limit fault, so if both codes are
         // present the card shows as low.
@@ -342,8 +340,7 @@ public partial class ResultPageViewModel : BasePageViewModel
 
     private void SetNonTargetColors(Eor eor)
     {
-        AppLogger.InformationLog($"Updating non target colors", nameof(ResultPageViewModel),
-            nameof(SetNonTargetColors));
+        AppLogger.InformationLog($"Updating non target colors");
         NonTargetLowColor = _blackColor;
         NonTargetHighColor = _blackColor;
         NonTargetStatus = _failText;
@@ -352,13 +349,13 @@ public partial class ResultPageViewModel : BasePageViewModel
 
         // The mapping is the reverse of SetTargetColors. Under an angle strategy the non-target
         // value is torque, and otherwise it is angle.
-        var underFault = strategy == Strategy.ANGLE
-            ? MotorFaultCode.FAULT_UNDER_TORQUE
-            : MotorFaultCode.FAULT_UNDER_ANGLE;
+        var underFault = strategy == Strategy.Angle
+            ? MotorFaultCode.UnderTorque
+            : MotorFaultCode.UnderAngle;
 
-        var overFault = strategy == Strategy.ANGLE
-            ? MotorFaultCode.FAULT_OVER_TORQUE
-            : MotorFaultCode.FAULT_OVER_ANGLE;
+        var overFault = strategy == Strategy.Angle
+            ? MotorFaultCode.OverTorque
+            : MotorFaultCode.OverAngle;
 
         if (eor.FaultCodes.Contains(underFault))
         {
@@ -386,13 +383,13 @@ public partial class ResultPageViewModel : BasePageViewModel
 
     private async Task FetchQxLastCycleResult()
     {
-        AppLogger.InformationLog("Fetching QX last cycle result started", nameof(ResultPageViewModel), nameof(FetchQxLastCycleResult));
+        AppLogger.InformationLog("Fetching QX last cycle result started");
 
         var currentStatus = await ViewModelHelper.GetCurrentStatus(this, _appToolState, AppLogger)
             .ConfigureAwait(false);
         if (currentStatus is null)
         {
-            AppLogger.InformationLog("Failed to fetch current status", nameof(ResultPageViewModel), nameof(FetchQxLastCycleResult));
+            AppLogger.InformationLog("Failed to fetch current status");
             await OnInitialDataFetchFailed().ConfigureAwait(false);
             return;
         }
@@ -423,19 +420,18 @@ public partial class ResultPageViewModel : BasePageViewModel
 
         if (eor is null)
         {
-            AppLogger.InformationLog("Failed to fetch last result cycle", nameof(ResultPageViewModel), nameof(FetchQxLastCycleResult));
+            AppLogger.InformationLog("Failed to fetch last result cycle");
             await OnInitialDataFetchFailed().ConfigureAwait(false);
             return;
         }
 
-        AppLogger.InformationLog("Fetching QX last cycle result ended", nameof(ResultPageViewModel), nameof(FetchQxLastCycleResult));
+        AppLogger.InformationLog("Fetching QX last cycle result ended");
         InitialiseData(eor);
     }
 
     private void InitialiseData(RtsEor rtsEor)
     {
-        AppLogger.InformationLog("Initialising Rts Eor started", nameof(ResultPageViewModel),
-            nameof(InitialiseData));
+        AppLogger.InformationLog("Initialising Rts Eor started");
         UpdateViewVisibility();
 
         RtsEor = rtsEor;
@@ -456,19 +452,18 @@ public partial class ResultPageViewModel : BasePageViewModel
         }
 
         IsViewVisible = true;
-        AppLogger.InformationLog("Initialising Rts Eor ended", nameof(ResultPageViewModel),
-            nameof(InitialiseData));
+        AppLogger.InformationLog("Initialising Rts Eor ended");
     }
 
     private async Task FetchRtsLastCycleResult()
     {
-        AppLogger.InformationLog("Fetching Rts last cycle result started", nameof(ResultPageViewModel), nameof(FetchRtsLastCycleResult));
+        AppLogger.InformationLog("Fetching Rts last cycle result started");
 
         var toolDynamicInfo =
             await ViewModelHelper.GetToolDynamicInfo(this, _appToolState, AppLogger).ConfigureAwait(false);
         if (toolDynamicInfo is null)
         {
-            AppLogger.InformationLog("Failed to fetch tool dynamic info", nameof(ResultPageViewModel), nameof(FetchRtsLastCycleResult));
+            AppLogger.InformationLog("Failed to fetch tool dynamic info");
             await OnInitialDataFetchFailed().ConfigureAwait(false);
             return;
         }
@@ -490,37 +485,35 @@ public partial class ResultPageViewModel : BasePageViewModel
         var eor = await this.SetToolMessage(new RtsEorParser(), rtsEor, false).ConfigureAwait(false);
         if (eor is null)
         {
-            AppLogger.InformationLog("Failed to fetch last result cycle", nameof(ResultPageViewModel), nameof(FetchRtsLastCycleResult));
+            AppLogger.InformationLog("Failed to fetch last result cycle");
             await OnInitialDataFetchFailed().ConfigureAwait(false);
             return;
         }
 
-        AppLogger.InformationLog("Fetching Rts last cycle result ended", nameof(ResultPageViewModel), nameof(FetchRtsLastCycleResult));
+        AppLogger.InformationLog("Fetching Rts last cycle result ended");
         InitialiseData(eor);
     }
 
     private void InitialiseData(ClutchEor clutchEor)
     {
-        AppLogger.InformationLog("Initialising Clutch Eor started", nameof(ResultPageViewModel),
-            nameof(InitialiseData));
+        AppLogger.InformationLog("Initialising Clutch Eor started");
         UpdateViewVisibility();
 
         ClutchEor = clutchEor;
         CycleStatus = clutchEor.IsPassCycle ? _passText : _failText;
         IsViewVisible = true;
 
-        AppLogger.InformationLog("Initialising Clutch Eor ended", nameof(ResultPageViewModel),
-            nameof(InitialiseData));
+        AppLogger.InformationLog("Initialising Clutch Eor ended");
     }
 
     private async Task FetchClutchLastCycleResult()
     {
-        AppLogger.InformationLog("Fetching Clutch last cycle result started", nameof(ResultPageViewModel), nameof(FetchClutchLastCycleResult));
+        AppLogger.InformationLog("Fetching Clutch last cycle result started");
 
         var toolDynamicInfo = await this.SetToolMessage(new ClutchToolDynamicInfoParser()).ConfigureAwait(false);
         if (toolDynamicInfo is null)
         {
-            AppLogger.InformationLog("Failed to fetch tool dynamic info", nameof(ResultPageViewModel), nameof(FetchClutchLastCycleResult));
+            AppLogger.InformationLog("Failed to fetch tool dynamic info");
             await OnInitialDataFetchFailed().ConfigureAwait(false);
             return;
         }
@@ -536,12 +529,12 @@ public partial class ResultPageViewModel : BasePageViewModel
         var eor = await this.SetToolMessage(new ClutchEorParser()).ConfigureAwait(false);
         if (eor is null)
         {
-            AppLogger.InformationLog("Failed to fetch last result cycle", nameof(ResultPageViewModel), nameof(FetchClutchLastCycleResult));
+            AppLogger.InformationLog("Failed to fetch last result cycle");
             await OnInitialDataFetchFailed().ConfigureAwait(false);
             return;
         }
 
-        AppLogger.InformationLog("Fetching Clutch last cycle result ended", nameof(ResultPageViewModel), nameof(FetchClutchLastCycleResult));
+        AppLogger.InformationLog("Fetching Clutch last cycle result ended");
         InitialiseData(eor);
     }
 
@@ -550,7 +543,7 @@ public partial class ResultPageViewModel : BasePageViewModel
         // A family outside these three leaves all three view flags as they were.
         switch (ToolFamily)
         {
-            case ToolFamily.Qx:
+            case ToolFamily.QX:
                 IsQxViewVisible = true;
                 IsRtsViewVisible = false;
                 IsClutchViewVisible = false;
@@ -560,7 +553,7 @@ public partial class ResultPageViewModel : BasePageViewModel
                 IsRtsViewVisible = true;
                 IsClutchViewVisible = false;
                 break;
-            case ToolFamily.Clutch:
+            case ToolFamily.ClutchTool:
                 IsQxViewVisible = false;
                 IsRtsViewVisible = false;
                 IsClutchViewVisible = true;
@@ -578,9 +571,9 @@ public partial class ResultPageViewModel : BasePageViewModel
 
             var toolFamilyStrategies = new Dictionary<ToolFamily, Func<Task>>
             {
-                { ToolFamily.Qx, FetchQxLastCycleResult },
+                { ToolFamily.QX, FetchQxLastCycleResult },
                 { ToolFamily.Revolution, FetchRtsLastCycleResult },
-                { ToolFamily.Clutch, FetchClutchLastCycleResult }
+                { ToolFamily.ClutchTool, FetchClutchLastCycleResult }
             };
 
             if (toolFamilyStrategies.TryGetValue(_appToolState.ToolFamily, out var strategy))
@@ -605,9 +598,9 @@ public partial class ResultPageViewModel : BasePageViewModel
         // unchanged.
         var toolFamilyStrategies = new Dictionary<ToolFamily, Action>
         {
-            { ToolFamily.Qx, () => InitialiseData(Eor) },
+            { ToolFamily.QX, () => InitialiseData(Eor) },
             { ToolFamily.Revolution, () => InitialiseData(base.RtsEor) },
-            { ToolFamily.Clutch, () => InitialiseData(ClutchEor) }
+            { ToolFamily.ClutchTool, () => InitialiseData(ClutchEor) }
         };
 
         if (toolFamilyStrategies.TryGetValue(_appToolState.ToolFamily, out var strategy))
@@ -618,8 +611,7 @@ public partial class ResultPageViewModel : BasePageViewModel
 
     public override void OnApplyQueryAttributes(IDictionary<string, object> query)
     {
-        AppLogger.InformationLog("Query attributes received", nameof(ResultPageViewModel),
-            nameof(OnApplyQueryAttributes));
+        AppLogger.InformationLog("Query attributes received");
 
         // ToolFamily must be set before any InitialiseData call, because UpdateViewVisibility
         // switches on it. The page is hidden until a result has been applied.

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using InsightConnect.Common.Attributes;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Common.Logger;
@@ -95,7 +94,7 @@ public partial class ToolLicensePageViewModel : BasePageViewModel
     private async Task<(bool isSuccess, string errorMessage)> OpenProtocolLicenseFileUpload()
     {
         var fileContent = await FirmwareHelper.GetCertificateContent(_fileService, LicenseFile.Value!);
-        var content = fileContent.content;
+        var content = fileContent.pagesContent;
         if (content is null)
         {
             return (false, LocalizationService.GetValue("Common_Invalid_File"));
@@ -103,7 +102,7 @@ public partial class ToolLicensePageViewModel : BasePageViewModel
 
         byte dataSize = 64;
         var totalNumberofPages = content.Length / (int)dataSize;
-        var parser = new QXFileLoadParser(QxLoadFileType.License);
+        var parser = new QXFileLoadParser(QxLoadFileType.OpenProtocolLicense);
         var qxFileLoad = new QXFileLoad();
         AppLogger.InformationLog($"Uploading license file to tool. Number of pages : {totalNumberofPages}");
         var toolMessageOptions = ToolMessageOption.Ack | ToolMessageOption.Nak | ToolMessageOption.Timeout
@@ -115,7 +114,7 @@ public partial class ToolLicensePageViewModel : BasePageViewModel
             qxFileLoad.Data = content.GetValue<byte[]>(pageIndex * dataSize, dataSize);
 
             var response = await this.SetToolMessage(parser, qxFileLoad,
-                    sendInSequence: true, waitDuration: 2000, retryCount: 3, toolMessageOptions)
+                    isSetPack: true, timeOutMs: 2000, retryCount: 3, toolMessageOptions)
                 .ConfigureAwait(false);
             if (response is null)
             {
@@ -125,13 +124,13 @@ public partial class ToolLicensePageViewModel : BasePageViewModel
 
         qxFileLoad.PageId = 32767;
         qxFileLoad.Data = new byte[dataSize];
-        var crc = fileContent.crc.GetBytes();
+        var crc = fileContent.checkSum.GetBytes();
         var license2Length = content.Length.GetBytes();
         Array.Copy(license2Length, 0, qxFileLoad.Data, 0, license2Length.Length);
         Array.Copy(crc, 0, qxFileLoad.Data, 4, crc.Length);
 
         var footerResponse = await this.SetToolMessage(parser, qxFileLoad,
-                sendInSequence: true, waitDuration: 2000, retryCount: 3, toolMessageOptions)
+                isSetPack: true, timeOutMs: 2000, retryCount: 3, toolMessageOptions)
             .ConfigureAwait(false);
         if (footerResponse is not null)
         {

@@ -67,7 +67,7 @@ public partial class ToolUsagePageViewModel : BasePageViewModel
                 EtsMode = etsMode;
                 UpdateQxUIData();
             }
-            else if (ToolFamily == ToolFamily.Rev)
+            else if (ToolFamily == ToolFamily.Revolution)
             {
                 await UpdateRtsUiData().ConfigureAwait(false);
             }
@@ -168,7 +168,7 @@ public partial class ToolUsagePageViewModel : BasePageViewModel
             await GetCurrentStatus().ConfigureAwait(false);
             UpdateQxUIData();
         }
-        else if (ToolFamily == ToolFamily.Rev)
+        else if (ToolFamily == ToolFamily.Revolution)
         {
             await UpdateRtsUiData().ConfigureAwait(false);
         }

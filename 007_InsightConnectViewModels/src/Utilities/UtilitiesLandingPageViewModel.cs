@@ -123,14 +123,14 @@ namespace InsightConnect.ViewModels.Utilities
             {
                 var toolFamily = _appToolState.ToolFamily;
                 await AlertService.StartLoader().ConfigureAwait(false);
-                // Rts and Rtf share the MC command path with the family passed through.
-                // ProductionTool uses the QX path.
+                // Rts and Clutch share the MC command path with the family passed through.
+                // Accessory uses the QX path.
                 var factoryResetActions = new Dictionary<ToolFamily, Func<Task<bool>>>
                 {
-                    {ToolFamily.Qx , Fac1ForQx},
-                    {ToolFamily.Rts, () => Fac1ForRts(toolFamily)},
-                    {ToolFamily.Rtf, () => Fac1ForRts(toolFamily)},
-                    {ToolFamily.ProductionTool, Fac1ForQx}
+                    {ToolFamily.QX , Fac1ForQx},
+                    {ToolFamily.Revolution, () => Fac1ForRts(toolFamily)},
+                    {ToolFamily.ClutchTool, () => Fac1ForRts(toolFamily)},
+                    {ToolFamily.Accessory, Fac1ForQx}
                 };
                 if (factoryResetActions.ContainsKey(toolFamily))
                 {
@@ -148,7 +148,7 @@ namespace InsightConnect.ViewModels.Utilities
 
             if (isSuccess)
             {
-                if (communicationType == CommunicationMode.Bluetooth)
+                if (communicationType == CommunicationMode.BLE)
                 {
                     // Only the first stored Bluetooth tool is removed; an empty or null list
                     // removes nothing.
@@ -159,7 +159,7 @@ namespace InsightConnect.ViewModels.Utilities
                         await _toolDataStore.DeleteBluetoothTool(toolDetail);
                     }
                 }
-                else if (communicationType == CommunicationMode.Usb)
+                else if (communicationType == CommunicationMode.USB)
                 {
                     await Communicator.DisconnectAsync();
                 }
@@ -198,7 +198,7 @@ namespace InsightConnect.ViewModels.Utilities
 
             var request = new QXBaseCommandPage
             {
-                Command = (byte)SpecificCommand.Factory1
+                Command = (byte)SpecificCommand.FactoryReset
             };
             // Success here means the tool gave any response at all within the given timeout and
             // retries; for older QX tools that result can be overridden below.
@@ -221,7 +221,7 @@ namespace InsightConnect.ViewModels.Utilities
             var toolMessageOption = ToolMessageOption.DoMultiCast | ToolMessageOption.DoValidateResponse | ToolMessageOption.AwaitIndefinitely | ToolMessageOption.DoValidateByPacketType;
             var request = new McCommand
             {
-                Command = SpecificCommand.Factory1
+                Command = SpecificCommand.FactoryReset
             };
             // A 1000 ms timeout with 3 retries, against 3000 ms for QX.
             var isFactoryResetSuccess = await SetToolMessage(new McCommandParser(toolFamily), request, true, 1000, 3, toolMessageOption).ConfigureAwait(false);

@@ -27,7 +27,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
 {
     private readonly IFileService _fileService;
 
-    private readonly ToolMessageOption _toolMessageOptions = ToolMessageOption.RetryReceive | ToolMessageOption.ThrowException;
+    private readonly ToolMessageOption _toolMessageOptions = ToolMessageOption.CanDoRetry | ToolMessageOption.ForceRetry;
 
     private readonly IAppToolState _appToolState;
 
@@ -74,7 +74,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
 
         // Separate CA/key/client files are offered only on Rts tools. Other families get only the
         // combined option.
-        if (ToolFamily == ToolFamily.Rts)
+        if (ToolFamily == ToolFamily.Revolution)
         {
             CertificateTypes.Add(new TitleId
             {
@@ -119,9 +119,9 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         {
             // On Rts the returned value is not a page. It is sent to the tool as a single byte,
             // the action argument of RtsFirmwareUpdate.
-            case ToolFamily.Rts: return 0;
-            case ToolFamily.Qx:
-            case ToolFamily.Scan: return _qxFlashCertificateStartPage;
+            case ToolFamily.Revolution: return 0;
+            case ToolFamily.QX:
+            case ToolFamily.Accessory: return _qxFlashCertificateStartPage;
             default:
                 throw new NotImplementedException();
         }
@@ -131,12 +131,12 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
     {
         switch (this.ToolFamily)
         {
-            case ToolFamily.Rts: return 2;
-            case ToolFamily.Qx:
-            // Each Qx/Scan slot is 320 pages past the previous one, which is 20480 bytes at 64
+            case ToolFamily.Revolution: return 2;
+            case ToolFamily.QX:
+            // Each QX/Accessory slot is 320 pages past the previous one, which is 20480 bytes at 64
             // bytes per page. So the starts are 17208 (combined), 17528 (CA), 17848 (client) and
             // 18168 (key).
-            case ToolFamily.Scan: return 17208 + 320;
+            case ToolFamily.Accessory: return 17208 + 320;
             default:
                 throw new NotImplementedException();
         }
@@ -146,9 +146,9 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
     {
         switch (this.ToolFamily)
         {
-            case ToolFamily.Rts: return 4;
-            case ToolFamily.Qx:
-            case ToolFamily.Scan: return 17208 + 640;
+            case ToolFamily.Revolution: return 4;
+            case ToolFamily.QX:
+            case ToolFamily.Accessory: return 17208 + 640;
             default:
                 throw new NotImplementedException();
         }
@@ -158,9 +158,9 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
     {
         switch (this.ToolFamily)
         {
-            case ToolFamily.Rts: return 6;
-            case ToolFamily.Qx:
-            case ToolFamily.Scan: return 17208 + 960;
+            case ToolFamily.Revolution: return 6;
+            case ToolFamily.QX:
+            case ToolFamily.Accessory: return 17208 + 960;
             default:
                 throw new NotImplementedException();
         }
@@ -251,12 +251,12 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         if (isSuccess)
         {
             // On desktop there is an extra pause before the success alert is shown.
-            if (_appServices.PlatformType == PlatformType.Desktop)
+            if (_appServices.PlatformType == PlatformType.Windows)
                 await Task.Delay(500);
 
             AppLogger.InformationLog("Certificate uploaded successfully");
-            // The alert must be dismissed before navigating back, because waitForDismiss is true.
-            await this.AlertService.DisplayAlert(this.LocalizationService.GetValue("Common_Alert_Title"), this.LocalizationService.GetValue("UtilitiesPage_Certificate_Update_Success"), LocalizationService.GetValue("Common_Alert_OK"), waitForDismiss: true).ConfigureAwait(false);
+            // The alert is awaited, so it is dismissed before navigating back.
+            await this.AlertService.DisplayAlert(this.LocalizationService.GetValue("Common_Alert_Title"), this.LocalizationService.GetValue("UtilitiesPage_Certificate_Update_Success"), LocalizationService.GetValue("Common_Alert_OK")).ConfigureAwait(false);
             await this.NavigationService.GoBackAsync().ConfigureAwait(false);
         }
         else
@@ -281,17 +281,17 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         var uploadCertificateCallback = new Dictionary<ToolFamily, Func<Task<(bool, string)>>>
         {
             {
-                ToolFamily.Rts,
+                ToolFamily.Revolution,
                 () => _firmwareHelper.RtsFirmwareUpdate(content, checkSum, 892482310u,
-                    MessageId.EraseFlashMemory, MessageId.FirmwareUploadComplete, Communicator.CommunicationType,
+                    MessageId.CertificateAction, MessageId.CertificateLoad, Communicator.CommunicationType,
                     (ushort)header.Length, (byte)action)
             },
             {
-                ToolFamily.Qx,
-                () => UploadQxCertificate(content, checkSum, Communicator.CommunicationType != CommunicationMode.Bluetooth, action)
+                ToolFamily.QX,
+                () => UploadQxCertificate(content, checkSum, Communicator.CommunicationType != CommunicationMode.BLE, action)
             },
             {
-                ToolFamily.Scan, () => UploadQxCertificate(content, checkSum, false, action)
+                ToolFamily.Accessory, () => UploadQxCertificate(content, checkSum, false, action)
             }
         };
 
@@ -352,16 +352,16 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         AppLogger.InformationLog("Initialising wifi certificate");
 
         var page = new QXFileLoad();
-        var parser = new QXFileLoadParser(QxLoadFileType.Flashing);
+        var parser = new QXFileLoadParser(QxLoadFileType.QxWifiCertificate);
 
         // This first message always targets the combined start page, whatever startPage was passed
         // in. Its payload is one zeroed page.
         page.PageId = _qxFlashCertificateStartPage;
         page.Data = new byte[_pageDataSize];
 
-        var response = await SetToolMessage(parser, page, throwException: true, timeoutMs: 3000, retryCount: 3,
+        var response = await SetToolMessage(parser, page, isSetPack: true, timeOutMs: 3000, retryCount: 3,
             _toolMessageOptions).ConfigureAwait(false);
-        // With ThrowException in the options, a failed exchange may throw rather than return null.
+        // With ForceRetry in the options, a failed exchange may throw rather than return null.
         // Both outcomes stop the upload.
         if (response == null)
         {
@@ -383,7 +383,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
             // Page N carries bytes (N-1)*64 up to N*64. For example, page 3 carries bytes 128 to
             // 191.
             page.Data = content.GetValue<byte[]>((index - 1) * _pageDataSize, _pageDataSize);
-            response = await SetToolMessage(parser, page, throwException: true, timeoutMs: 2000, retryCount: 3,
+            response = await SetToolMessage(parser, page, isSetPack: true, timeOutMs: 2000, retryCount: 3,
                 _toolMessageOptions).ConfigureAwait(false);
             if (response == null)
             {
@@ -401,7 +401,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         // been acknowledged. It carries the page count and checksum that describe those pages.
         page.PageId = (ushort)startPage;
         page.Data = data;
-        response = await SetToolMessage(parser, page, throwException: true, timeoutMs: 2000, retryCount: 3,
+        response = await SetToolMessage(parser, page, isSetPack: true, timeOutMs: 2000, retryCount: 3,
             _toolMessageOptions).ConfigureAwait(false);
         if (response == null)
         {
@@ -419,8 +419,8 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         // The wait gives the tool time after the image pack before it is queried.
         await Task.Delay(1000);
         AppLogger.InformationLog("Validating image id");
-        var page = new QXBaseCommandPage { Command = (byte)CommandType.Flashing };
-        var response = await SetToolMessage(new QxBaseCommandParser(), page, throwException: true, timeoutMs: 1000,
+        var page = new QXBaseCommandPage { Command = (byte)SpecificCommand.WifiCertificateUpdate };
+        var response = await SetToolMessage(new QxBaseCommandParser(), page, isSetPack: true, timeOutMs: 1000,
             retryCount: 3, _toolMessageOptions).ConfigureAwait(false);
         return response != null;
     }

@@ -36,7 +36,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
         _appToolState = appToolState;
         VirtualToolFamily = _appToolState.ToolFamily;
 
-        if (VirtualToolFamily == ToolFamily.Qx)
+        if (VirtualToolFamily == ToolFamily.QX)
         {
             Torques = new ObservableRangeCollection<TitleId>();
             Systems = new ObservableRangeCollection<TitleId>(VirtualModeHelper.GetTighteningSystems(LocalizationService));
@@ -75,7 +75,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
     {
         AppLogger.InformationLog($"Tool selected : {SelectedTool?.Title}");
 
-        if (VirtualToolFamily == ToolFamily.Qx)
+        if (VirtualToolFamily == ToolFamily.QX)
         {
             // Runs ahead of the guard so the torque list follows the tool even during restore; it
             // also resets SelectedTorque to the tool's first rating.
@@ -87,7 +87,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
             return;
         }
 
-        if (VirtualToolFamily == ToolFamily.Qx)
+        if (VirtualToolFamily == ToolFamily.QX)
         {
             _appToolState.VirtualMode.ToolType = SelectedTool!;
             SetToolData();
@@ -189,7 +189,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
 
         // Reads ToolMaxTorque after this call's update, so the reverse-step limit (a 120 percent
         // factor) follows the newly chosen torque.
-        _appToolState.VirtualMode.ReverseStep.TorqueHightLimit = ToolValueConverter.GetValueInPercent(currentStatus.ToolMaxTorque, 120);
+        _appToolState.VirtualMode.ReverseStep.TorqueHightLimit = (float)ToolValueConverter.GetValueInPercent(currentStatus.ToolMaxTorque, 120);
     }
 
     private void SetRatedTorques()
@@ -208,7 +208,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
 
         _isInitialised = false;
 
-        if (VirtualToolFamily == ToolFamily.Qx)
+        if (VirtualToolFamily == ToolFamily.QX)
         {
             // The saved ToolType, System and RatedTorque must be set. An Id missing from its list
             // gives a null selection, and SetVirtualModeData needs SelectedTool.

@@ -160,7 +160,7 @@ namespace InsightConnect.ViewModels.Helpers.Firmware
                 ImageBytesLength = isBytesPassed ? bytesLength!.Value : (ushort)0
             };
             // FirmwareAction2 validation gets 20 s instead of the usual 5 s.
-            var validateMs = actionMessageId == MessageId.FirmwareAction2 ? 20000 : _fwActionTimeOutMs;
+            var validateMs = actionMessageId == MessageId.CertificateAction ? 20000 : _fwActionTimeOutMs;
 
             var firmwareActionValidateResponse = await SetFirmwareAction(firmwareActionData,
                 firmwareActionParser, validateMs).ConfigureAwait(false);
@@ -193,7 +193,7 @@ namespace InsightConnect.ViewModels.Helpers.Firmware
                 var firmwareLoadResponse = await _viewModel
                                                 .SetToolMessage(firmwareLoadParser,
                                                                 rtsSetData,
-                                                                isDefaultGet: true,
+                                                                isSetPack: true,
                                                                 timeOutMs: 3000,
                                                                 retryCount: 3,
                                                                 _toolMessageOptions)
@@ -213,7 +213,7 @@ namespace InsightConnect.ViewModels.Helpers.Firmware
         {
             return _viewModel.SetToolMessage(firmwareActionParser,
                 firmwareAction,
-                isDefaultGet: true,
+                isSetPack: true,
                 timeOutMs,
                 retryCount: 3,
                 _toolMessageOptions);

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using InsightConnect.Common.Extensions;
-using InsightConnect.Common.Helpers;
 using InsightConnect.DataServices.Parsers.Revolution;
 using InsightConnect.DataServices.Validators;
 using InsightConnect.Interfaces.Communications;
@@ -154,7 +153,7 @@ public partial class RtsGeneralSetupPageViewModel(
             // Mode ids are 0 to 2, so the cast to byte cannot overflow.
             dataToSave.ConfigSelectionMode = (byte)SelectedMode.Id;
 
-            var result = await SetToolMessage<BaseRtsSetResponse>(new RtsToolSettingParser(), dataToSave, isRtsTool:
+            var result = await SetToolMessage<BaseRtsSetResponse>(new RtsToolSettingParser(), dataToSave, isSetPack:
                 true).ConfigureAwait(false);
             // A null result counts as a failure, so the failure toast is shown and the page stays
             // open.

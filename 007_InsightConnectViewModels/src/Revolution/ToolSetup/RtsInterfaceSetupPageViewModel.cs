@@ -12,8 +12,8 @@ using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.Interfaces;
 using InsightConnect.Models.PageParsers.Revolution;
 using InsightConnect.Models.UiModels;
-using InsightConnect.ViewModels.Constants;
 using System.Collections.ObjectModel;
+using InsightConnect.Common.Constants;
 
 #endregion Imports
 
@@ -86,20 +86,20 @@ namespace InsightConnect.ViewModels.Revolution.ToolSetup
             _appToolState = appToolState;
             HeadlightTimeout = new ValidatableObject<string>();
 
-            string offValue = LocalizationService.GetValue(ResourceKey.Common_Off);
+            string offValue = LocalizationService.GetValue(LocalizationKeys.Common_Off);
             Indicators =
             [
                 new TitleId { Id = (int)Indicator.Off, Title = offValue },
-                new TitleId { Id = (int)Indicator.Low, Title = LocalizationService.GetValue(ResourceKey.Common_Indicator_Low) },
-                new TitleId { Id = (int)Indicator.Medium, Title = LocalizationService.GetValue(ResourceKey.Common_Indicator_Medium) },
-                new TitleId { Id = (int)Indicator.High, Title = LocalizationService.GetValue(ResourceKey.Common_Indicator_High) }
+                new TitleId { Id = (int)Indicator.Low, Title = LocalizationService.GetValue(LocalizationKeys.Common_Indicator_Low) },
+                new TitleId { Id = (int)Indicator.Medium, Title = LocalizationService.GetValue(LocalizationKeys.Common_Indicator_Medium) },
+                new TitleId { Id = (int)Indicator.High, Title = LocalizationService.GetValue(LocalizationKeys.Common_Indicator_High) }
             ];
 
             Buzzers =
             [
                 new TitleId { Id = (int)AudibleAlert.Off, Title = offValue },
-                new TitleId { Id = (int)AudibleAlert.FailedCycle, Title = LocalizationService.GetValue(ResourceKey.Common_AudibleAlert_FailedCycle) },
-                new TitleId { Id = (int)AudibleAlert.BatchComplete, Title = LocalizationService.GetValue(ResourceKey.Common_AudibleAlert_BatchComplete) }
+                new TitleId { Id = (int)AudibleAlert.FailedCycle, Title = LocalizationService.GetValue(LocalizationKeys.Common_AudibleAlert_FailedCycle) },
+                new TitleId { Id = (int)AudibleAlert.BatchComplete, Title = LocalizationService.GetValue(LocalizationKeys.Common_AudibleAlert_BatchComplete) }
             ];
         }
 
@@ -185,7 +185,7 @@ namespace InsightConnect.ViewModels.Revolution.ToolSetup
 
             try
             {
-                await AlertService.StartLoader(LocalizationService.GetValue(ResourceKey.Common_Loader_Saving)).ConfigureAwait(false);
+                await AlertService.StartLoader(LocalizationService.GetValue(LocalizationKeys.Common_Loader_Saving)).ConfigureAwait(false);
                 // Starts from a fresh copy of the loaded settings so that fields not shown on this
                 // page are sent back unchanged, and a failed save leaves _rtsToolSetting
                 // untouched.
@@ -204,7 +204,7 @@ namespace InsightConnect.ViewModels.Revolution.ToolSetup
                 // InitialiseData.
                 rtsToolSetting.IsToolKeypadEnabled = !IsKeypadEnable;
 
-                BaseRtsSetResponse? response = await SetToolMessage<BaseRtsSetResponse>(new RtsToolSettingParser(), rtsToolSetting);
+                BaseRtsSetResponse? response = await SetToolMessage<BaseRtsSetResponse>(new RtsToolSettingParser(), rtsToolSetting, isSetPack: true);
 
                 // A null response counts as a failed save, so the failure toast is shown and the
                 // page stays open.
@@ -220,7 +220,7 @@ namespace InsightConnect.ViewModels.Revolution.ToolSetup
                 await AlertService.DismissLoader().ConfigureAwait(false);
             }
 
-            string message = isSuccess ? LocalizationService.GetValue(ResourceKey.Common_SaveToolData_Success) : LocalizationService.GetValue(ResourceKey.Common_SaveToolData_Failed);
+            string message = isSuccess ? LocalizationService.GetValue(LocalizationKeys.Common_SaveToolData_Success) : LocalizationService.GetValue(LocalizationKeys.Common_SaveToolData_Failed);
             await AlertService.DisplayToast(message).ConfigureAwait(false);
             AppLogger.InformationLog($"Save Rts tool setting data toast message : {message}");
 

@@ -5,7 +5,7 @@ using InsightConnect.Interfaces.DataServices.ToolCommunication;
 using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.UiModels;
 using InsightConnect.Common.Logger;
-using ApplicationText = InsightConnect.ViewModels.AppResources;
+using InsightConnect.Common.Constants;
 
 namespace InsightConnect.ViewModels.Revolution.VirtualMode;
 
@@ -81,7 +81,7 @@ public partial class RtsVirtualModePageViewModel : BasePageViewModel
 
         var actionItems = new List<TitleId>
         {
-            new() {Id = _toolbarId_SavePset, Title = LocalizationService.GetValue(nameof(ApplicationText.Title_Save_Pset))}
+            new() {Id = _toolbarId_SavePset, Title = LocalizationService.GetValue(LocalizationKeys.Title_Save_Pset)}
         };
 
         var action = await AlertService.DisplayMoreAction(actionItems);

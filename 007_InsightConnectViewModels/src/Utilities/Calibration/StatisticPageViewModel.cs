@@ -1,3 +1,9 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using InsightConnect.Common.Logger;
+using InsightConnect.DataServices.Converters;
+using InsightConnect.Interfaces.Communications;
+using InsightConnect.Interfaces.Services;
+
 namespace InsightConnect.ViewModels.Utilities.Calibration
 {
 

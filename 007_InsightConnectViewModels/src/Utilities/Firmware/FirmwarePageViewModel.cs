@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Extensions;
-using InsightConnect.Common.HelperClasses;
 using InsightConnect.Common.Utils;
 using InsightConnect.DataServices.Converters;
 using InsightConnect.DataServices.Parsers.QX;
@@ -18,7 +17,6 @@ using InsightConnect.Models.UiModels;
 using InsightConnect.ViewModels.Helpers;
 using InsightConnect.ViewModels.Helpers.Firmware;
 using InsightConnect.ViewModels.Helpers.Firmware.MceFirmware;
-using InsightConnect.ViewModels.Utilities.Sensor;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -45,7 +43,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
     #region Private Properties
 
     private readonly ushort _qxFlashImageStartPage;
-    private readonly ToolMessageOption _toolMessageOptions = ToolMessageOption.SkipModeCheck | ToolMessageOption.CheckForErrorOrRetry | ToolMessageOption.SkipAliveCheck;
+    private readonly ToolMessageOption _toolMessageOptions = ToolMessageOption.SkipModeCheck | ToolMessageOption.CanDoRetry | ToolMessageOption.SkipAliveCheck;
     private bool _isQxBigChunckSizeFirmwareSupports;
     private const int _pageDataSize = 64;
     private const int _qxWifi6_PageDataSize = 1024;
@@ -95,7 +93,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
         AppLogger.InformationLog($"Select Firmware button clicked | Selected firmware type : {SelectedFirmwareType.Title}");
 
         //if tool is QX based then check for Mce version and message notification
-        if (_toolFamily == ToolFamily.QualityAssure)
+        if (_toolFamily == ToolFamily.QX)
         {
             // MCE firmware cannot be sent when the tool reports no MCE version, while a one image
             // only asks for confirmation.
@@ -206,7 +204,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
 
         AppLogger.InformationLog($"Initialise data started");
 
-        if (_toolFamily == ToolFamily.QualityAssure)
+        if (_toolFamily == ToolFamily.QX)
         {
             SetMceVersion();
 
@@ -248,7 +246,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
                 await AlertService.StartLoader(LocalizationService.GetValue("Common_Loader_Title")).ConfigureAwait(false);
 
                 //get tool firmware version
-                var data = await ViewModelHelper.GetToolDynamicInfo(this, _appToolState, AppLogger, dataSentTimeIntervalInMiliSeconds: 1000, ToolMessageOption.SkipModeCheck | ToolMessageOption.CheckForErrorOrRetry).ConfigureAwait(false);
+                var data = await ViewModelHelper.GetToolDynamicInfo(this, _appToolState, AppLogger, dataSentTimeIntervalInMiliSeconds: 1000, ToolMessageOption.SkipModeCheck | ToolMessageOption.CanDoRetry).ConfigureAwait(false);
 
                 DisplayVersion = data?.FirmwareVersion?.ToString();
                 AppLogger.InformationLog($"ToolFamily : Revolution | Firmware Version : {DisplayVersion} | Hardware Version : {_appToolState.ToolInformation?.HardwareVersion}");
@@ -285,7 +283,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
             // A tool family missing from this table gets a failure with an empty message.
             var firmwareActions = new Dictionary<ToolFamily, Func<Task<(bool, string)>>>
             {
-                { ToolFamily.QualityAssure, () => OnQxFirmwareUpdate(content, checkSum, imageId) },
+                { ToolFamily.QX, () => OnQxFirmwareUpdate(content, checkSum, imageId) },
                 { ToolFamily.Revolution, () => OnRtsFirmwareUpdate(content, checkSum, (uint)imageId) },
                 { ToolFamily.Accessory, () => OnAccessoryFirmwareUpdate(content, checkSum, imageId) }
             };
@@ -327,7 +325,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
     private async Task<bool> InitialiseQxFirmwareUpdate()
     {
         var pack = new QXFileLoad { PageId = _qxFlashImageStartPage, Data = new byte[_pageDataSize] };
-        var parser = new QXFileLoadParser(Common.Enums.QxLoadFileType.Image);
+        var parser = new QXFileLoadParser(Common.Enums.QxLoadFileType.FirmwareUpdate_Tower);
 
         AppLogger.InformationLog("Initialising firmware update");
 
@@ -342,7 +340,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
         // Big-chunk raw transfer numbers its pages from 0, while image transfer starts on the page
         // after the flash image header page, which is written last.
         var startPageId = _isQxBigChunckSizeFirmwareSupports ? 0 : startPage + 1;
-        var fileType = _isQxBigChunckSizeFirmwareSupports ? Common.Enums.QxLoadFileType.Raw : Common.Enums.QxLoadFileType.Image;
+        var fileType = _isQxBigChunckSizeFirmwareSupports ? Common.Enums.QxLoadFileType.FirmwareUpdate_Wifi6 : Common.Enums.QxLoadFileType.FirmwareUpdate_Tower;
         // Only whole pages are counted: 130 bytes at 64 per page gives 2 pages and the last 2
         // bytes are never sent, so content is expected to be padded to a multiple of the page size
         // beforehand.
@@ -386,7 +384,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
 
         // The header is always sent as an Image load in 64-byte form, even when the data pages
         // went as Raw.
-        return await SetToolMessage(new QXFileLoadParser(Common.Enums.QxLoadFileType.Image), qxFileLoad, true, 2000, 3, _toolMessageOptions).ConfigureAwait(false) is not null;
+        return await SetToolMessage(new QXFileLoadParser(Common.Enums.QxLoadFileType.FirmwareUpdate_Tower), qxFileLoad, true, 2000, 3, _toolMessageOptions).ConfigureAwait(false) is not null;
     }
 
     private async Task<bool> ValidateImageId()
@@ -413,12 +411,12 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
             case _firmwareType_OneImgeId:
             case _firmwareType_DisplayId:
                 imageId = _oneImageId;
-                command = Common.Enums.SpecificCommand.SystemReset;
+                command = Common.Enums.SpecificCommand.UpdateDisplaySoftware;
                 break;
 
             case _firmwareType_MceId:
                 imageId = _mceImageId;
-                command = Common.Enums.SpecificCommand.MceReset;
+                command = Common.Enums.SpecificCommand.UpdateMceSoftware;
                 break;
 
             default:
@@ -494,7 +492,9 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
             else if (SelectedFirmwareType.Id == _firmwareType_DisplayId && selectedFile.FilePath.EndsWith(".hex"))
             {
                 var hexFirmware = new DisplayHexFirmware();
-                firmwareContent = hexFirmware.ParseDisplaySoftware(content);
+                // Padded to whole transfer pages, as the .bin branch below is.
+                firmwareContent = ViewModelHelper.GetContentWithModZero(hexFirmware.ParseDisplaySoftware(content),
+                    _isQxBigChunckSizeFirmwareSupports ? _qxWifi6_PageDataSize : _pageDataSize);
                 // The checksum is computed over the parsed image, not the raw hex text.
                 checkSum = (ushort)FirmwareHelper.GetCheckSum(firmwareContent);
                 imageId = _oneImageId;
@@ -510,7 +510,7 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
 
                 imageId = _toolFamily switch
                 {
-                    ToolFamily.QualityAssure => _oneImageId,
+                    ToolFamily.QX => _oneImageId,
                     ToolFamily.Revolution => _rtsOneImageId,
                     ToolFamily.Accessory => _accessoryOneImageId,
                     _ => 0,
@@ -652,13 +652,13 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
     private async Task CheckAndSetMceVersion()
     {
         //after firmware update tool will reset and will read all the data again, So need to get mce version in case missing
-        if (_toolFamily == ToolFamily.QualityAssure && !HasMceVersion())
+        if (_toolFamily == ToolFamily.QX && !HasMceVersion())
         {
             // Gives the tool time to settle after the end of record before its status is
             // requested.
             await Task.Delay(500);
 
-            await ViewModelHelper.GetCurrentStatus(this, _appToolState, AppLogger, dataSentTimeIntervalInMiliSeconds: 1000, ToolMessageOption.SkipModeCheck | ToolMessageOption.CheckForErrorOrRetry).ConfigureAwait(false);
+            await ViewModelHelper.GetCurrentStatus(this, _appToolState, AppLogger, dataSentTimeIntervalInMiliSeconds: 1000, ToolMessageOption.SkipModeCheck | ToolMessageOption.CanDoRetry).ConfigureAwait(false);
 
             SetMceVersion();
         }
@@ -674,14 +674,14 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
 
         firmware.LoaderTitleEvent += (s, e) => LoaderTitle = e;
 
-        return await firmware.RtsFirmwareUpdate(content, checkSum, imageId, Common.Enums.MessageId.StartFileDownload, Common.Enums.MessageId.DataPage, Communicator.CommunicationType).ConfigureAwait(false);
+        return await firmware.RtsFirmwareUpdate(content, checkSum, imageId, Common.Enums.MessageId.FirmwareAction, Common.Enums.MessageId.FirmwareLoad, Communicator.CommunicationType).ConfigureAwait(false);
     }
     #endregion
 
     #region Accessory firmware methods
 
     /// <summary>
-    /// Accessory tools reuse the QX transfer, but confirm the image with a SendImageId command
+    /// Accessory tools reuse the QX transfer, but confirm the image with an UpdateDisplaySoftware command
     /// instead of reading back the header.
     /// </summary>
     private async Task<(bool, string)> OnAccessoryFirmwareUpdate(byte[] content, ushort checkSum, int imageId)
@@ -696,9 +696,9 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
 
         await Task.Delay(1000);
 
-        var pack = new QXBaseCommandPage { Command = (byte)Common.Enums.QxCommand.SendImageId, Data = (ushort)0 };
+        var pack = new QXBaseCommandPage { Command = (byte)Common.Enums.SpecificCommand.UpdateDisplaySoftware, Data = (ushort)0 };
 
-        var flashImage = await SetToolMessage(new DataServices.Parsers.Base.QxBaseCommandParser(), pack, true, 1000, retryCount: 3, toolMessageOptions: _toolMessageOptions).ConfigureAwait(false);
+        var flashImage = await SetToolMessage(new DataServices.Parsers.Base.QxBaseCommandParser(), pack, true, 1000, retryCount: 3, options: _toolMessageOptions).ConfigureAwait(false);
 
         // Success here depends only on the tool answering the command; the returned image id is
         // not compared.

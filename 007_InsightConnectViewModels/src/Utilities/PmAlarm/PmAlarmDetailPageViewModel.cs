@@ -12,7 +12,6 @@ using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.PageParsers.Revolution;
 using InsightConnect.Models.UiModels;
 using InsightConnect.ViewModels.Helpers;
-using InsightConnect.ViewModels.ViewModelBases;
 using CommonEnums = InsightConnect.Common.Enums;
 
 namespace InsightConnect.ViewModels.Utilities.PmAlarm;
@@ -156,7 +155,7 @@ public partial class PmAlarmDetailPageViewModel : BaseEditPageViewModel
                 uiModel.TypeCount.Value = $"{_pmAlarm.EndCycle - _pmAlarm.StartCycle}";
                 break;
 
-            case (int)CommonEnums.PmAlarmType.Day:
+            case (int)CommonEnums.PmAlarmType.Days:
                 uiModel.StartValue = _naString;
                 uiModel.ExpireValue = $"{_pmAlarm.AlarmTime.Date.ToString(_dateFormat, CultureInfo.InvariantCulture)}";
                 // The day count cannot be rebuilt from a stored date, so it shows 0 and only the
@@ -193,7 +192,7 @@ public partial class PmAlarmDetailPageViewModel : BaseEditPageViewModel
                 pmAlarm.EndCycle = endCycle;
                 break;
 
-            case CommonEnums.PmAlarmType.Day:
+            case CommonEnums.PmAlarmType.Days:
                 // A date that fails to parse leaves alarmTime at DateTime.MinValue, and that value
                 // is sent.
                 DateTime.TryParseExact(PmAlarmUiModel.ExpireValue, _dateFormat,
@@ -221,7 +220,7 @@ public partial class PmAlarmDetailPageViewModel : BaseEditPageViewModel
                 expireTitle = LocalizationService.GetValue("PmAlarmDetailPage_Cycle_Expiration_Count");
                 break;
 
-            case (int)CommonEnums.PmAlarmType.Day:
+            case (int)CommonEnums.PmAlarmType.Days:
                 typeCountTitle = LocalizationService.GetValue("PmAlarmDetailPage_No_of_Days");
                 startTitle = LocalizationService.GetValue("PmAlarmDetailPage_Start_Date");
                 expireTitle = LocalizationService.GetValue("PmAlarmDetailPage_Expiration_Date");
@@ -245,7 +244,7 @@ public partial class PmAlarmDetailPageViewModel : BaseEditPageViewModel
                 expireValue = $"{_startCycle + typeCountValue}";
                 break;
 
-            case (int)CommonEnums.PmAlarmType.Day:
+            case (int)CommonEnums.PmAlarmType.Days:
                 // Day alarms always count from today's local date, not from the stored alarm time.
                 var now = DateTime.Now.Date;
                 startValue = now.ToString(_dateFormat, CultureInfo.InvariantCulture);
@@ -331,7 +330,7 @@ public partial class PmAlarmDetailPageViewModel : BaseEditPageViewModel
                 TypeCountRange.MaxValue = 1000000;
                 break;
 
-            case (int)CommonEnums.PmAlarmType.Day:
+            case (int)CommonEnums.PmAlarmType.Days:
                 TypeCountRange.MinValue = 1;
                 TypeCountRange.MaxValue = 365;
                 break;

@@ -10,7 +10,6 @@ using InsightConnect.Interfaces.DataServices.ToolCommunication;
 using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.PageParsers.Revolution;
 using InsightConnect.Models.UiModels;
-using InsightConnect.ViewModels.ViewModelBases;
 using CommonEnums = InsightConnect.Common.Enums;
 
 namespace InsightConnect.ViewModels.Utilities.PmAlarm;
