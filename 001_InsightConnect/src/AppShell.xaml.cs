@@ -124,7 +124,7 @@ public partial class AppShell : Shell
             // Any other root page goes back to the dashboard rather than exiting, so exit is only
             // ever offered from the dashboard.
             _navigationService.NavigateAsync("DashboardPage", true, true)
-                .Await(onError: ex => { throw ex; });
+                .Await(errorCallback: ex => { throw ex; });
         }
         // Always true here: Shell's default back handling is suppressed, because both the exit
         // prompt and the navigation are started without being awaited.

@@ -1,5 +1,7 @@
 using CommunityToolkit.Maui;
+#if WINDOWS
 using Microsoft.UI.Xaml.Controls;
+#endif
 using Sentry;
 using Sentry.Maui;
 using InsightConnect.Common.Utils;
@@ -104,6 +106,7 @@ public static class MauiProgram
         CustomPicker.InitialiseCustomPicker();
         CustomSearchBar.CustomizeSearchBarControl();
 
+#if WINDOWS
         // Mapper.Add places the mapping under its own key, while AppendToMapping below runs after
         // the existing mapping for that key.
         ToolbarHandler.Mapper.Add("FixPlacement", (handler, view) =>
@@ -157,5 +160,6 @@ public static class MauiProgram
                 bottom: handler.PlatformView.Padding.Bottom
             );
         });
+#endif
     }
 }

@@ -15,13 +15,12 @@ internal class StrategyToDisplayTextConverter : IValueConverter
     {
         if (value is Enum enumValue)
         {
-            // Each strategy is mapped to a localized label, and Strategy.Time is shown with the
-            // delay label.
+            // Each strategy is mapped to a localized label.
             return enumValue switch
             {
                 Strategy.Torque => AppResource.Common_Strategy_Torque,
                 Strategy.Angle => AppResource.Common_Strategy_Angle,
-                Strategy.Time => AppResource.Common_Strategy_Delay,
+                Strategy.Delay => AppResource.Common_Strategy_Delay,
                 _ => string.Empty,
             };
         }

@@ -50,7 +50,7 @@ internal class StrategyValueWithUnitConverter : IMultiValueConverter
         {
             return $"{torqueValue} {"°"}";
         }
-        else if (strategy == Strategy.Time)
+        else if (strategy == Strategy.Delay)
         {
             return $"{torqueValue} {AppResource.Unit_Milli_Second}";
         }

@@ -2,22 +2,23 @@ using InsightConnect.Common.Enums;
 using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.Pdf;
 using InsightConnect.Models.UiModels;
-using MigraDoc;
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
-using PdfSharp.Drawing;
-using PdfSharp.Events;
-using PdfSharp.Fonts;
-using PdfSharp.Snippets.Font;
+using MigraDocCore.DocumentObjectModel;
+using ImageSource = MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes.ImageSource;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Fonts;
+using PdfSharpCore.Utils;
+using SixLabors.ImageSharp.PixelFormats;
 using TableColumn = InsightConnect.Models.Pdf.TableColumn;
+using VerticalAlignment = MigraDocCore.DocumentObjectModel.Tables.VerticalAlignment;
 
 namespace InsightConnect.FileCreators;
 
 /// <summary>
-/// Builds one A4 MigraDoc document in the section created by the Document constructor; every Add
-/// method appends to that last section, so call order is page order.
+/// Builds one A4 MigraDoc document in the section added by the constructor; every Add method
+/// appends to that last section, so call order is page order.
 /// </summary>
 public class PdfFileCreator
 {
@@ -33,11 +34,11 @@ public class PdfFileCreator
         // The font resolver is set process-wide, so every PDF rendered afterwards uses it, not
         // only this document.
         GlobalFontSettings.FontResolver = new SegoeWpFontResolver();
-        PredefinedFontsAndChars.ErrorFontName = _fontName;
+        ImageSource.ImageSourceImpl ??= new ImageSharpImageSource<Rgba32>();
 
         _document = new Document();
 
-        var pageSection = _document.LastSection;
+        var pageSection = _document.AddSection();
         // Layout must be set before the width is computed, because the width depends on the
         // orientation chosen here.
         SetupPageLayout(pageDocument, ref pageSection);
@@ -61,8 +62,8 @@ public class PdfFileCreator
         pageSection.PageSetup.HeaderDistance = Unit.FromPoint(pageDocument.TopMargin / 3);
 
         var paragraph = headerFooter.AddParagraph();
-        var imageString = await GetBase64ImageString(pageDocument.HeaderImage).ConfigureAwait(false);
-        var image = paragraph.AddImage(imageString);
+        var imageSource = await GetImageSource(pageDocument.HeaderImage).ConfigureAwait(false);
+        var image = paragraph.AddImage(imageSource);
         image.Height = Unit.FromPoint(pageDocument.TopMargin * 0.4);
         image.Width = Unit.FromPoint(pageDocument.TopMargin * 2);
     }
@@ -101,7 +102,7 @@ public class PdfFileCreator
 
         table.Borders.Visible = true;
         table.Borders.Width = Unit.FromPoint(0.1);
-        table.Borders.Color = MigraDoc.DocumentObjectModel.Color.Parse("#707070");
+        table.Borders.Color = ParseColor("#707070");
 
         var tableColumns = tableHeader.TableColumns;
         var totalColumnsWidth = tableColumns.Sum(t => t.ColumnWidth);
@@ -122,7 +123,7 @@ public class PdfFileCreator
             column.RightPadding = Unit.FromPoint(tableHeader.RightPadding);
         }
 
-        var headerFont = new XFont(_fontName, tableHeader.FontSize, tableHeader.IsBold ? XFontStyleEx.Bold : XFontStyleEx.Regular);
+        var headerFont = new XFont(_fontName, tableHeader.FontSize, tableHeader.IsBold ? XFontStyle.Bold : XFontStyle.Regular);
         var headerStyle = _document.Styles["Header"];
         if (headerStyle is not null)
         {
@@ -137,8 +138,8 @@ public class PdfFileCreator
         headerRow.Format.Alignment = GetParagraphAlignment(tableHeader.AlignmentType);
         headerRow.Style = "Header";
         headerRow.Shading.Color = tableHeader.BackgroundColor is not null
-            ? MigraDoc.DocumentObjectModel.Color.Parse(tableHeader.BackgroundColor)
-            : MigraDoc.DocumentObjectModel.Colors.Transparent;
+            ? ParseColor(tableHeader.BackgroundColor)
+            : MigraDocCore.DocumentObjectModel.Colors.Transparent;
         // The header row takes its top and bottom padding from the row settings, not from the
         // header.
         headerRow.TopPadding = Unit.FromPoint(tableRow.TopPadding);
@@ -158,10 +159,10 @@ public class PdfFileCreator
 
         // The box border is drawn once around the header and again after the data rows, so the
         // frame includes all rows.
-        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, Unit.FromPoint(0.2), MigraDoc.DocumentObjectModel.Color.Parse("#000000"));
+        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, Unit.FromPoint(0.2), ParseColor("#000000"));
 
         // Data
-        var rowFont = new XFont(_fontName, tableRow.FontSize, XFontStyleEx.Regular);
+        var rowFont = new XFont(_fontName, tableRow.FontSize, XFontStyle.Regular);
         const string dataRowStyleName = "DataRowStyle";
         // The style is added again on every call, so the last table's row settings are the ones
         // kept in the document.
@@ -188,7 +189,7 @@ public class PdfFileCreator
                         columnWidthWithPadding[i]));
         }
 
-        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, Unit.FromPoint(0.2), MigraDoc.DocumentObjectModel.Color.Parse("#000000"));
+        table.SetEdge(0, 0, table.Columns.Count, table.Rows.Count, Edge.Box, BorderStyle.Single, Unit.FromPoint(0.2), ParseColor("#000000"));
     }
 
     public void AddParagraph(string text = "", double fontSize = 5, bool isBold = false, int spaceBefore = 0, int spaceAfter = 0, int leftIndent = 0, int rightIndent = 0)
@@ -211,9 +212,9 @@ public class PdfFileCreator
 
     public async Task AddImage(string fileName, int height, int width, int fromLeft, int fromTop)
     {
-        var imageString = await GetBase64ImageString(fileName).ConfigureAwait(false);
+        var imageSource = await GetImageSource(fileName).ConfigureAwait(false);
 
-        var image = _document.LastSection.AddImage(imageString);
+        var image = _document.LastSection.AddImage(imageSource);
         image.Height = Unit.FromPoint(height);
         image.Width = Unit.FromPoint(width);
         image.Left = Unit.FromPoint(fromLeft);
@@ -227,7 +228,7 @@ public class PdfFileCreator
         var section = _document.LastSection;
         var paragraph = section.AddParagraph();
         paragraph.Format.Borders.Top.Width = Unit.FromPoint(width);
-        paragraph.Format.Borders.Top.Color = MigraDoc.DocumentObjectModel.Color.Parse(color);
+        paragraph.Format.Borders.Top.Color = ParseColor(color);
         paragraph.Format.SpaceBefore = Unit.FromPoint(spaceBefore);
         paragraph.Format.SpaceAfter = Unit.FromPoint(spaceAfter);
         paragraph.Format.RightIndent = Unit.FromPoint(rightIndent);
@@ -239,7 +240,7 @@ public class PdfFileCreator
         var section = _document.LastSection;
         var paragraph = section.AddParagraph();
         paragraph.Format.Font.Size = Unit.FromPoint(fontSize);
-        paragraph.Format.Font.Color = MigraDoc.DocumentObjectModel.Color.Parse(fontColor);
+        paragraph.Format.Font.Color = ParseColor(fontColor);
         paragraph.Format.SpaceBefore = Unit.FromPoint(spaceBefore);
         paragraph.Format.SpaceAfter = Unit.FromPoint(spaceAfter);
         paragraph.Format.RightIndent = Unit.FromPoint(rightIndent);
@@ -259,11 +260,12 @@ public class PdfFileCreator
     {
         var pdfRenderer = new PdfDocumentRenderer();
         pdfRenderer.Document = _document;
-        // The Creator metadata field carries the caller's text, while Author is always fixed.
+        pdfRenderer.RenderDocument();
+
+        // The PDF document exists once rendered. The Creator metadata field carries the caller's
+        // text, while Author is always fixed.
         pdfRenderer.PdfDocument.Info.Author = "INSIGHT Connect";
         pdfRenderer.PdfDocument.Info.Creator = pdfMetaData;
-
-        pdfRenderer.RenderDocument();
 
         using var memoryStream = new MemoryStream();
         // The stream is left open so ToArray can still read it after Save.
@@ -302,12 +304,20 @@ public class PdfFileCreator
         }
     }
 
-    private async Task<string> GetBase64ImageString(string fileName)
+    private async Task<ImageSource.IImageSource> GetImageSource(string fileName)
     {
         var imageBytes = await _fileService.ReadAppPackageFile(fileName).ConfigureAwait(false);
-        // MigraDoc accepts image data in place of a file path when it uses the "base64:" prefix.
-        return $"base64:{Convert.ToBase64String(imageBytes!)}";
+        return ImageSource.FromBinary(fileName, () => imageBytes!);
     }
+
+    /// <summary>
+    /// MigraDocCore parses only colour names and 0x values, so "#RRGGBB" is read here as an opaque
+    /// colour.
+    /// </summary>
+    private static MigraDocCore.DocumentObjectModel.Color ParseColor(string color)
+        => color.StartsWith('#')
+            ? new MigraDocCore.DocumentObjectModel.Color(0xFF000000 | Convert.ToUInt32(color[1..], 16))
+            : MigraDocCore.DocumentObjectModel.Color.Parse(color);
 
     /// <summary>
     /// Breaks text into space-joined pieces that each fit maxWidth, so MigraDoc can wrap at spaces.

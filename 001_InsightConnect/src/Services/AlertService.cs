@@ -46,8 +46,8 @@ internal class AlertService(IMainThreadService mainThreadService) : IAlertServic
             ActionButtonTextColor = snackBarColor,
             CornerRadius = new CornerRadius(10),
 
-            Font = Font.SystemFontOfSize(14),
-            ActionButtonFont = Font.SystemFontOfSize(14)
+            Font = Microsoft.Maui.Font.SystemFontOfSize(14),
+            ActionButtonFont = Microsoft.Maui.Font.SystemFontOfSize(14)
         };
         return _mainThreadService.InvokeOnMainThreadAsync(() => Snackbar.Make(message, action, actionText, duration, snackbarOptions).Show());
     }

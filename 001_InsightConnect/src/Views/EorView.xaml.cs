@@ -235,7 +235,7 @@ public partial class EorView : TemplatedView, IDisposable
             // latest result.
             if (_timer is null)
             {
-                _timer = new TimerUtil(TimeSpan.FromMilliseconds(_autoCloseDuration), AutoCloseView);
+                _timer = new TimerUtil(TimeSpan.FromMilliseconds(_autoCloseDuration), AutoCloseView, autoReset: false);
                 _timer.Start();
             }
             else
@@ -291,7 +291,7 @@ public partial class EorView : TemplatedView, IDisposable
 
         // The tool family recorded here decides which result is passed on tap; the most recent of
         // the three properties to be set wins.
-        _toolFamily = ToolFamily.Qx;
+        _toolFamily = ToolFamily.QX;
 
         // Each setter swaps in its own control template from this view's resources, so the same
         // view is reused for every tool family.
@@ -389,7 +389,7 @@ public partial class EorView : TemplatedView, IDisposable
             return;
         }
 
-        _toolFamily = ToolFamily.Clutch;
+        _toolFamily = ToolFamily.ClutchTool;
 
         ControlTemplate = (ControlTemplate)Resources["ClutchEorView"];
     }
@@ -417,7 +417,7 @@ public partial class EorView : TemplatedView, IDisposable
 
                 switch (_toolFamily)
                 {
-                    case ToolFamily.Qx:
+                    case ToolFamily.QX:
                         // The null-forgiving operator relies on _toolFamily being set only after
                         // the matching property was found to be non-null. The keys must match the
                         // parameter names the result page reads.
@@ -426,7 +426,7 @@ public partial class EorView : TemplatedView, IDisposable
                     case ToolFamily.Revolution:
                         parameters.Add("RtsEor", RtsEor!);
                         break;
-                    case ToolFamily.Clutch:
+                    case ToolFamily.ClutchTool:
                         parameters.Add("ClutchEor", ClutchEor!);
                         break;
                 }

@@ -1,4 +1,3 @@
-using Com.Cynenex.XIII.Insight.Common;
 using CommunityToolkit.Maui.Behaviors;
 using Microsoft.Maui.Controls;
 using System.Windows.Input;

@@ -7,4 +7,5 @@ public enum Direction
 {
     CW = 1,
     CCW = 0,
+    Neutral = 2,
 }

@@ -3,6 +3,6 @@ using Microsoft.Maui.Controls.Xaml;
 namespace InsightConnect.Pages.PSet;
 
 [XamlCompilation (XamlCompilationOptions.Compile)]
-public partial class CommonSettingPage : global::InsightConnect.Pages.Base.BasePage
+public partial class CommonSettingPage : global::InsightConnect.Pages.BasePage
 {
 }

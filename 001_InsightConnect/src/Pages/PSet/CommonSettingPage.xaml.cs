@@ -10,6 +10,8 @@ namespace InsightConnect.Pages.PSet;
 
 public partial class CommonSettingPage : BasePage
 {
+    private SwitchView autoJumpView;
+
     #region Constructors
 
     public CommonSettingPage()

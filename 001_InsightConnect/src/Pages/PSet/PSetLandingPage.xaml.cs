@@ -1,5 +1,4 @@
 using InsightConnect.ViewModels.PSet;
-using InsightConnect.Classes;
 
 namespace InsightConnect.Pages.PSet;
 

@@ -4,7 +4,7 @@ using Microsoft.Maui.Controls.Xaml;
 
 namespace InsightConnect.Pages.PSet;
 
-public partial class ReverseParameterPage : global::InsightConnect.Pages.PSet.BasePage
+public partial class ReverseParameterPage : global::InsightConnect.Pages.BasePage
 {
     // Target value entry
     internal static BindingBase TargetEditableBinding(BindingExtension @extension)

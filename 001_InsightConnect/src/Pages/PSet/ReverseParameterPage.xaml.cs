@@ -1,7 +1,5 @@
 using CommunityToolkit.Maui.Alerts;
-using InsightConnect.Common.Models;
 using InsightConnect.Communications;
-using InsightConnect.Core;
 using InsightConnect.Localization;
 using InsightConnect.Models;
 using InsightConnect.Pages.Revolution.TorqueEstimator;

@@ -6,7 +6,6 @@ using InsightConnect.Common.Enums;
 using InsightConnect.Converters;
 using InsightConnect.Localization;
 using InsightConnect.Services;
-using InsightConnect.ViewModels.Base;
 using InsightConnect.ViewModels.PSet;
 using InsightConnect.Views;
 
@@ -68,7 +67,7 @@ namespace InsightConnect.Pages.PSet
             BindRangeEntry(targetRangeInput, "StepUiModel.Target", "TargetRange", "TargetChangedCommand");
             _58_1.Children.Add(targetRangeInput);
 
-            var _62_trigger0 = new DataTrigger(typeof(VerticalStackLayout)) { Binding = new Binding("StepStrategy"), Value = Strategy.AngleControl };
+            var _62_trigger0 = new DataTrigger(typeof(VerticalStackLayout)) { Binding = new Binding("StepStrategy"), Value = Strategy.Angle };
             _62_trigger0.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = false });
             _56_1.Triggers.Add(_62_trigger0);
 

@@ -1,5 +1,5 @@
 using InsightConnect.Common;
-using InsightConnect.ViewModels.Pset;
+using InsightConnect.ViewModels.PSet;
 
 namespace InsightConnect.Pages.PSet;
 

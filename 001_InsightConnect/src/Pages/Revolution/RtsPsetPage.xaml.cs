@@ -2,7 +2,6 @@ using InsightConnect.Common.Constants;
 using InsightConnect.Services;
 using InsightConnect.ViewModels;
 using InsightConnect.ViewModels.Revolution;
-using InsightConnect.Views.Revolution.MorePage;
 using InsightConnect.Views.Revolution.Pset;
 
 namespace InsightConnect.Pages.Revolution;

@@ -1,6 +1,3 @@
-#pragma warning disable CS0105
-using InsightConnect.Resources.Localization;
-#pragma warning restore CS0105
 namespace InsightConnect.Pages.ToolLog;
 using InsightConnect.Services;
 using InsightConnect.ViewModels.ToolLog;

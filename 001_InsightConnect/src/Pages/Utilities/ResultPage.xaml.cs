@@ -8,8 +8,10 @@ using Microsoft.Maui.Controls;
 
 namespace InsightConnect.Pages.Utilities
 {
-	public partial class ResultPage : global::InsightConnect.Pages.Utilities.BasePage
+	public partial class ResultPage : global::InsightConnect.Pages.BasePage
 	{
+		private Image targetImage, targetHighLimitImage, targetLowLimitImage, nonTargetHighLimitImage, nonTargetLowLimitImage;
+
 		/// <summary>
 		/// Builds the result page in code: three tool layouts (Qx, RTS, Clutch) are stored as
 		/// resources and swapped into one ContentView by data triggers on the view model's
@@ -78,7 +80,7 @@ namespace InsightConnect.Pages.Utilities
 			Resources["HeaderHighlightView"] = headerHighlightView;
 
 			var cardLayout = new Style(typeof(Grid));
-			cardLayout.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(10, 0, 10, 10) });
+			cardLayout.Setters.Add(new Setter { Property = Microsoft.Maui.Controls.Layout.PaddingProperty, Value = new Thickness(10, 0, 10, 10) });
 			cardLayout.Setters.Add(new Setter { Property = Grid.RowSpacingProperty, Value = 10d });
 			cardLayout.Setters.Add(new Setter { Property = Grid.ColumnSpacingProperty, Value = 10d });
 			Resources["CardLayout"] = cardLayout;

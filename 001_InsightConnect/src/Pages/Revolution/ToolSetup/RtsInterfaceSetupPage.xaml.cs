@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
-using InsightConnect.Common.Helpers;
-using InsightConnect.Common.Services;
 using InsightConnect.Services;
 using InsightConnect.ViewModels.Revolution.ToolSetup;
 using UiModels = InsightConnect.Models.UiModels;
