@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
@@ -19,30 +18,21 @@ namespace InsightConnect.Tests;
 /// <summary>
 /// The app's Communicator, built as ConfigureExtensions builds it, over the real USB and BLE communicators, talking to
 /// the simulated tool (stubs/ToolSimulator, a child process on a pty). The test host runs with the modem-line shim
-/// preloaded and INSIGHT_TOOL_SIMULATOR naming the simulator's build (the runsettings the csproj generates).
+/// preloaded (the runsettings the csproj generates).
 /// </summary>
 public sealed class CommunicationTests : IDisposable
 {
     private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(15);
     private readonly Communicator _communicator = new(AppLogger.Current, new LocalizationService());
-    private readonly string _portPath = Path.Combine(Path.GetTempPath(), $"insight-tool-{Guid.NewGuid():N}");
-    private readonly Process _tool = new();
+    private ToolProcess? _tool;
 
     /// <summary>
     /// Starts the simulated tool of <paramref name="family"/> and names its port as the attached tool.
     /// </summary>
     private async Task PlugToolAsync(string family)
     {
-        var started = new TaskCompletionSource();
-        _tool.StartInfo = new("dotnet", [Environment.GetEnvironmentVariable("INSIGHT_TOOL_SIMULATOR")!, family, _portPath])
-        {
-            RedirectStandardInput = true, RedirectStandardOutput = true,
-        };
-        _tool.OutputDataReceived += (_, e) => { if (e.Data?.Contains(" tool on ") == true) started.TrySetResult(); };
-        _tool.Start();
-        _tool.BeginOutputReadLine();
-        await started.Task.WaitAsync(Timeout);
-        Environment.SetEnvironmentVariable("INSIGHT_TOOL_PORT", _portPath);
+        _tool = await ToolProcess.StartAsync(family);
+        Environment.SetEnvironmentVariable("INSIGHT_TOOL_PORT", _tool.PortPath);
         Environment.SetEnvironmentVariable("INSIGHT_TOOL_FAMILY", family);
     }
 
@@ -70,7 +60,7 @@ public sealed class CommunicationTests : IDisposable
     {
         var received = new TaskCompletionSource<byte[]>();
         _communicator.EorReceived += (_, eor) => received.TrySetResult(eor);
-        _tool.StandardInput.WriteLine("eor");
+        _tool!.Send("eor");
         return await received.Task.WaitAsync(Timeout);
     }
 
@@ -120,7 +110,7 @@ public sealed class CommunicationTests : IDisposable
         var changed = new TaskCompletionSource<bool>();
         _communicator.ToolStateChanged += (_, isConnected) => changed.TrySetResult(isConnected);
 
-        _tool.StandardInput.WriteLine("drop");
+        _tool!.Send("drop");
 
         Assert.False(await changed.Task.WaitAsync(Timeout));
         Assert.False(_communicator.IsToolConnected);
@@ -134,16 +124,6 @@ public sealed class CommunicationTests : IDisposable
         _communicator.DisconnectAsync().Wait(Timeout);
         if (wasUsb)
             Thread.Sleep(1000);
-        try
-        {
-            _tool.Kill(entireProcessTree: true);
-            _tool.WaitForExit(Timeout);
-        }
-        catch (InvalidOperationException)
-        {
-            // Never started.
-        }
-        _tool.Dispose();
-        File.Delete(_portPath);
+        _tool?.Dispose();
     }
 }
