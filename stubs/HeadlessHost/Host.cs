@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Controls.Overlays;
 using Microsoft.Maui.Dispatching;
 
 namespace HeadlessHost;
@@ -42,7 +43,7 @@ static class Host
                 // A page left behind on another flyout item is no longer on screen either.
                 if (visible != Current(shell)) visible.SendDisappearing();
                 visible = Current(shell);
-                Show(shell);
+                ShowWhenLoaded(shell);
             };
             shell.PropertyChanged += (_, e) =>
             {
@@ -65,6 +66,17 @@ static class Host
     }
 
     static void Show(Shell shell) => Screen.Say(Screen.Describe(Current(shell)));
+
+    /// <summary>
+    /// Shell reports a navigation before it tells the page (whose view model then starts loading, behind the app's
+    /// loader overlay): the page is shown once that has run and the loader is gone, as the user would first see it.
+    /// </summary>
+    static async void ShowWhenLoaded(Shell shell)
+    {
+        await Task.Yield();
+        while (PopupOverlayService.IsVisible) await Task.Delay(50);
+        Show(shell);
+    }
 
     /// <summary>Reads typed lines until quit or the end of input. A line answers the open question if there is one.</summary>
     public static void Loop(Shell shell, UiThread ui)
