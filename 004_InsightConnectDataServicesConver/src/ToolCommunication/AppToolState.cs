@@ -36,6 +36,8 @@ public class AppToolState : IAppToolState
 
     public ClutchToolInformation? ClutchToolInformation { get; private set; }
 
+    public ToolDynamicInfo? ToolDynamicInfo { get; private set; }
+
     public VirtualMode? VirtualMode { get; private set; }
 
     public RtsVirtualMode? RtsVirtualMode { get; private set; }
@@ -68,7 +70,10 @@ public class AppToolState : IAppToolState
 
     public bool IsWifiTool => ToolUtil.IsWifiTool(FactoryA?.ModelNumber);
 
-    public bool IsControllerPaired => CurrentStatus?.IsControllerPaired ?? false;
+    /// <summary>
+    /// A QX tool reports it in its status page, an RTS tool in its dynamic info.
+    /// </summary>
+    public bool IsControllerPaired => CurrentStatus?.IsControllerPaired ?? ToolDynamicInfo?.IsToolPaired ?? false;
 
     #endregion Derived values
 
@@ -91,6 +96,8 @@ public class AppToolState : IAppToolState
     public void SetRtsToolSetting(RtsToolSetting? rtsToolSetting) => RtsToolSetting = rtsToolSetting;
 
     public void SetClutchToolInformation(ClutchToolInformation? clutchToolInformation) => ClutchToolInformation = clutchToolInformation;
+
+    public void SetToolDynamicInfo(ToolDynamicInfo? toolDynamicInfo) => ToolDynamicInfo = toolDynamicInfo;
 
     public void SetNumberofPoles(byte numberofPoles) => NumberofPoles = numberofPoles;
 
@@ -122,6 +129,7 @@ public class AppToolState : IAppToolState
         ToolInformation = null;
         RtsToolSetting = null;
         ClutchToolInformation = null;
+        ToolDynamicInfo = null;
         VirtualMode = null;
         RtsVirtualMode = null;
         NumberofPoles = 0;

@@ -45,6 +45,10 @@ public static class ViewModelHelper
         var toolDynamicInfo = await viewModel.SetToolMessage(new ToolDynamicInfoParser(), null, false, dataSentTimeIntervalInMiliSeconds, 3,
             toolMessageOption).ConfigureAwait(false);
         appLogger.InformationLog($"Tool dynamic info fetch {(toolDynamicInfo is null ? "failed" : "success")}");
+
+        if (toolDynamicInfo is not null)
+            appToolState.SetToolDynamicInfo(toolDynamicInfo);
+
         return toolDynamicInfo;
     }
 

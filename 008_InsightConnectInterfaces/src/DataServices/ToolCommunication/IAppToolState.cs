@@ -71,6 +71,11 @@ public interface IAppToolState
 
     void SetClutchToolInformation(ClutchToolInformation? clutchToolInformation);
 
+    /// <summary>
+    /// The live state of an RTS tool, which tells whether it is paired to a controller.
+    /// </summary>
+    void SetToolDynamicInfo(ToolDynamicInfo? toolDynamicInfo);
+
     void SetNumberofPoles(byte numberofPoles);
 
     void SetVirtualMode(VirtualMode virtualMode);
