@@ -124,7 +124,8 @@ internal sealed class QxTool : SimulatedTool
         switch ((SpecificCommand)command.Command)
         {
             case SpecificCommand.Configuration:
-                Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.ActivePset = (byte)command.Data);
+                // The command names the pset from one; the status counts from zero.
+                Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.ActivePset = (byte)(command.Data - 1));
                 break;
             case SpecificCommand.ClearCycleLog:
                 Erase(Map.CycleLogStartPage, ToolConstants.ToolMaxCycleLogs);
@@ -178,13 +179,13 @@ internal sealed class QxTool : SimulatedTool
                 s.CycleLogRolloverFlag = 1;
             s.CycleLogReference = s.CycleLogReference % ToolConstants.ToolMaxCycleLogs + 1;
         });
-        var psetPage = (ushort)ToolValueConverter.GetPsetStartPage(Math.Max(status.ActivePset, (byte)1) - 1);
+        var psetPage = (ushort)ToolValueConverter.GetPsetStartPage(status.ActivePset);
         var common = Read(new CommonSettingParser(), psetPage);
         var step = Read(new PsetStepParser(), (ushort)(psetPage + 1));
         var eor = new Eor
         {
             PageId = (ushort)(Map.CycleLogStartPage + status.CycleLogReference - 1), LifetimeCycleCount = status.LifetimeCycleCount,
-            CycleCount = status.CycleCount, PsetId = status.ActivePset, StepId = step.StepId, TorqueDisplayUnit = common.TorqueDisplayUnit,
+            CycleCount = status.CycleCount, PsetId = (byte)(status.ActivePset + 1), StepId = step.StepId, TorqueDisplayUnit = common.TorqueDisplayUnit,
             TighteningMode = common.TighteningMode, TotalGang = common.TotalGang, GangCount = common.GangCount, Strategy = step.Strategy,
             Target = step.Target, TorqueHighLimit = step.TorqueHightLimit, TorqueLowLimit = step.TorqueLowLimit,
             AngleHighLimit = step.AngleHighLimit, AngleLowLimit = step.AngleLowLimit, FinalAngle = 90,
@@ -213,6 +214,15 @@ internal sealed class QxTool : SimulatedTool
         return !_isAccessory;
     }
 
+    /// <summary>
+    /// The display firmware's major version, by which the app tells the tool's type (120-129 Tower, 130-139 Limitless …).
+    /// </summary>
+    public string SetDisplayVersion(int major)
+    {
+        Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.DisplayVersion = new Version(major, 1, 0, 0));
+        return $"display version: {major}";
+    }
+
     #endregion Console
 
     #region Seed
@@ -239,7 +249,7 @@ internal sealed class QxTool : SimulatedTool
         {
             PageId = ToolConstants.Page_0, ToolLocation = _location, DisplayVersion = new Version(_isAccessory ? 1 : 125, 1, 0, 0),
             MCEVersion = new Version(3, 2, 0, 0), RadioVersion = new Version(1, 0, 0, 0), WifiVersion = new Version(1, 0, 0, 0),
-            ToolMaxTorque = 20, MotorMaxSpeed = 1000, ToolType = ToolConstants.Virtual_20vPistolId, ActivePset = 1, IsToolEnabled = true,
+            ToolMaxTorque = 20, MotorMaxSpeed = 1000, ToolType = ToolConstants.Virtual_20vPistolId, ActivePset = 0, IsToolEnabled = true,
             IsValidConfigBitMap = true,
         });
         Write(new FactoryAParser(), new FactoryA
@@ -272,14 +282,18 @@ internal sealed class QxTool : SimulatedTool
         for (var pset = 0; pset < ToolUtil.GetMaxPset(QxModelNumber, ToolType.Tower, false); pset++)
         {
             var startPage = (ushort)ToolValueConverter.GetPsetStartPage(pset);
-            Write(new CommonSettingParser(), new CommonSetting { PageId = startPage, ConfigurationId = (byte)(pset + 1), NumberOfTighteningSteps = 1, TotalGang = 1 });
+            // Psets 9 to 32 are left empty (no tightening step), ready to be created.
+            Write(new CommonSettingParser(), new CommonSetting
+            {
+                PageId = startPage, ConfigurationId = (byte)(pset + 1), NumberOfTighteningSteps = (byte)(pset < 8 || ToolUtil.IsBasicMode(pset + 1) ? 1 : 0), TotalGang = 1,
+            });
             // Basic-mode psets have one step and no reverse step.
             for (byte step = 1; step <= (ToolUtil.IsBasicMode(pset + 1) ? 1 : ToolConstants.ReverseStepId); step++)
                 Write(new PsetStepParser(), new PsetStep
                 {
                     PageId = (ushort)(startPage + step), StepId = step, Strategy = Strategy.Torque, StepTimeOut = 5000, Threshold = 2, ShiftDownPoint = 8,
                     Target = 10, TorqueHightLimit = 11, TorqueLowLimit = 9, AngleHighLimit = 720, MotorSpeed = 500, ShiftDownSpeed = 200,
-                    FreeSpeed = 800, Direction = step == ToolConstants.ReverseStepId ? Direction.CCW : Direction.CW,
+                    FreeSpeed = 800, Acceleration = 0.9f, Direction = step == ToolConstants.ReverseStepId ? Direction.CCW : Direction.CW,
                 });
         }
         Write(new QxToolLogParser(), new QxToolLog
