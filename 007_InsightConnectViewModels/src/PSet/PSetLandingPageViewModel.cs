@@ -649,7 +649,7 @@ namespace InsightConnect.ViewModels.PSet
             // over this page.
             Dictionary<string, object> parameters = new() { { "StepId", startPage }, { "CommonStepData", commonSetting }, { "StepData", stepData }, { "IsActivePset", _isActivePset } };
             await NavigationService
-                .NavigateAsync($"{_previousPageKey}/BasicStepPage", animate: true,
+                .NavigateAsync($"{_previousPageKey}/BasicStepPage", animate: true, isRootNavigation: true,
                     parameters);
         }
 
