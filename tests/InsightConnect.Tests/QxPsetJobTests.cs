@@ -1,0 +1,237 @@
+using System.Text.Json;
+using InsightConnect.DataServices.Parsers.QX.Pset;
+using InsightConnect.Models.Files;
+using InsightConnect.Models.PageParsers.QX.Pset;
+
+namespace InsightConnect.Tests;
+
+/// <summary>
+/// QX psets from the program's start against the simulated QX tool (issue 13): each save is read back from the tool
+/// on a fresh page, or from the file written.
+/// </summary>
+public class QxPsetJobTests
+{
+    /// <summary>
+    /// The pset landing page has (re)loaded its pset: its commands can run.
+    /// </summary>
+    private const string LandingReady = "Toolbar, VirtualConfig";
+
+    /// <summary>
+    /// Connects and opens the active pset (pset 1 on a fresh tool).
+    /// </summary>
+    private static async Task<AppSession> OpenActivePsetAsync()
+    {
+        var app = await AppSession.ConnectAsync("qx");
+        app.Send("run NavigateAppSection Active pset");
+        await app.ShowUntilAsync("Title = Pset 1 (active)");
+        await app.ShowUntilAsync(LandingReady);
+        return app;
+    }
+
+    /// <summary>
+    /// A newer tool (Limitless display firmware), which offers standard and basic mode, on the More pset page.
+    /// </summary>
+    private static async Task<AppSession> OpenMorePsetOnNewerToolAsync()
+    {
+        var app = await AppSession.ConnectAsync("qx");
+        app.Tool!.Send("display 130");
+        app.Send("go //MorePsetPage");
+        await app.ShowUntilAsync("IsModeVisible = True");
+        return app;
+    }
+
+    [Fact]
+    public async Task LandingSwitchesToPrevailingTorqueAndSetsAnotherPsetActive()
+    {
+        using var app = await OpenActivePsetAsync();
+        app.Send("run TighteningModeChanged Prevailing torque");
+        await app.ShowUntilAsync("Title=Final torque");
+        app.Send("go //MorePsetPage");
+        await app.ShowUntilAsync("{Id=1, Title=Prevailing torque - ");
+
+        app.Send("run PsetSelected 1");
+        app.Send("View pset");
+        await app.ShowUntilAsync("Title = Pset 2");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Set active");
+        app.Send("Set active");
+        await app.ShowUntilAsync("Title = Pset 2 (active)");
+        app.Send("go //DashboardPage");
+        app.Send("run NavigateAppSection Active pset");
+        await app.ShowUntilAsync("Title = Pset 2 (active)");
+    }
+
+    [Fact]
+    public async Task MorePsetSwitchesToBasicModeAndCreatesAPsetFromTheAngleStrategy()
+    {
+        using var app = await OpenMorePsetOnNewerToolAsync();
+        app.Send("set SelectedMode Basic");
+        var page = await app.ShowUntilAsync("Psets = [2]");
+        Assert.Contains("{Id=1, Title=Torque - 10 Nm, Step=1, IsActivePset=True}", page);
+
+        app.Send("set SelectedMode Standard");
+        await app.ShowUntilAsync("{Id=9, Title=Torque - 0 Nm, Step=0, IsActivePset=False}");
+        app.Send("run PsetSelected 8");
+        app.Send("Angle");
+        await app.ShowUntilAsync("Title = Pset 9");
+        app.Send("go //MorePsetPage");
+        await app.ShowUntilAsync("{Id=9, Title=Angle - 360 °, Step=1, IsActivePset=False}");
+    }
+
+    [Fact]
+    public async Task CommonSettingsAreWrittenAndARefusedEntryWritesNothing()
+    {
+        using var app = await OpenActivePsetAsync();
+        await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
+        app.Send("run Edit");
+        app.Send("set CommonSettingUiModel.BatchCount.Value 5");
+        await app.DoAsync("run Save", "Save tool data successful");
+
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
+        app.Send("run Edit");
+        app.Send("set CommonSettingUiModel.BatchCount.Value abc");
+        app.Send("run Save");
+        await app.ShowUntilAsync("BatchCount={ErrorMessage=Invalid number, Value=abc");
+        app.Send("go ..");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
+        await app.ShowUntilAsync("BatchCount={ErrorMessage=null, Value=5,");
+    }
+
+    [Fact]
+    public async Task StepAndReverseStepAreWrittenAndATargetAboveTheToolsLimitIsRefused()
+    {
+        using var app = await OpenActivePsetAsync();
+        await app.DoAsync("run StepSelected Step 1", "(StepPage)");
+        app.Send("run Edit");
+        app.Send("set StepUiModel.Target.Value 25");
+        app.Send("run Save");
+        await app.ShowUntilAsync("Target={ErrorMessage=Must be less than or equal to 20");
+        app.Send("set StepUiModel.Target.Value 12");
+        app.Send("set StepUiModel.TorqueHightLimit.Value 13");
+        app.Send("set StepUiModel.TorqueLowLimit.Value 11");
+        await app.DoAsync("run Save", "Save tool data successful");
+
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run StepSelected Reverse parameter", "(ReverseParameterPage)");
+        app.Send("run Edit");
+        app.Send("set CanShowReverseParameter true");
+        app.Send("set StepUiModel.Target.Value 360");
+        await app.DoAsync("run Save", "Save tool data successful");
+
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run StepSelected Step 1", "(StepPage)");
+        await app.ShowUntilAsync("Target={ErrorMessage=null, Value=12,");
+        app.Send("go ..");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run StepSelected Reverse parameter", "(ReverseParameterPage)");
+        var page = await app.ShowUntilAsync("CanShowReverseParameter = True");
+        Assert.Contains("Target={ErrorMessage=null, Value=360,", page);
+    }
+
+    [Fact]
+    public async Task BasicModePsetTakesANewUnitAndTarget()
+    {
+        using var app = await OpenMorePsetOnNewerToolAsync();
+        app.Send("set SelectedMode Basic");
+        await app.ShowUntilAsync("Psets = [2]");
+        app.Send("run PsetSelected 0");
+        await app.ShowUntilAsync("Title = Torque (active)");
+        app.Send("run Edit");
+        app.Send("set SelectedUnit ft-lbs");
+        app.Send("set StepUiModel.Target.Value 9");
+        await app.DoAsync("run Save", "Save tool data successful");
+        app.Send("go ..");
+        await app.ShowUntilAsync("{Id=1, Title=Torque - 9 ft-lbs, Step=1, IsActivePset=True}");
+    }
+
+    [Fact]
+    public async Task ModifyStepRefusesADelayStepLastThenWritesAddedCopiedAndDeletedSteps()
+    {
+        using var app = await OpenActivePsetAsync();
+        await app.DoAsync("run Toolbar", "Modify step");
+        await app.DoAsync("Modify step", "(ModifyStepPage)");
+        await app.DoAsync("run Add 0", "Delay");
+        app.Send("Delay");
+        await app.DoAsync("run Save", "[toast] Delay step description");
+
+        await app.DoAsync("run Add 1", "Torque");
+        app.Send("Torque");
+        app.Send("run Copy 2");
+        app.Send("run Delete 3");
+        await app.DoAsync("run Save", "Save tool data successful");
+        var page = await app.ShowUntilAsync("{Id=103, Title=Step 3, Icon=torque.png}");
+        Assert.Contains("{Id=102, Title=Step 2, Icon=delay.png}", page);
+        Assert.DoesNotContain("Step 4", page);
+    }
+
+    [Fact]
+    public async Task PsetSavedToAFileLoadsIntoAnotherPsetAndImportsOnce()
+    {
+        using var app = await OpenActivePsetAsync();
+        app.Send("run TighteningModeChanged Prevailing torque");
+        await app.ShowUntilAsync("Title=Final torque");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Save pset");
+        await app.DoAsync("Save pset", "(SavePsetPage)");
+        app.Send("set FileName.Value prevailing");
+        await app.DoAsync("run Save", "[toast] Save successful");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Save pset");
+        await app.DoAsync("Save pset", "(SavePsetPage)");
+        app.Send("set FileName.Value prevailing");
+        app.Send("run Save");
+        await app.ShowUntilAsync("FileName = {ErrorMessage=Filename exist");
+
+        app.Send("go //MorePsetPage");
+        await app.ShowUntilAsync("Psets = [34]");
+        app.Send("run PsetSelected 1");
+        app.Send("View pset");
+        await app.ShowUntilAsync("Title = Pset 2");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Load pset");
+        await app.DoAsync("Load pset", "(LoadPsetPage)");
+        await app.DoAsync("run PsetSelected prevailing.cfg", "Load pset");
+        await app.DoAsync("Load pset", "[toast] Load successful");
+        await app.ShowUntilAsync("{Id=113, Title=Final torque, Icon=null}");
+        await app.ShowUntilAsync(LandingReady);
+
+        var imported = Path.Combine(app.DataFolder, "imported.cfg");
+        File.Copy(Path.Combine(app.DataFolder, "AppData", "Configuration", "prevailing.cfg"), imported);
+        await app.DoAsync("run Toolbar", "Load pset");
+        await app.DoAsync("Load pset", "(LoadPsetPage)");
+        await app.DoAsync("run Import", "[pick file]");
+        await app.DoAsync(imported, "[toast] Import successful");
+        await app.ShowUntilAsync("{Name=imported.cfg");
+        await app.DoAsync("run Import", "[pick file]");
+        await app.DoAsync(imported, "[toast] File available");
+    }
+
+    [Fact]
+    public async Task VirtualModeEditsAreSavedToAFileWithoutATool()
+    {
+        using var app = await AppSession.StartAsync(null);
+        app.Send("go //AppSettingPage");
+        await app.ShowUntilAsync("(AppSettingPage)");
+        app.Send("set IsVirtualModeEnabled true");
+        app.Send("go //DashboardPage");
+        await app.ShowUntilAsync("Title=Virtual mode");
+        app.Send("run NavigateAppSection Virtual mode");
+        await app.ShowUntilAsync("Title = Virtual mode");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
+        app.Send("run Edit");
+        app.Send("set CommonSettingUiModel.BatchCount.Value 7");
+        await app.DoAsync("run Save", "Save tool data successful");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Save pset");
+        await app.DoAsync("Save pset", "(SavePsetPage)");
+        app.Send("set FileName.Value offline");
+        await app.DoAsync("run Save", "[toast] Save successful");
+
+        var file = JsonSerializer.Deserialize<PsetConfiguration>(
+            File.ReadAllText(Path.Combine(app.DataFolder, "AppData", "Configuration", "offline.cfg")))!;
+        Assert.Equal(7, ((CommonSetting)new CommonSettingParser().Parse(file.Pset.Common, false)).TotalGang);
+    }
+}
