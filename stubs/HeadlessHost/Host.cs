@@ -130,18 +130,24 @@ static class Host
         else command.Execute(parameter);
     }
 
-    /// <summary>Sets a property of the view model, or of an object it holds ("Passcode.Value 1234"), as typing would.</summary>
-    static void Set(object? target, string path, string text)
+    /// <summary>
+    /// Sets a property of the view model, or of an object it holds ("Passcode.Value 1234") or a row of its list
+    /// ("Psets.2.SwitchValue true"), as typing or ticking would.
+    /// </summary>
+    static void Set(object? vm, string path, string text)
     {
+        var target = vm;
         var names = path.Split('.');
-        foreach (var name in names[..^1]) target = target?.GetType().GetProperty(name)?.GetValue(target);
+        foreach (var name in names[..^1])
+            target = int.TryParse(name, out var row) ? (target as IEnumerable)?.Cast<object>().ElementAtOrDefault(row)
+                : target?.GetType().GetProperty(name)?.GetValue(target);
         var property = target?.GetType().GetProperty(names[^1]);
         if (property is not { CanWrite: true })
         {
             Screen.Say($"  no settable property {path}");
             return;
         }
-        property.SetValue(target, Convert(text, property.PropertyType, target!));
+        property.SetValue(target, Convert(text, property.PropertyType, vm!));
         Screen.Say($"  {path} = {Screen.Format(property.GetValue(target), 1)}");
     }
 
