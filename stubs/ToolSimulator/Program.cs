@@ -4,7 +4,7 @@ using InsightConnect.Common.Enums;
 using ToolSimulator;
 
 const string Usage = "usage: ToolSimulator qx|rts|clutch|accessory [port-path]   (defaults: $INSIGHT_TOOL_FAMILY, $INSIGHT_TOOL_PORT)";
-const string Commands = "commands: eor [pass|fail] | drop | plug | mute | unmute | paired on|off | passcode <code>|off | quit";
+const string Commands = "commands: eor [pass|fail] | drop | plug | mute | unmute | paired on|off | passcode <code>|off | model <number> | quit";
 
 var family = (args.ElementAtOrDefault(0) ?? Environment.GetEnvironmentVariable("INSIGHT_TOOL_FAMILY"))?.ToLowerInvariant();
 var portPath = args.ElementAtOrDefault(1) ?? Environment.GetEnvironmentVariable("INSIGHT_TOOL_PORT");
@@ -86,6 +86,7 @@ string Run(string? command, string? argument) => command switch
     "mute" => $"muted: {isMuted = true}",
     "unmute" => $"muted: {isMuted = false}",
     "paired" when argument is "on" or "off" => tool.SetControllerPaired(argument == "on") ? $"controller paired: {argument}" : "no such flag on this family",
+    "model" when tool is QxTool qxTool && argument is not null => qxTool.SetModelNumber(argument),
     "passcode" when argument is not null => tool.SetPasscode(argument == "off" ? null : argument) ? $"passcode: {argument}" : "no passcode on this family",
     null => string.Empty,
     _ => Commands,

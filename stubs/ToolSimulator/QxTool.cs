@@ -16,6 +16,7 @@ using InsightConnect.Models.PageParsers.Accessory;
 using InsightConnect.Models.PageParsers.QX;
 using InsightConnect.Models.PageParsers.QX.Factory;
 using InsightConnect.Models.PageParsers.QX.Pset;
+using InsightConnect.Models.PageParsers.Wifi;
 using QxFrame = InsightConnect.DataServices.Parsers.Base.QxBaseParser<InsightConnect.Models.PageParsers.QX.QXBasePage>;
 
 namespace ToolSimulator;
@@ -213,13 +214,23 @@ internal sealed class QxTool : SimulatedTool
         return !_isAccessory;
     }
 
+    /// <summary>
+    /// The model number the tool reports (its third character tells a Wi-Fi tool, e.g. QXW2PT20PFH10).
+    /// </summary>
+    public string SetModelNumber(string modelNumber)
+    {
+        Update(new FactoryAParser(), Map.FactoryDataPage, factory => factory.ModelNumber = modelNumber);
+        return $"model number: {modelNumber}";
+    }
+
     #endregion Console
 
     #region Seed
 
     /// <summary>
     /// The first contents, built from the models: flash map (page 10), current status (page 0), factory pages, and for QX
-    /// the general and radio settings, calibration, every pset and one fault log entry; for Accessory its Ethernet page.
+    /// the general settings, calibration, Wi-Fi pages, every pset and one fault log entry; for Accessory its Ethernet page;
+    /// for both the radio settings.
     /// A factory reset comes back to them.
     /// </summary>
     private void Seed()
@@ -238,14 +249,19 @@ internal sealed class QxTool : SimulatedTool
         Write(new CurrentStatusParser(), new CurrentStatus(null)
         {
             PageId = ToolConstants.Page_0, ToolLocation = _location, DisplayVersion = new Version(_isAccessory ? 1 : 125, 1, 0, 0),
-            MCEVersion = new Version(3, 2, 0, 0), RadioVersion = new Version(1, 0, 0, 0), WifiVersion = new Version(1, 0, 0, 0),
+            MCEVersion = new Version(3, 2, 0, 0), RadioVersion = new Version(1, 0, 0, 0), WifiVersion = new Version(2, 0, 0, 0),
             ToolMaxTorque = 20, MotorMaxSpeed = 1000, ToolType = ToolConstants.Virtual_20vPistolId, ActivePset = 1, IsToolEnabled = true,
-            IsValidConfigBitMap = true,
+            IsValidConfigBitMap = true, WirelessPresentFlag = !_isAccessory,
         });
         Write(new FactoryAParser(), new FactoryA
         {
             PageId = map.FactoryDataPage, ModelNumber = _isAccessory ? ToolConstants.StackLightModelName + "4" : QxModelNumber,
             ToolSerialNumber = _isAccessory ? "A2400117" : "Q2400117", TransducerSerialNumber = "T2400117",
+        });
+        Write(new RadioSettingParser(), new RadioSetting
+        {
+            PageId = map.RadioSettingStartPage, MacAddress = [0, 0x1B, 0x7B, 0, 0, 0x24, 0x01, 0x17], RemoteMacAddress = new byte[8],
+            RadioVersion = [1, 0, 0, 0], PanId = 0x1234, RfChannel = 11,
         });
         if (_isAccessory)
         {
@@ -259,16 +275,21 @@ internal sealed class QxTool : SimulatedTool
 
         Write(new GeneralSettingParser(), new GeneralSetting
         {
-            PageId = map.GeneralSettingStartPage, ToolLocationId = _location, IdleTimeout = 300, HeadlightTimeout = 10, IsHeadlightEnabled = true,
+            PageId = map.GeneralSettingStartPage, ToolLocationId = _location, IdleTimeout = 300_000, HeadlightTimeout = 10_000, IsHeadlightEnabled = true,
         });
         Write(new FactoryBParser(), new FactoryB { PageId = (ushort)(map.FactoryDataPage + 1), NumberofPoles = 8 });
         foreach (var page in new[] { map.FactoryCalibrationPage, map.UserCalibrationPage })
             Write(new FactoryCalibrationParser(), new FactoryCalibration { PageId = page, TrValue = 2.5f, AscValue = 1 });
-        Write(new RadioSettingParser(), new RadioSetting
-        {
-            PageId = map.RadioSettingStartPage, MacAddress = [0, 0x1B, 0x7B, 0, 0, 0x24, 0x01, 0x17], RemoteMacAddress = new byte[8],
-            RadioVersion = [1, 0, 0, 0], PanId = 0x1234, RfChannel = 11,
-        });
+        // The Wi-Fi module's four pages (layout 2), licensed for Open Protocol only.
+        for (var page = ToolConstants.WifiPage_1; page <= ToolConstants.WifiPage_4; page++)
+            Write(new WiFiSettingParser(2, page), new WiFiSetting(null)
+            {
+                PageId = (ushort)page, Ssid = "plant", SecurityType = SecurityType.WPA2_PSK, WifiPassword = "plant-key", DhcpMode = IpMode.Dynamic,
+                DeviceIp = IPAddress.Any, GatewayIp = IPAddress.Any, NetmaskIp = IPAddress.Any, ServerIp = IPAddress.Parse("192.168.1.10"),
+                ServerPort = 4545, TcpFlag = ToolAs.Client, ToolPort = 5001, UserIdentity = string.Empty, UserKey = string.Empty,
+                MacAddress = [0, 0x1B, 0x7B, 0x24, 0x01, 0x18], Region = WifiRegion.Europe, RoamingMode = RoamingMode.Normal, RssiThreshold = 70,
+                ToolProtocolLicenses = [ToolProtocolLicense.PFOP],
+            });
         for (var pset = 0; pset < ToolUtil.GetMaxPset(QxModelNumber, ToolType.Tower, false); pset++)
         {
             var startPage = (ushort)ToolValueConverter.GetPsetStartPage(pset);
