@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Controls.Overlays;
 using Microsoft.Maui.Dispatching;
 
 namespace HeadlessHost;
@@ -42,7 +43,7 @@ static class Host
                 // A page left behind on another flyout item is no longer on screen either.
                 if (visible != Current(shell)) visible.SendDisappearing();
                 visible = Current(shell);
-                Show(shell);
+                ShowWhenLoaded(shell);
             };
             shell.PropertyChanged += (_, e) =>
             {
@@ -65,6 +66,17 @@ static class Host
     }
 
     static void Show(Shell shell) => Screen.Say(Screen.Describe(Current(shell)));
+
+    /// <summary>
+    /// Shell reports a navigation before it tells the page (whose view model then starts loading, behind the app's
+    /// loader overlay): the page is shown once that has run and the loader is gone, as the user would first see it.
+    /// </summary>
+    static async void ShowWhenLoaded(Shell shell)
+    {
+        await Task.Yield();
+        while (PopupOverlayService.IsVisible) await Task.Delay(50);
+        Show(shell);
+    }
 
     /// <summary>Reads typed lines until quit or the end of input. A line answers the open question if there is one.</summary>
     public static void Loop(Shell shell, UiThread ui)
@@ -130,18 +142,24 @@ static class Host
         else command.Execute(parameter);
     }
 
-    /// <summary>Sets a property of the view model, or of an object it holds ("Passcode.Value 1234"), as typing would.</summary>
-    static void Set(object? target, string path, string text)
+    /// <summary>
+    /// Sets a property of the view model, or of an object it holds ("Passcode.Value 1234") or a row of its list
+    /// ("Psets.2.SwitchValue true"), as typing or ticking would.
+    /// </summary>
+    static void Set(object? vm, string path, string text)
     {
+        var target = vm;
         var names = path.Split('.');
-        foreach (var name in names[..^1]) target = target?.GetType().GetProperty(name)?.GetValue(target);
+        foreach (var name in names[..^1])
+            target = int.TryParse(name, out var row) ? (target as IEnumerable)?.Cast<object>().ElementAtOrDefault(row)
+                : target?.GetType().GetProperty(name)?.GetValue(target);
         var property = target?.GetType().GetProperty(names[^1]);
         if (property is not { CanWrite: true })
         {
             Screen.Say($"  no settable property {path}");
             return;
         }
-        property.SetValue(target, Convert(text, property.PropertyType, target!));
+        property.SetValue(target, Convert(text, property.PropertyType, vm!));
         Screen.Say($"  {path} = {Screen.Format(property.GetValue(target), 1)}");
     }
 
