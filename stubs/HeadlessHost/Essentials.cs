@@ -1,10 +1,11 @@
 // Stands in for the platform implementations of the MAUI Essentials APIs the app calls (Preferences, FileSystem,
-// AppInfo, DeviceInfo, MainThread, Launcher, Browser, Share, FilePicker, Email, Connectivity), which plain net10.0 leaves
-// unimplemented. Install() puts them in through the Essentials classes' internal SetDefault/SetCurrent/
-// SetCustomImplementation. VersionTracking needs no stand-in: its own implementation runs on these Preferences and
+// AppInfo, DeviceInfo, MainThread, Launcher, Browser, Share, FilePicker, Email, Connectivity, Permissions), which plain
+// net10.0 leaves unimplemented. Install() puts them in through the Essentials classes' internal SetDefault/SetCurrent/
+// SetCustomImplementation; Permissions has none, so its platform check is patched (Harmony). VersionTracking needs no stand-in: its own implementation runs on these Preferences and
 // AppInfo. Data lives under one folder (see Program).
 using System.Reflection;
 using System.Text.Json;
+using HarmonyLib;
 using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Networking;
@@ -30,6 +31,18 @@ static class Essentials
         Set(typeof(Share), "SetDefault", new HostLauncher());
         Set(typeof(FilePicker), "SetDefault", new HostFilePicker());
         Set(typeof(Connectivity), "SetCurrent", new HostConnectivity());
+        new Harmony(nameof(HeadlessHost)).Patch(typeof(Permissions.BasePlatformPermission).GetMethod(nameof(Permissions.BasePermission.CheckStatusAsync)),
+            prefix: new HarmonyMethod(typeof(HostPermissions).GetMethod(nameof(HostPermissions.CheckStatusAsync))));
+    }
+}
+
+/// <summary>The user has allowed what the app asks for (the location, to scan for Wi-Fi networks).</summary>
+static class HostPermissions
+{
+    public static bool CheckStatusAsync(ref Task<PermissionStatus> __result)
+    {
+        __result = Task.FromResult(PermissionStatus.Granted);
+        return false;
     }
 }
 
