@@ -45,6 +45,8 @@ public sealed class AppSession : IDisposable
         start.Environment["INSIGHT_DATA"] = session.DataFolder;
         start.Environment["INSIGHT_TOOL_PORT"] = session.Tool?.PortPath ?? Path.Combine(session.DataFolder, "no-tool");
         start.Environment["INSIGHT_TOOL_FAMILY"] = family ?? string.Empty;
+        // The machine's Wi-Fi networks (the WiFi adapter stand-in's setting file); Wi-Fi is on once a test writes it.
+        start.Environment["INSIGHT_WIFI_NETWORKS"] = Path.Combine(session.DataFolder, "wifi-networks.json");
         session._host.StartInfo = start;
         session._host.OutputDataReceived += (_, e) => session.Append(e.Data);
         session._host.ErrorDataReceived += (_, e) => session.Append(e.Data);
