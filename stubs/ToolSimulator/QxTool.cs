@@ -188,7 +188,7 @@ internal sealed class QxTool : SimulatedTool
             TighteningMode = common.TighteningMode, TotalGang = common.TotalGang, GangCount = common.GangCount, Strategy = step.Strategy,
             Target = step.Target, TorqueHighLimit = step.TorqueHightLimit, TorqueLowLimit = step.TorqueLowLimit,
             AngleHighLimit = step.AngleHighLimit, AngleLowLimit = step.AngleLowLimit, FinalAngle = 90,
-            FinalTorque = isPass ? step.Target : step.TorqueHightLimit + 1, DateTime = Now, IsPassCycle = isPass, FaultCodes = [],
+            FinalTorque = isPass ? step.Target : step.TorqueHightLimit + 1, DateTime = Now, IsPassCycle = isPass, FaultCodes = isPass ? [] : [MotorFaultCode.OverTorque],
         };
 
         // The result goes to its cycle-log page and is pushed with that page's data.
@@ -284,7 +284,7 @@ internal sealed class QxTool : SimulatedTool
         }
         Write(new QxToolLogParser(), new QxToolLog
         {
-            PageId = map.EventLogStartPage, ToolLogs = [new ToolLog { DateTime = Now.AddDays(-1), FaultType = 1, FaultCode = 2 }, new(), new(), new()],
+            PageId = map.EventLogStartPage, ToolLogs = [new ToolLog { DateTime = Now.AddDays(-1), FaultType = 6, FaultCode = 1 }, new(), new(), new()],
         });
     }
 

@@ -289,7 +289,7 @@ internal sealed class RtsTool : SimulatedTool
                     NetmaskIp = IPAddress.Parse("255.255.255.0"), ServerIp = IPAddress.Parse("192.168.1.10"), ServerPort = 4545,
                 },
             });
-        Store(MessageId.GetToolLog, new RtsToolLog { LogNumber = 1, ToolLog = new ToolLog { DateTime = Now.AddDays(-1), FaultType = 1, FaultCode = 2 } });
+        Store(MessageId.GetToolLog, new RtsToolLog { LogNumber = 1, ToolLog = new ToolLog { DateTime = Now.AddDays(-1), FaultType = 0xE, FaultCode = 1 } });
     }
 
     #endregion Seed
