@@ -130,11 +130,15 @@ static class Host
         else command.Execute(parameter);
     }
 
-    /// <summary>Sets a property of the view model, or of an object it holds ("Passcode.Value 1234"), as typing would.</summary>
+    /// <summary>
+    /// Sets a property of the view model, or of an object it holds ("Passcode.Value 1234") or lists by position
+    /// ("EorParameters.2.SwitchValue false"), as typing or a switch would.
+    /// </summary>
     static void Set(object? target, string path, string text)
     {
         var names = path.Split('.');
-        foreach (var name in names[..^1]) target = target?.GetType().GetProperty(name)?.GetValue(target);
+        foreach (var name in names[..^1])
+            target = target is IList list && int.TryParse(name, out var index) ? list[index] : target?.GetType().GetProperty(name)?.GetValue(target);
         var property = target?.GetType().GetProperty(names[^1]);
         if (property is not { CanWrite: true })
         {
