@@ -1,5 +1,5 @@
 // Stand-in for CommunityToolkit.Maui.Storage.FileSaver. With no save dialog to ask, the file goes to the user's
-// documents folder under the proposed name.
+// documents folder under the proposed name, and where it went is printed (as the dialog would show it).
 namespace CommunityToolkit.Maui.Storage;
 
 public interface IFileSaver
@@ -24,6 +24,7 @@ public sealed class FileSaver : IFileSaver
             var path = Path.Combine(folder, Path.GetFileName(fileName));
             await using var file = File.Create(path);
             await stream.CopyToAsync(file, cancellationToken);
+            Console.WriteLine($"[saved] {path}");
             return new FileSaverResult(path, null);
         }
         catch (Exception ex)
