@@ -6,6 +6,11 @@ namespace InsightConnect.Pages.Utilities
     [XamlCompilation(XamlCompilationOptions.Skip)]
     public partial class ResultPage : BasePage
     {
+        public ResultPage()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Builds the result view in code. Bindings that name no source resolve against the
         /// BindingContext each element inherits, so these property names must match
