@@ -212,7 +212,7 @@ internal sealed class RtsTool : SimulatedTool
                 IsPassCycle = isPass, ToolStatus = (ushort)(isPass ? 0 : 1), ToolLifeCycle = info.LifeTimeCycleCount, CycleCounter = info.CycleCount,
                 PsetNumber = pset.PsetNumber, TorqueLevel = pset.TorqueLevel, FlushLevel = pset.FlushLevel, TotalBatchCount = pset.BatchCount,
                 Location = info.ToolLocation, JobId = info.JobId, DateTime = Now, CycleLocationNumber = info.CycleLogReference,
-                Direction = pset.TighteningDirection, IsFullPower = pset.PowerMode,
+                Direction = pset.TighteningDirection, IsFullPower = pset.PowerMode, FaultCodes = isPass ? [] : [MotorFaultCode.OverTorque],
             };
         }
 
