@@ -136,7 +136,23 @@ internal sealed class QxTool : SimulatedTool
             case SpecificCommand.FactoryReset or SpecificCommand.DevFactoryReset:
                 Seed();
                 break;
+            case SpecificCommand.UpdateDisplaySoftware:
+                InstallImage();
+                break;
         }
+    }
+
+    /// <summary>
+    /// Runs the flash image when its pages add up to the header's checksum: a firmware image (the marker 8 at byte 27)
+    /// brings its version (bytes 36 to 39) as the display version.
+    /// </summary>
+    private void InstallImage()
+    {
+        var header = Read(new FlashImageParser(), Map.FlashImageStartPage);
+        var image = Enumerable.Range(Map.FlashImageStartPage + 1, header.ImageSize).SelectMany(page => GetData((false, (ushort)page))).ToArray();
+        Console.WriteLine($"image: {header.ImageSize} pages, checksum {(header.FirmwareChecksum == (ushort)image.Sum(b => b) ? "valid" : "invalid")}");
+        if (header.FirmwareChecksum == (ushort)image.Sum(b => b) && image.Length >= 40 && image.GetValue<uint>(27, 4) == 8)
+            Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.DisplayVersion = image.GetValue<Version>(36, 4));
     }
 
     #endregion Requests
@@ -188,7 +204,7 @@ internal sealed class QxTool : SimulatedTool
             TighteningMode = common.TighteningMode, TotalGang = common.TotalGang, GangCount = common.GangCount, Strategy = step.Strategy,
             Target = step.Target, TorqueHighLimit = step.TorqueHightLimit, TorqueLowLimit = step.TorqueLowLimit,
             AngleHighLimit = step.AngleHighLimit, AngleLowLimit = step.AngleLowLimit, FinalAngle = 90,
-            FinalTorque = isPass ? step.Target : step.TorqueHightLimit + 1, DateTime = Now, IsPassCycle = isPass, FaultCodes = [],
+            FinalTorque = isPass ? step.Target : step.TorqueHightLimit + 1, DateTime = Now, IsPassCycle = isPass, FaultCodes = isPass ? [] : [MotorFaultCode.OverTorque],
         };
 
         // The result goes to its cycle-log page and is pushed with that page's data.
