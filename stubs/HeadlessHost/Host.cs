@@ -1,6 +1,6 @@
 // Stands in for the MAUI platform's application start (what MauiWinUIApplication does on Windows: build the MauiApp,
 // create the application's window and show its first page) and for the user's hands: the typed lines
-// go <route>, run <CommandName> [argument], set <Property> <value>, show and quit.
+// go <route>, run <CommandName> [argument], set <Property> <value>, tap <text>, show and quit.
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
@@ -12,7 +12,7 @@ namespace HeadlessHost;
 
 static class Host
 {
-    const string Help = "lines: go <route> | run <CommandName> [argument] | set <Property> <value> | show | quit";
+    const string Help = "lines: go <route> | run <CommandName> [argument] | set <Property> <value> | tap <text> | show | quit";
 
     /// <summary>Puts the platform in place, starts the app and shows its first page; returns the shell.</summary>
     public static Shell Start(string dataRoot, Assembly appAssembly, Func<MauiApp> createMauiApp, UiThread ui)
@@ -92,6 +92,9 @@ static class Host
                     break;
                 case "run" when words.Length > 1:
                     busy = OnUi(ui, () => RunCommand(Current(shell).BindingContext, words[1], words.ElementAtOrDefault(2)));
+                    break;
+                case "tap" when words.Length > 1:
+                    busy = OnUi(ui, () => { Screen.Tap(Current(shell), string.Join(' ', words[1..])); return Task.CompletedTask; });
                     break;
                 case "set" when words.Length > 2:
                     busy = OnUi(ui, () => { Set(Current(shell).BindingContext, words[1], words[2]); return Task.CompletedTask; });

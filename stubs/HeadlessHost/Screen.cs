@@ -178,6 +178,19 @@ static class Screen
         return "[popup]\n" + string.Join("\n", lines.Where(l => l is not null));
     }
 
+    /// <summary>
+    /// A tap on the page: the control showing <paramref name="text"/>, or the first control inside the view with that
+    /// title (a file picker's button).
+    /// </summary>
+    public static void Tap(Page page, string text)
+    {
+        bool Shows(Element e) => new[] { "Text", "Title" }.Any(name =>
+            string.Equals(e.GetType().GetProperty(name, typeof(string))?.GetValue(e) as string, text, StringComparison.OrdinalIgnoreCase));
+        var control = Tree(page).Where(Shows).SelectMany(Tree).FirstOrDefault(e => e is Button or ImageButton or CheckBox or Switch || IsTappable(e));
+        if (control is null) Say("  (no such control)");
+        else Use(control, null);
+    }
+
     static void Use(Element control, string? text)
     {
         switch (control)

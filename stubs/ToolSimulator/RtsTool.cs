@@ -34,6 +34,11 @@ internal sealed class RtsTool : SimulatedTool
     private readonly Dictionary<MessageId, IToolMessageParser> _parsers;
     private readonly Dictionary<(MessageId Id, string Selector), byte[]> _records = [];
 
+    /// <summary>
+    /// The pages of the image (firmware or certificate) being loaded, by page number.
+    /// </summary>
+    private readonly Dictionary<ushort, byte[]> _imagePages = [];
+
     public RtsTool(ToolFamily family)
     {
         _isClutch = family == ToolFamily.ClutchTool;
@@ -95,8 +100,12 @@ internal sealed class RtsTool : SimulatedTool
             case MessageId.McCommand:
                 Run(RtsFrameCodec.Read(new McCommand(), request));
                 return Status(id);
-            case MessageId.FirmwareAction or MessageId.FirmwareLoad or MessageId.CertificateAction or MessageId.CertificateLoad:
+            case MessageId.FirmwareLoad or MessageId.CertificateLoad:
+                var load = RtsFrameCodec.Read(new FirmwareLoad(), request);
+                _imagePages[load.PageNumber] = load.FirmwareData;
                 return Status(id);
+            case MessageId.FirmwareAction or MessageId.CertificateAction:
+                return Status(id, RunImageAction(id, RtsFrameCodec.Read(new FirmwareAction(), request)));
             default:
                 // The acknowledgement of a cycle result, and ids the tool does not know, get no reply.
                 return null;
@@ -105,7 +114,27 @@ internal sealed class RtsTool : SimulatedTool
 
     private static byte[] Reply(MessageId requestId, byte[] payload) => RtsFrameCodec.Build((byte)((byte)requestId | 0x80), payload);
 
-    private static byte[] Status(MessageId requestId) => Reply(requestId, ((ushort)0).GetBytes());
+    private static byte[] Status(MessageId requestId, ushort status = 0) => Reply(requestId, status.GetBytes());
+
+    /// <summary>
+    /// An even action starts an image and the next odd one checks it: its pages must add up to the checksum. A firmware
+    /// image (the marker 8 at byte 27) that passes brings its version (bytes 36 to 39). Gives the reply status.
+    /// </summary>
+    private ushort RunImageAction(MessageId id, FirmwareAction action)
+    {
+        if (action.Action % 2 == 0)
+        {
+            _imagePages.Clear();
+            return 0;
+        }
+
+        var image = Enumerable.Range(1, action.ImageLength).SelectMany(page => _imagePages.GetValueOrDefault((ushort)page, [])).ToArray();
+        var isValid = image.Length == action.ImageLength * ToolConstants.PageDataSize && (ushort)image.Sum(b => b) == action.ImageCRC;
+        Console.WriteLine($"image: {action.ImageLength} pages, checksum {(isValid ? "valid" : "invalid")}");
+        if (isValid && id == MessageId.FirmwareAction && image.Length >= 40 && image.GetValue<uint>(27, 4) == 8)
+            Update<ToolDynamicInfo>(MessageId.ToolDynamicInfo, info => info.FirmwareVersion = image.GetValue<Version>(36, 4));
+        return (ushort)(isValid ? 0 : 1);
+    }
 
     /// <summary>
     /// The app writes the serial and the model number (assembly).
