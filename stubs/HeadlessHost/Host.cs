@@ -1,6 +1,6 @@
 // Stands in for the MAUI platform's application start (what MauiWinUIApplication does on Windows: build the MauiApp,
 // create the application's window and show its first page) and for the user's hands: the typed lines
-// go <route>, run <CommandName> [argument], set <Property> <value>, show and quit.
+// go <route>, run <CommandName> [argument], set <Property> <value>, show, menu and quit.
 using System.Collections;
 using System.Globalization;
 using System.Reflection;
@@ -12,7 +12,7 @@ namespace HeadlessHost;
 
 static class Host
 {
-    const string Help = "lines: go <route> | run <CommandName> [argument] | set <Property> <value> | show | quit";
+    const string Help = "lines: go <route> | run <CommandName> [argument] | set <Property> <value> | show | menu | quit";
 
     /// <summary>Puts the platform in place, starts the app and shows its first page; returns the shell.</summary>
     public static Shell Start(string dataRoot, Assembly appAssembly, Func<MauiApp> createMauiApp, UiThread ui)
@@ -87,6 +87,12 @@ static class Host
                 case null: break;
                 case "quit": return;
                 case "show": ui.Run(() => Show(shell)); break;
+                // The flyout menu (locked open on Windows): the shell's view model; "menu run <CommandName> [arg]" taps it.
+                case "menu" when words.Length == 1: ui.Run(() => Screen.Say(Screen.Describe(shell))); break;
+                case "menu" when words[1] == "run" && words.Length > 2:
+                    var menu = words[2].Split(' ', 2);
+                    busy = OnUi(ui, () => RunCommand(shell.BindingContext, menu[0], menu.ElementAtOrDefault(1)));
+                    break;
                 case "go" when words.Length > 1:
                     busy = OnUi(ui, () => shell.GoToAsync(string.Join(' ', words[1..])));
                     break;
@@ -156,7 +162,9 @@ static class Host
         if (type.IsEnum) return Enum.Parse(type, text, true);
         if (typeof(IConvertible).IsAssignableFrom(type)) return System.Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         var items = vm.GetType().GetProperties().Where(p => p.GetIndexParameters().Length == 0 && typeof(IEnumerable).IsAssignableFrom(p.PropertyType))
-            .SelectMany(p => (p.GetValue(vm) as IEnumerable)?.Cast<object>().Where(type.IsInstanceOfType) ?? []).ToList();
+            .SelectMany(p => (p.GetValue(vm) as IEnumerable)?.Cast<object>() ?? [])
+            // Rows of a grouped list are picked inside their group.
+            .SelectMany(i => i is IEnumerable group and not string ? group.Cast<object>().Prepend(i) : [i]).Where(type.IsInstanceOfType).ToList();
         return (int.TryParse(text, out var index) ? items.ElementAtOrDefault(index) : null)
             ?? items.FirstOrDefault(item => item.ToString() == text || item.GetType().GetProperties()
                 .Any(p => p.PropertyType == typeof(string) && p.GetIndexParameters().Length == 0 &&

@@ -205,7 +205,9 @@ static class Screen
     {
         var vm = page.BindingContext;
         var lines = new List<string> { $"== {page.Title} ({page.GetType().Name}) ==" };
-        if (vm is null) return lines[0];
+        // A page without a view model of its own (it inherits the shell's) shows its fixed texts.
+        if (vm is null || vm == page.Parent?.BindingContext)
+            return string.Join("\n", [.. lines, .. Tree(page).OfType<Label>().Select(l => $"  {Text(l)}"), "  commands:"]);
         var props = vm.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public).Where(p => p.GetIndexParameters().Length == 0);
         var commands = new List<string>();
         foreach (var p in props.OrderBy(p => p.Name))
@@ -235,7 +237,7 @@ static class Screen
         IEnumerable items when items.Cast<object>().ToList() is var list => list.All(i => i is null || IsSimple(i.GetType()))
             ? $"[{string.Join(", ", list.Take(64))}]"
             : $"[{list.Count}]" + string.Concat(list.Take(50).Select((item, i) => $"\n{new string(' ', 4 * depth + 2)}{i}: {Format(item, depth + 1)}")),
-        _ when depth > 2 => value.ToString() ?? "",
+        _ when depth > 3 => value.ToString() ?? "",
         _ => "{" + string.Join(", ", value.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
             .Where(p => p.GetIndexParameters().Length == 0 && (IsSimple(p.PropertyType) || depth < 2))
             .Select(p => $"{p.Name}={TryFormat(p, value, depth + 1)}")) + "}"
