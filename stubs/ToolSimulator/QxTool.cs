@@ -106,8 +106,11 @@ internal sealed class QxTool : SimulatedTool
             case MessageId.SetDateTime:
                 ClockOffset = request.GetValue<DateTime>(BodyStart, 8) - DateTime.Now;
                 return Reply(MessageAckId.SetDateTimeAck, body);
+            case MessageId.QxCycleResultAck:
+                // The acknowledgement of a cycle result gets no reply; the tool's console shows it.
+                Console.WriteLine("eor acknowledged");
+                return null;
             default:
-                // The acknowledgement of a cycle result gets no reply.
                 return null;
         }
     }

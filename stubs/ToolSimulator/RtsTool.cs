@@ -97,8 +97,12 @@ internal sealed class RtsTool : SimulatedTool
                 return Status(id);
             case MessageId.FirmwareAction or MessageId.FirmwareLoad or MessageId.CertificateAction or MessageId.CertificateLoad:
                 return Status(id);
+            case MessageId.CycleResultAck:
+                // The acknowledgement of a cycle result gets no reply; the tool's console shows it.
+                Console.WriteLine($"eor acknowledged: {Convert.ToHexString(payload)}");
+                return null;
             default:
-                // The acknowledgement of a cycle result, and ids the tool does not know, get no reply.
+                // Ids the tool does not know get no reply.
                 return null;
         }
     }
