@@ -15,6 +15,7 @@ public sealed class ToolProcess : IDisposable
     {
         Family = family;
         PortPath = Path.Combine(Path.GetTempPath(), $"insight-tool-{Guid.NewGuid():N}");
+        _process.OutputDataReceived += (_, e) => { lock (_output) _output.AppendLine(e.Data); };
     }
 
     public string Family { get; }
@@ -54,5 +55,24 @@ public sealed class ToolProcess : IDisposable
         }
         _process.Dispose();
         File.Delete(PortPath);
+    }
+
+    private readonly System.Text.StringBuilder _output = new();
+
+    /// <summary>
+    /// Waits until the tool's console has shown <paramref name="text"/>.
+    /// </summary>
+    public async Task WaitForAsync(string text)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        while (true)
+        {
+            lock (_output)
+                if (_output.ToString().Contains(text, StringComparison.Ordinal))
+                    return;
+            if (stopwatch.Elapsed > Timeout)
+                throw new TimeoutException($"the tool did not show '{text}'");
+            await Task.Delay(50);
+        }
     }
 }
