@@ -36,13 +36,21 @@ public class DashboardJobTests
     private static async Task<AppSession> ConnectOverBluetoothAsync(string family)
     {
         var app = await AppSession.StartAsync(family);
-        await app.DoAsync("go BluetoothToolPage", "(BluetoothToolPage)");
-        app.Send("run Scan");
-        await app.ShowUntilAsync($"Name={DeviceName(app)}");
-        await app.DoAsync($"run ToolSelected {DeviceName(app)}", "[alert]");
-        app.Send("1");
-        await app.ShowUntilAsync("TargetTypeRoute=BluetoothSettingPage");
-        return app;
+        try
+        {
+            await app.DoAsync("go BluetoothToolPage", "(BluetoothToolPage)");
+            app.Send("run Scan");
+            await app.ShowUntilAsync($"Name={DeviceName(app)}");
+            await app.DoAsync($"run ToolSelected {DeviceName(app)}", "[alert]");
+            app.Send("1");
+            await app.ShowUntilAsync("TargetTypeRoute=BluetoothSettingPage");
+            return app;
+        }
+        catch
+        {
+            app.Dispose();
+            throw;
+        }
     }
 
     [Theory]
