@@ -98,7 +98,7 @@ public class DashboardJobTests
     [InlineData("qx", "Value=QXX2PT20PFH10", "Value=Q2400117", "Value=125.1.0.0")]
     [InlineData("rts", "Value=RHTC0240CR5A0", "Value=R2400117", "Value=00:1B:7B:24:01:17")]
     [InlineData("clutch", "Value=QEC45PT", "Value=C2400117", "Value=45 Nm")]
-    [InlineData("accessory", "Value=QC-STKL-4", "Value=A2400117", "Value=1.0.0.0")]
+    [InlineData("accessory", "Value=QC-STKL-4", "Value=A2400117", "Value=2.0.0.0")]
     public async Task ToolInfoShowsWhatTheToolHolds(string family, string model, string serial, string detail)
     {
         using var app = await AppSession.ConnectAsync(family);
