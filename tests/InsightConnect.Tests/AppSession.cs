@@ -38,23 +38,38 @@ public sealed class AppSession : IDisposable
     public static async Task<AppSession> StartAsync(string? family)
     {
         var session = new AppSession(family is null ? null : await ToolProcess.StartAsync(family));
+        try
+        {
+            await session.StartHostAsync(family);
+            return session;
+        }
+        catch
+        {
+            session.Dispose();
+            throw;
+        }
+    }
+
+    private async Task StartHostAsync(string? family)
+    {
         var start = new ProcessStartInfo("dotnet", [Environment.GetEnvironmentVariable("INSIGHT_HOST")!])
         {
             RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
         };
-        start.Environment["INSIGHT_DATA"] = session.DataFolder;
-        start.Environment["INSIGHT_TOOL_PORT"] = session.Tool?.PortPath ?? Path.Combine(session.DataFolder, "no-tool");
+        start.Environment["INSIGHT_DATA"] = DataFolder;
+        // The user's own folders (Documents, where files are saved) lie in the data folder too.
+        start.Environment["HOME"] = DataFolder;
+        start.Environment["INSIGHT_TOOL_PORT"] = Tool?.PortPath ?? Path.Combine(DataFolder, "no-tool");
         start.Environment["INSIGHT_TOOL_FAMILY"] = family ?? string.Empty;
         // The machine's Wi-Fi networks (the WiFi adapter stand-in's setting file); Wi-Fi is on once a test writes it.
-        start.Environment["INSIGHT_WIFI_NETWORKS"] = Path.Combine(session.DataFolder, "wifi-networks.json");
-        session._host.StartInfo = start;
-        session._host.OutputDataReceived += (_, e) => session.Append(e.Data);
-        session._host.ErrorDataReceived += (_, e) => session.Append(e.Data);
-        session._host.Start();
-        session._host.BeginOutputReadLine();
-        session._host.BeginErrorReadLine();
-        await session.WaitForAsync("lines: go");
-        return session;
+        start.Environment["INSIGHT_WIFI_NETWORKS"] = Path.Combine(DataFolder, "wifi-networks.json");
+        _host.StartInfo = start;
+        _host.OutputDataReceived += (_, e) => Append(e.Data);
+        _host.ErrorDataReceived += (_, e) => Append(e.Data);
+        _host.Start();
+        _host.BeginOutputReadLine();
+        _host.BeginErrorReadLine();
+        await WaitForAsync("lines: go");
     }
 
     /// <summary>
@@ -63,9 +78,17 @@ public sealed class AppSession : IDisposable
     public static async Task<AppSession> ConnectAsync(string family)
     {
         var session = await StartAsync(family);
-        session.Send("run Connection");
-        await session.ShowUntilAsync("IsToolConnected = True");
-        return session;
+        try
+        {
+            session.Send("run Connection");
+            await session.ShowUntilAsync("IsToolConnected = True");
+            return session;
+        }
+        catch
+        {
+            session.Dispose();
+            throw;
+        }
     }
 
     private void Append(string? line)
@@ -148,6 +171,7 @@ public sealed class AppSession : IDisposable
         }
         _host.Dispose();
         Tool?.Dispose();
-        Directory.Delete(DataFolder, recursive: true);
+        if (Directory.Exists(DataFolder))
+            Directory.Delete(DataFolder, recursive: true);
     }
 }

@@ -246,7 +246,7 @@ public class BackupLogJobTests
             await app.DoAsync($"set EorParameters.{column}.SwitchValue False", "= False");
         await app.DoAsync($"set FileName.Value {name}", $"= {name}");
         await app.DoAsync("run Save", "[toast] Save successful");
-        await app.WaitForAsync("(CycleLogPage)");
+        await app.ShowUntilAsync("(CycleLogPage)");
         return Path.Combine(app.DataFolder, "AppData", "ToolLog", $"{name}.{fileType.ToLowerInvariant()}");
     }
 
