@@ -88,6 +88,7 @@ string Run(string? command, string? argument) => command switch
     "paired" when argument is "on" or "off" => tool.SetControllerPaired(argument == "on") ? $"controller paired: {argument}" : "no such flag on this family",
     "display" when tool is QxTool qxTool && int.TryParse(argument, out var major) => qxTool.SetDisplayVersion(major),
     "model" when tool is QxTool qxTool && argument is not null => qxTool.SetModelNumber(argument),
+    "model" when tool is RtsTool rtsTool && argument is not null => rtsTool.SetModelNumber(argument),
     "passcode" when argument is not null => tool.SetPasscode(argument == "off" ? null : argument) ? $"passcode: {argument}" : "no passcode on this family",
     null => string.Empty,
     _ => Commands,

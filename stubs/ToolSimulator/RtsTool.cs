@@ -274,6 +274,18 @@ internal sealed class RtsTool : SimulatedTool
         return !_isClutch;
     }
 
+    /// <summary>
+    /// The model number the tool reports (for RTS its third character tells a Wi-Fi tool, e.g. RHWC0240CR5A0).
+    /// </summary>
+    public string SetModelNumber(string modelNumber)
+    {
+        if (_isClutch)
+            Update<ClutchToolInformation>(MessageId.ToolInfo, info => info.ModelNumber = modelNumber);
+        else
+            Update<ToolInformation>(MessageId.ToolInfo, info => info.ModelNumber = modelNumber);
+        return $"model number: {modelNumber}";
+    }
+
     private byte[] GetSelectorBytes(RtsPset pset) => RtsFrameCodec.GetPayload(_parsers[MessageId.GetPset].GetMessagePacket(pset, false));
 
     #endregion Console

@@ -240,4 +240,23 @@ public class ToolSetupJobTests
         await app.DoAsync("run NavigateAppSection 0", "(NetworkSettingPage)");
         await app.ShowUntilAsync("IpMode={Id=1, Title=Dynamic");
     }
+
+    [Fact]
+    public async Task RtsWifiSetupOfAWifiModelIsSavedOnBothPagesOfTheTool()
+    {
+        // The third character of the RTS model number (tool information) makes a Wi-Fi tool.
+        using var app = await OpenToolSetupAsync("rts", "Wi-Fi setup", "RHWC0240CR5A0");
+        await app.DoAsync("run SectionSelected 2", "(WifiSetupPage)");
+        await app.ShowUntilAsync("Value=plant,");
+        await TypeAsync(app, "run Edit", "set WifiSetting.Ssid.Value line2", "set WifiSetting.SecurityType WPA2-EAP", "set WifiSetting.EapMode PEAP",
+            "set WifiSetting.UserIdentity.Value op7", "set WifiSetting.UserKey.Value secret9", "set WifiSetting.MakeToolAs Wi-Fi client",
+            "set WifiSetting.ServerIp.Value 10.0.0.5", "set WifiSetting.Region Korea");
+        await SaveAndReopenAsync(app, 2, "WifiSetupPage");
+        // Page 1 holds the network and server, page 2 the region and the EAP identity.
+        var shown = await app.ShowUntilAsync("Value=line2,");
+        Assert.Contains("SecurityType={Id=4, Title=WPA2-EAP", shown);
+        Assert.Contains("ServerIp={ErrorMessage=null, Value=10.0.0.5,", shown);
+        Assert.Contains("Region={Id=5, Title=Korea", shown);
+        Assert.Contains("UserIdentity={ErrorMessage=null, Value=op7,", shown);
+    }
 }

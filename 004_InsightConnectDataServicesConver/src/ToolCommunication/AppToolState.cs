@@ -68,7 +68,10 @@ public class AppToolState : IAppToolState
 
     public bool IsTubenutTool => CurrentStatus is not null && ToolUtil.IsTubenutTool(CurrentStatus.ToolType);
 
-    public bool IsWifiTool => ToolUtil.IsWifiTool(FactoryA?.ModelNumber);
+    /// <summary>
+    /// From the model number: an RTS tool reports it in its tool information, a QX tool in its factory page.
+    /// </summary>
+    public bool IsWifiTool => ToolUtil.IsWifiTool(ToolFamily == ToolFamily.Revolution ? ToolInformation?.ModelNumber : FactoryA?.ModelNumber);
 
     /// <summary>
     /// A QX tool reports it in its status page, an RTS tool in its dynamic info.
