@@ -142,19 +142,23 @@ internal sealed class QxTool : SimulatedTool
                 Seed();
                 break;
             case SpecificCommand.UpdateDisplaySoftware:
-                InstallImage();
+                InstallImage(Map.FlashImageStartPage);
+                break;
+            case SpecificCommand.WifiCertificateUpdate:
+                InstallImage(ToolConstants.FlashWifiCertificateStartPage);
                 break;
         }
     }
 
     /// <summary>
-    /// Runs the flash image when its pages add up to the header's checksum: a firmware image (the marker 8 at byte 27)
-    /// brings its version (bytes 36 to 39) as the display version.
+    /// Runs the flash image (firmware, or the Wi-Fi certificate) whose header is at <paramref name="startPage"/> when its
+    /// pages add up to the header's checksum: a firmware image (the marker 8 at byte 27) brings its version (bytes 36 to
+    /// 39) as the display version.
     /// </summary>
-    private void InstallImage()
+    private void InstallImage(ushort startPage)
     {
-        var header = Read(new FlashImageParser(), Map.FlashImageStartPage);
-        var image = Enumerable.Range(Map.FlashImageStartPage + 1, header.ImageSize).SelectMany(page => GetData((false, (ushort)page))).ToArray();
+        var header = Read(new FlashImageParser(), startPage);
+        var image = Enumerable.Range(startPage + 1, header.ImageSize).SelectMany(page => GetData((false, (ushort)page))).ToArray();
         Console.WriteLine($"image: {header.ImageSize} pages, checksum {(header.FirmwareChecksum == (ushort)image.Sum(b => b) ? "valid" : "invalid")}");
         if (header.FirmwareChecksum == (ushort)image.Sum(b => b) && image.Length >= 40 && image.GetValue<uint>(27, 4) == 8)
             Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.DisplayVersion = image.GetValue<Version>(36, 4));

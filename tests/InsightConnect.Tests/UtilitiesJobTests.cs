@@ -278,4 +278,22 @@ public class UtilitiesJobTests
         await OpenAsync(app, "Service");
         await app.ShowUntilAsync("(ServicePage)");
     }
+
+    [Fact]
+    public async Task QxWifiCertificateIsOfferedOnAWifiModelAndWrittenToTheTool()
+    {
+        using var app = await AppSession.StartAsync("qx");
+        app.Tool!.Send("model QXW2PT20PFH10");
+        app.Send("run Connection");
+        await app.ShowUntilAsync("IsToolConnected = True");
+        await OpenAsync(app, "Wi-Fi certificate");
+        var certificate = WriteFile(app, "client.pem", "-----BEGIN CERTIFICATE-----\nMIIBszCCAVmgAwIBAgIU\n-----END CERTIFICATE-----\n"u8.ToArray());
+        await app.ShowUntilAsync("(WifiCertificatePage)");
+        await app.DoAsync("tap Certificate combined", "[pick file]");
+        app.Send(certificate);
+        await app.ShowUntilAsync("FilePath=" + certificate);
+        await app.DoAsync("run SendCertificate", "Certificate update successful");
+        // The tool checks the pages written at the certificate's start page against the image header's checksum.
+        await app.Tool.WaitForAsync("image: 2 pages, checksum valid");
+    }
 }
