@@ -17,16 +17,7 @@ namespace InsightConnect.Tests;
 
 public class DataServicesTests
 {
-    /// <summary>Answers every key with the key itself, so a test sees which message was chosen.</summary>
-    private sealed class KeyLocalization : ILocalizationService
-    {
-        public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
-        public CultureInfo CurrentCulture { get; set; } = CultureInfo.InvariantCulture;
-        public string GetValue(string resourceKey) => resourceKey;
-        public string GetValueByCulture(string resourceKey, CultureInfo culture = null) => resourceKey;
-    }
-
-    private readonly KeyLocalization _localization = new();
+    private readonly KeyLocalization _localization = KeyLocalization.Instance;
 
     public DataServicesTests() => CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 

@@ -23,15 +23,7 @@ namespace InsightConnect.Tests;
 
 public class QxParserTests
 {
-    /// <summary>
-    /// Localization that answers every key with the key itself.
-    /// </summary>
-    public class KeyLocalization : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => args?.FirstOrDefault();
-    }
-
-    private static readonly ILocalizationService Localization = DispatchProxy.Create<ILocalizationService, KeyLocalization>();
+    private static readonly ILocalizationService Localization = KeyLocalization.Instance;
 
     private const uint ToolLocation = 0x0A0B0C0D;
 

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Reflection;
 using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Enums.Wifi;
@@ -17,15 +16,7 @@ namespace InsightConnect.Tests;
 
 public class RtsParserTests
 {
-    /// <summary>
-    /// Localization that answers every key with the key itself.
-    /// </summary>
-    public class KeyLocalization : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => args?.FirstOrDefault();
-    }
-
-    private static readonly ILocalizationService Localization = DispatchProxy.Create<ILocalizationService, KeyLocalization>();
+    private static readonly ILocalizationService Localization = KeyLocalization.Instance;
 
     /// <summary>
     /// The tool's reply: the request id with the high bit set, carrying the payload given.
