@@ -159,9 +159,8 @@ internal sealed class QxTool : SimulatedTool
     {
         var header = Read(new FlashImageParser(), startPage);
         var image = Enumerable.Range(startPage + 1, header.ImageSize).SelectMany(page => GetData((false, (ushort)page))).ToArray();
-        Console.WriteLine($"image: {header.ImageSize} pages, checksum {(header.FirmwareChecksum == (ushort)image.Sum(b => b) ? "valid" : "invalid")}");
-        if (header.FirmwareChecksum == (ushort)image.Sum(b => b) && image.Length >= 40 && image.GetValue<uint>(27, 4) == 8)
-            Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.DisplayVersion = image.GetValue<Version>(36, 4));
+        if (CheckImage(image, header.FirmwareChecksum, header.ImageSize).Version is { } version)
+            Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.DisplayVersion = version);
     }
 
     #endregion Requests

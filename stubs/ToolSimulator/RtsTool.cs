@@ -133,10 +133,10 @@ internal sealed class RtsTool : SimulatedTool
         }
 
         var image = Enumerable.Range(1, action.ImageLength).SelectMany(page => _imagePages.GetValueOrDefault((ushort)page, [])).ToArray();
-        var isValid = image.Length == action.ImageLength * ToolConstants.PageDataSize && (ushort)image.Sum(b => b) == action.ImageCRC;
-        Console.WriteLine($"image: {action.ImageLength} pages, checksum {(isValid ? "valid" : "invalid")}");
-        if (isValid && id == MessageId.FirmwareAction && image.Length >= 40 && image.GetValue<uint>(27, 4) == 8)
-            Update<ToolDynamicInfo>(MessageId.ToolDynamicInfo, info => info.FirmwareVersion = image.GetValue<Version>(36, 4));
+        var (isValid, version) = CheckImage(image, action.ImageCRC, action.ImageLength,
+            image.Length == action.ImageLength * ToolConstants.PageDataSize);
+        if (id == MessageId.FirmwareAction && version is not null)
+            Update<ToolDynamicInfo>(MessageId.ToolDynamicInfo, info => info.FirmwareVersion = version);
         return (ushort)(isValid ? 0 : 1);
     }
 

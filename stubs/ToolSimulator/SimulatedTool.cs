@@ -1,4 +1,6 @@
 // Stands in for the torque tool: what the simulated tool of every family shares.
+using InsightConnect.Common.Extensions;
+
 namespace ToolSimulator;
 
 /// <summary>
@@ -66,4 +68,17 @@ internal abstract class SimulatedTool
     /// The reply, or null for a request the tool does not answer.
     /// </summary>
     protected abstract byte[]? Answer(byte[] request);
+
+    /// <summary>
+    /// Checks a flash image (firmware or certificate) written to the tool: it must be complete and its bytes must add up
+    /// to the checksum the app gave. Returns whether it passed and, for a firmware image (the marker 8 at byte 27), the version it brings
+    /// (bytes 36 to 39).
+    /// </summary>
+    protected static (bool IsValid, Version? Version) CheckImage(byte[] image, ushort checksum, int pageCount, bool isComplete = true)
+    {
+        var isValid = isComplete && (ushort)image.Sum(b => b) == checksum;
+        Console.WriteLine($"image: {pageCount} pages, checksum {(isValid ? "valid" : "invalid")}");
+        var isFirmware = isValid && image.Length >= 40 && image.GetValue<uint>(27, 4) == 8;
+        return (isValid, isFirmware ? image.GetValue<Version>(36, 4) : null);
+    }
 }
