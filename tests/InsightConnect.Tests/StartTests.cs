@@ -54,10 +54,11 @@ public class StartTests
     [InlineData("rts", "RtsGeneralSetupPage", "SleepTimeout", "1", "300")]
     public async Task AWriteAsksForThePasscodeAndOnlyTheRightOneWrites(string family, string page, string field, string old, string value)
     {
-        using var app = await AppSession.StartAsync(family);
+        using var app = await AppSession.ConnectAsync(family);
+        // The passcode is set at the tool after the app has read the settings once; the next read must see it.
+        await OpenSetupAsync(app, page);
         app.Tool!.Send("passcode 1A2B");
-        app.Send("run Connection");
-        await app.ShowUntilAsync("IsToolConnected = True");
+        await app.Tool.WaitForAsync("passcode: 1A2B");
 
         await OpenSetupAsync(app, page);
         Save(app, field, value);

@@ -17,6 +17,8 @@ namespace InsightConnect.DataServices.Parsers.Revolution;
 public abstract class BaseRtsParser<TResult>(MessageId getId, MessageId? setId = null) : IToolMessageParser<TResult>
     where TResult : BaseRtsMessage, new()
 {
+    private static int _requestCount;
+
     /// <summary>
     /// The selector a get request carries for <paramref name="page"/>.
     /// </summary>
@@ -35,8 +37,12 @@ public abstract class BaseRtsParser<TResult>(MessageId getId, MessageId? setId =
         return RtsFrameCodec.Build((byte)getId, page is TResult request ? GetSelector(request) : []);
     }
 
+    /// <summary>
+    /// Unique per call, as <see cref="Base.QxBaseParser{TResult}.GetMessageIdentifier"/> is: a request equal to the one
+    /// before is sent again instead of getting the earlier reply.
+    /// </summary>
     public virtual object GetMessageIdentifier(IToolPage page, bool isSetPack) =>
-        $"{GetType().Name} {Convert.ToHexString(GetMessagePacket(page, isSetPack))}";
+        $"{GetType().Name} {Convert.ToHexString(GetMessagePacket(page, isSetPack))} #{Interlocked.Increment(ref _requestCount)}";
 
     public bool IsValidResponse(byte[] response, bool isSetPack, IToolPage page, out string errorMessage, ILocalizationService localizationService)
     {
