@@ -157,6 +157,9 @@ static class Screen
     static string Text(Label label)
         => label.FormattedText is { } formatted ? string.Concat(formatted.Spans.Select(s => s.Text)) : label.Text;
 
+    /// <summary>What a label or an image shows: its text, or its file.</summary>
+    static string? Shown(Element e) => e switch { Label l => Text(l), Image { Source: FileImageSource f } => f.File, _ => null };
+
     static string DescribePopup(Page popup)
     {
         var controls = Controls(popup).ToList();
@@ -179,14 +182,18 @@ static class Screen
     }
 
     /// <summary>
-    /// A tap on the page: the control showing <paramref name="text"/>, or the first control inside the view with that
-    /// title (a file picker's button).
+    /// A tap on the page: the control showing <paramref name="text"/>, the first control inside the view with that
+    /// title (a file picker's button), or the tappable view that holds it (the live result banner).
     /// </summary>
     public static void Tap(Page page, string text)
     {
         bool Shows(Element e) => new[] { "Text", "Title" }.Any(name =>
-            string.Equals(e.GetType().GetProperty(name, typeof(string))?.GetValue(e) as string, text, StringComparison.OrdinalIgnoreCase));
-        var control = Tree(page).Where(Shows).SelectMany(Tree).FirstOrDefault(e => e is Button or ImageButton or CheckBox or Switch || IsTappable(e));
+            string.Equals(e.GetType().GetProperty(name, typeof(string))?.GetValue(e) as string, text, StringComparison.OrdinalIgnoreCase))
+            || string.Equals(Shown(e), text, StringComparison.OrdinalIgnoreCase);
+        static IEnumerable<Element> Holders(Element e) { for (var p = e.Parent; p is not null; p = p.Parent) yield return p; }
+        var shown = Tree(page).Where(Shows).ToList();
+        var control = shown.SelectMany(Tree).FirstOrDefault(e => e is Button or ImageButton or CheckBox or Switch || IsTappable(e))
+            ?? shown.SelectMany(Holders).FirstOrDefault(IsTappable);
         if (control is null) Say("  (no such control)");
         else Use(control, null);
     }
@@ -232,6 +239,13 @@ static class Screen
                 commands.Add(p.Name.Replace("Command", "") + (command.CanExecute(null) || IsGeneric(command) ? "" : "*"));
             else if (!p.PropertyType.IsInterface || value is IEnumerable)
                 lines.Add($"  {p.Name} = {Format(value, 1)}");
+        }
+        // What the page's template shows beside its content (the live result banner): its texts and images.
+        if (page is ContentPage { ControlTemplate: not null } templated)
+        {
+            var content = templated.Content is { } c ? Tree(c).ToHashSet() : [];
+            lines.AddRange(Tree(page).Where(e => !content.Contains(e) && !string.IsNullOrEmpty(Shown(e)))
+                .Select(e => e is Image ? $"  [{Shown(e)}]" : $"  {Shown(e)}"));
         }
         lines.Add($"  commands: {string.Join(", ", commands)}");
         return string.Join("\n", lines);

@@ -84,6 +84,7 @@ public class DashboardJobTests
     [InlineData("clutch", "  ClutchEor = {", "eor acknowledged: 0100")]
     public async Task CyclePushedByTheToolShowsOnAnyPageAndIsAcknowledged(string family, string result, string acknowledged)
     {
+        const string Banner = "eor_check.png";
         using var app = await AppSession.ConnectAsync(family);
         await app.DoAsync("run NavigateAppSection AboutPage", "(AboutPage)");
         await app.ShowUntilAsync("IsToolConnected = True");
@@ -91,7 +92,16 @@ public class DashboardJobTests
         var page = await app.ShowUntilAsync("CanShowEor = True");
         Assert.Contains("(AboutPage)", page);
         Assert.Contains(result, page);
+        Assert.Contains($"  [{Banner}]", page);
         await app.Tool.WaitForAsync(acknowledged);
+
+        // The banner closes by itself; a tap on the next one opens that result.
+        Assert.DoesNotContain(Banner, await app.ShowUntilAsync("CanShowEor = False"));
+        app.Tool.Send("eor");
+        page = await app.ShowUntilAsync("CanShowEor = True");
+        await app.DoAsync($"tap {Banner}", "(ResultPage)");
+        string Result(string screen) => screen.Split('\n').First(line => line.StartsWith(result, StringComparison.Ordinal));
+        Assert.Equal(Result(page), Result(await app.WaitForAsync("  commands:")));
     }
 
     [Theory]
