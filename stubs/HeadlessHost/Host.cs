@@ -35,7 +35,9 @@ static class Host
             var app = (Application)platform.Application;
             app.ModalPushed += (_, e) => Screen.ShowPopup(e.Modal, ui);
             var shell = (Shell)window.Page!;
+            // A page on screen has its handler, whose MauiContext its views animate with (the result banner closing).
             var visible = Current(shell);
+            visible.Handler = new StandInHandler(context);
             Show(shell);
             shell.Navigated += (_, _) =>
             {
@@ -43,6 +45,7 @@ static class Host
                 // A page left behind on another flyout item is no longer on screen either.
                 if (visible != Current(shell)) visible.SendDisappearing();
                 visible = Current(shell);
+                visible.Handler ??= new StandInHandler(context);
                 ShowWhenLoaded(shell);
             };
             shell.PropertyChanged += (_, e) =>

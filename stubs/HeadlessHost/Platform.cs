@@ -93,7 +93,10 @@ sealed class HeadlessPlatformApplication : IPlatformApplication
     public IApplication Application => Services.GetRequiredService<IApplication>();
 }
 
-/// <summary>The handler of the window and of its shell: it only carries the MauiContext that Shell needs to create pages.</summary>
+/// <summary>
+/// The handler of the window, its shell and the pages shown: it only carries the MauiContext that Shell needs to create
+/// pages and that views animate with.
+/// </summary>
 sealed class StandInHandler(IMauiContext context) : IViewHandler
 {
     public IMauiContext? MauiContext { get; private set; } = context;
