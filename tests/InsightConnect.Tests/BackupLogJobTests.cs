@@ -96,10 +96,14 @@ public class BackupLogJobTests
 
         var csv = await SaveToolLogAsync(app, "1");
         Assert.Matches($"^ Date and time, Event code, Description\r?\n [0-9/]+ [0-9:]+ [AP]M, {code}, {description}\r?\n$", File.ReadAllText(csv));
-        var pdf = await SaveToolLogAsync(app, "2");
-        Assert.Matches($"DateandtimeEventcodeDescription[0-9/]+[0-9:]+[AP]M{code}{description.Replace(" ", "")}", ReadPdfText(pdf));
+        // A second PDF in the same run is saved as the first.
+        foreach (var _ in new[] { 1, 2 })
+        {
+            var pdf = await SaveToolLogAsync(app, "2");
+            Assert.Matches($"DateandtimeEventcodeDescription[0-9/]+[0-9:]+[AP]M{code}{description.Replace(" ", "")}", ReadPdfText(pdf));
+            File.Delete(pdf);
+        }
         File.Delete(csv);
-        File.Delete(pdf);
 
         await app.DoAsync("run ClearToolLog", "1) Yes");
         await app.DoAsync("1", "[toast] Clear tool log successful");

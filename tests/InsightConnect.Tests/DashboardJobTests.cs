@@ -244,7 +244,7 @@ public class DashboardJobTests
         using var app = await AppSession.StartAsync(null);
         await app.DoAsync("run NavigateAppSection AboutPage", "(AboutPage)");
         await app.ShowUntilAsync("AppVersion = Version 1.0.0");
-        foreach (var (section, link) in new[] { ("More information", "https://powertools."), ("Terms service", "/terms"), ("Tools help", "https://toolhelp.") })
+        foreach (var (section, link) in new[] { ("More information", "https://powertools."), ("Customer service", "mail to techsupport@"), ("Terms service", "/terms"), ("Tools help", "https://toolhelp.") })
             Assert.Contains(link, await app.DoAsync($"run SectionSelected {section}", "[open] ") + await app.WaitForAsync("\n"));
         await app.DoAsync("run SectionSelected Technical support", "(TechnicalSupportPage)");
         await app.ShowUntilAsync("support@vendor.example");

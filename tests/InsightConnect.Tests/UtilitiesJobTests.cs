@@ -232,6 +232,22 @@ public class UtilitiesJobTests
         await app.ShowUntilAsync("1: {AlarmId=2, Title=Custom 1, IsAlarmEnabled=True");
         app.Send("run AlarmSelected 1");
         await app.ShowUntilAsync("ExpireValue=500");
+
+        // Cycles run at the tool later; the alarm shows, and a save of another field keeps, the stored start and expiry.
+        for (var cycle = 1; cycle <= 2; cycle++)
+        {
+            app.Tool!.Send("eor");
+            await app.ShowUntilAsync($"ToolLifeCycle={cycle},");
+        }
+        await app.DoAsync("go ..", "(PmAlarmPage)");
+        app.Send("run AlarmSelected 1");
+        Assert.Contains("StartValue=0,", await app.ShowUntilAsync("ExpireValue=500"));
+        app.Send("run Edit");
+        await app.DoAsync("set PmAlarmUiModel.IsToolDisabled true", "IsToolDisabled = True");
+        await app.DoAsync("run Save", "[toast] Save tool data successful");
+        await app.ShowUntilAsync("1: {AlarmId=2, Title=Custom 1, IsAlarmEnabled=True");
+        app.Send("run AlarmSelected 1");
+        Assert.Contains("ExpireValue=500", await app.ShowUntilAsync("IsToolDisabled=True"));
     }
 
     [Fact]

@@ -32,8 +32,9 @@ public class PdfFileCreator
         _fileService = fileService;
 
         // The font resolver is set process-wide, so every PDF rendered afterwards uses it, not
-        // only this document.
-        GlobalFontSettings.FontResolver = new SegoeWpFontResolver();
+        // only this document. It is set once: PdfSharpCore refuses another resolver after the first was used.
+        if (GlobalFontSettings.FontResolver is not SegoeWpFontResolver)
+            GlobalFontSettings.FontResolver = new SegoeWpFontResolver();
         ImageSource.ImageSourceImpl ??= new ImageSharpImageSource<Rgba32>();
 
         _document = new Document();

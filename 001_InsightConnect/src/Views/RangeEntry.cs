@@ -7,7 +7,8 @@ namespace InsightConnect.Views;
 /// <summary>
 /// Entry for a value with an allowed range. The range shows in the template's PART_HintLabel while
 /// the value is valid; the bound validatable object supplies the valid state and its error message,
-/// and every new value runs TextChangedCommand with that value.
+/// and every new value the user types runs TextChangedCommand with that value: a value set while the entry
+/// can't be typed in (the page filling in) runs nothing.
 /// </summary>
 public class RangeEntry : IREntryView
 {
@@ -66,7 +67,7 @@ public class RangeEntry : IREntryView
 
         if (propertyName == nameof(Value))
         {
-            if (TextChangedCommand?.CanExecute(Value) == true)
+            if (IsEnabled && TextChangedCommand?.CanExecute(Value) == true)
             {
                 TextChangedCommand.Execute(Value);
             }

@@ -123,6 +123,7 @@ namespace InsightConnect.ViewModels.About
             Sections = new ObservableCollection<TitleId>()
             {
                 new TitleValue { Id = _moreInfoId, Title = LocalizationService.GetValue("AboutPage_More_Information"), Icon = "info.png" },
+                new TitleValue { Id = _customerServiceId, Title = LocalizationService.GetValue("AboutPage_Customer_Service"), Icon = "mail.png" },
                 new TitleValue { Id = _tecnicalSupportId, Title = LocalizationService.GetValue("AboutPage_Technical_Support"), Icon = "mail.png" },
                 new TitleValue { Id = _termsId, Title = LocalizationService.GetValue("AboutPage_Terms_Service"), Icon = "term.png" },
                 new TitleValue { Id = _privacyId, Title = LocalizationService.GetValue("AboutPage_Privacy_Policy"), Icon = "policy.png" },
