@@ -36,6 +36,14 @@ internal sealed class QxTool : SimulatedTool
     private const string QxModelNumber = "QXX2PT20PFH10";
 
     /// <summary>
+    /// The QX tool is the 20 V pistol that virtual mode knows (VirtualModeHelper): a 20000 rpm motor with 6 poles, rated
+    /// at 12 Nm.
+    /// </summary>
+    private const uint MotorMaxSpeed = 20000;
+    private const byte NumberOfPoles = 6;
+    private const float RatedTorque = 12;
+
+    /// <summary>
     /// Location and message id come before the body of every frame.
     /// </summary>
     private const int BodyStart = ToolConstants.EorResponseParseStartIndex;
@@ -153,14 +161,21 @@ internal sealed class QxTool : SimulatedTool
     /// <summary>
     /// Runs the flash image (firmware, or the Wi-Fi certificate) whose header is at <paramref name="startPage"/> when its
     /// pages add up to the header's checksum: a firmware image (the marker 8 at byte 27) brings its version (bytes 36 to
-    /// 39) as the display version.
+    /// 39) as the display version (an accessory's as its Wi-Fi version).
     /// </summary>
     private void InstallImage(ushort startPage)
     {
         var header = Read(new FlashImageParser(), startPage);
         var image = Enumerable.Range(startPage + 1, header.ImageSize).SelectMany(page => GetData((false, (ushort)page))).ToArray();
         if (CheckImage(image, header.FirmwareChecksum, header.ImageSize).Version is { } version)
-            Update(new CurrentStatusParser(), ToolConstants.Page_0, status => status.DisplayVersion = version);
+            Update(new CurrentStatusParser(), ToolConstants.Page_0, status =>
+            {
+                // The app reads an accessory's firmware version from the Wi-Fi version.
+                if (_isAccessory)
+                    status.WifiVersion = version;
+                else
+                    status.DisplayVersion = version;
+            });
     }
 
     #endregion Requests
@@ -282,7 +297,7 @@ internal sealed class QxTool : SimulatedTool
         {
             PageId = ToolConstants.Page_0, ToolLocation = _location, DisplayVersion = new Version(_isAccessory ? 1 : 125, 1, 0, 0),
             MCEVersion = new Version(3, 2, 0, 0), RadioVersion = new Version(1, 0, 0, 0), WifiVersion = new Version(2, 0, 0, 0),
-            ToolMaxTorque = 20, MotorMaxSpeed = 1000, ToolType = ToolConstants.Virtual_20vPistolId, ActivePset = 0, IsToolEnabled = true,
+            ToolMaxTorque = RatedTorque, MotorMaxSpeed = MotorMaxSpeed, ToolType = ToolConstants.Virtual_20vPistolId, ActivePset = 0, IsToolEnabled = true,
             IsValidConfigBitMap = true, WirelessPresentFlag = !_isAccessory,
         });
         Write(new FactoryAParser(), new FactoryA
@@ -309,7 +324,7 @@ internal sealed class QxTool : SimulatedTool
         {
             PageId = map.GeneralSettingStartPage, ToolLocationId = _location, IdleTimeout = 300_000, HeadlightTimeout = 10_000, IsHeadlightEnabled = true,
         });
-        Write(new FactoryBParser(), new FactoryB { PageId = (ushort)(map.FactoryDataPage + 1), NumberofPoles = 8 });
+        Write(new FactoryBParser(), new FactoryB { PageId = (ushort)(map.FactoryDataPage + 1), NumberofPoles = NumberOfPoles });
         foreach (var page in new[] { map.FactoryCalibrationPage, map.UserCalibrationPage })
             Write(new FactoryCalibrationParser(), new FactoryCalibration { PageId = page, TrValue = 2.5f, AscValue = 1 });
         // The Wi-Fi module's four pages (layout 2), licensed for Open Protocol only.
@@ -330,13 +345,15 @@ internal sealed class QxTool : SimulatedTool
             {
                 PageId = startPage, ConfigurationId = (byte)(pset + 1), NumberOfTighteningSteps = (byte)(pset < 8 || ToolUtil.IsBasicMode(pset + 1) ? 1 : 0), TotalGang = 1,
             });
-            // Basic-mode psets have one step and no reverse step.
+            // Basic-mode psets have one step and no reverse step; the basic angle pset's step is an angle step.
+            var isAngle = pset + 1 == ToolConstants.BasicAnglePsetId;
             for (byte step = 1; step <= (ToolUtil.IsBasicMode(pset + 1) ? 1 : ToolConstants.ReverseStepId); step++)
                 Write(new PsetStepParser(), new PsetStep
                 {
-                    PageId = (ushort)(startPage + step), StepId = step, Strategy = Strategy.Torque, StepTimeOut = 5000, Threshold = 2, ShiftDownPoint = 8,
-                    Target = 10, TorqueHightLimit = 11, TorqueLowLimit = 9, AngleHighLimit = 720, MotorSpeed = 500, ShiftDownSpeed = 200,
-                    FreeSpeed = 800, Acceleration = 0.9f, Direction = step == ToolConstants.ReverseStepId ? Direction.CCW : Direction.CW,
+                    PageId = (ushort)(startPage + step), StepId = step, Strategy = isAngle ? Strategy.Angle : Strategy.Torque, StepTimeOut = 5000,
+                    Threshold = 2, ShiftDownPoint = 8, Target = isAngle ? 360 : 10, TorqueHightLimit = 11, TorqueLowLimit = 9,
+                    AngleHighLimit = isAngle ? 396 : 720, AngleLowLimit = isAngle ? 324 : 0, MotorSpeed = 10000, ShiftDownSpeed = 4000,
+                    FreeSpeed = 16000, Acceleration = 0.9f, Direction = step == ToolConstants.ReverseStepId ? Direction.CCW : Direction.CW,
                 });
         }
         Write(new QxToolLogParser(), new QxToolLog

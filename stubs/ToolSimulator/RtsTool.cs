@@ -319,8 +319,9 @@ internal sealed class RtsTool : SimulatedTool
         });
         Store(MessageId.ToolDynamicInfo, new ToolDynamicInfo { FirmwareVersion = new Version(2, 1, 0, 0), ActivePset = 1, ToolLocation = 1 });
         Store(MessageId.GetToolSettings, new RtsToolSetting { SleepTime = 1, Location = 1, EORBufferCount = 10, Passcode = "0000".ToCharArray() });
+        // Torque levels 10 to 40, twice over: within the app's level list (1 to 40).
         for (byte number = 1; number <= ToolUtil.GetMaxPset(ToolFamily.Revolution); number++)
-            Store(MessageId.GetPset, new RtsPset { PsetNumber = number, TorqueLevel = (byte)(10 * number), FlushLevel = 5, BatchCount = 1 });
+            Store(MessageId.GetPset, new RtsPset { PsetNumber = number, TorqueLevel = (byte)(10 * ((number - 1) % 4 + 1)), FlushLevel = 5, BatchCount = 1 });
         for (byte code = 1; code <= 3; code++)
             Store(MessageId.GetPmAlarm, new PMAlarm { AlarmCode = code, AlarmTime = Now, EndCycle = 100000 });
         for (byte page = 1; page <= 2; page++)

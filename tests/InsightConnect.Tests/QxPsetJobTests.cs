@@ -107,7 +107,7 @@ public class QxPsetJobTests
         app.Send("run Edit");
         app.Send("set StepUiModel.Target.Value 25");
         app.Send("run Save");
-        await app.ShowUntilAsync("Target={ErrorMessage=Must be less than or equal to 20");
+        await app.ShowUntilAsync("Target={ErrorMessage=Must be less than or equal to 12");
         app.Send("set StepUiModel.Target.Value 12");
         app.Send("set StepUiModel.TorqueHightLimit.Value 13");
         app.Send("set StepUiModel.TorqueLowLimit.Value 11");
@@ -140,10 +140,10 @@ public class QxPsetJobTests
         await app.ShowUntilAsync("Title = Torque (active)");
         app.Send("run Edit");
         app.Send("set SelectedUnit ft-lbs");
-        app.Send("set StepUiModel.Target.Value 9");
+        app.Send("set StepUiModel.Target.Value 8");
         await app.DoAsync("run Save", "Save tool data successful");
         app.Send("go ..");
-        await app.ShowUntilAsync("{Id=1, Title=Torque - 9 ft-lbs, Step=1, IsActivePset=True}");
+        await app.ShowUntilAsync("{Id=1, Title=Torque - 8 ft-lbs, Step=1, IsActivePset=True}");
     }
 
     [Fact]

@@ -137,8 +137,8 @@ public class UtilitiesJobTests
         await UpdateFirmwareAsync(app, WriteImage(app, "rts.bin", 2, 5));
         await app.DoAsync("1", "Update successful");
         app.Send("1");
-        await OpenAsync(app, "Firmware management");
-        await app.ShowUntilAsync("DisplayVersion = 2.5.0.0");
+        app.Send("go ToolInfoPage");
+        await app.ShowUntilAsync("Value=2.5.0.0");
     }
 
     [Fact]
@@ -155,8 +155,12 @@ public class UtilitiesJobTests
     public async Task AccessoryFirmwareIsWrittenAndAccepted()
     {
         using var app = await OpenAsync("accessory", "Firmware management");
-        await UpdateFirmwareAsync(app, WriteFile(app, "accessory.zip", [.. Enumerable.Range(0, 300).Select(i => (byte)i)]));
-        await app.WaitForAsync("Update successful");
+        await app.ShowUntilAsync("DisplayVersion = 2.0.0.0");
+        await UpdateFirmwareAsync(app, WriteImage(app, "accessory.zip", 2, 5));
+        await app.DoAsync("1", "Update successful");
+        app.Send("1");
+        app.Send("go ToolInfoPage");
+        await app.ShowUntilAsync("Value=2.5.0.0");
     }
 
     [Fact]
