@@ -154,7 +154,7 @@ public class QxPsetJobTests
         await app.DoAsync("Modify step", "(ModifyStepPage)");
         await app.DoAsync("run Add 0", "Delay");
         app.Send("Delay");
-        await app.DoAsync("run Save", "[toast] Delay step description");
+        await app.DoAsync("run Save", "[toast] A delay step can't be the first or the last step.");
 
         await app.DoAsync("run Add 1", "Torque");
         app.Send("Torque");
@@ -209,9 +209,9 @@ public class QxPsetJobTests
     }
 
     [Fact]
-    public async Task VirtualModeEditsAreSavedToAFileWithoutATool()
+    public async Task VirtualModeEditsAreSavedToAFileWithoutAToolThatLoadsIntoThatTool()
     {
-        using var app = await AppSession.StartAsync(null);
+        using var app = await AppSession.StartAsync("qx");
         app.Send("go //AppSettingPage");
         await app.ShowUntilAsync("(AppSettingPage)");
         app.Send("set IsVirtualModeEnabled true");
@@ -220,6 +220,12 @@ public class QxPsetJobTests
         app.Send("run NavigateAppSection Virtual mode");
         await app.ShowUntilAsync("Title = Virtual mode");
         await app.ShowUntilAsync(LandingReady);
+        // The simulated tool's type: virtual mode's 20 V pistol at 12 Nm.
+        await app.DoAsync("run VirtualConfig", "(ToolConfiguratorPage)");
+        await app.DoAsync("set SelectedTool 20V pistol", "SelectedTool =");
+        await app.DoAsync("set SelectedTorque 12 Nm", "SelectedTorque =");
+        await app.DoAsync("go ..", "(PSetLandingPage)");
+        await app.ShowUntilAsync("VirtualToolTitle = 20V pistol 12 Nm");
         await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
         app.Send("run Edit");
         app.Send("set CommonSettingUiModel.BatchCount.Value 7");
@@ -233,5 +239,34 @@ public class QxPsetJobTests
         var file = JsonSerializer.Deserialize<PsetConfiguration>(
             File.ReadAllText(Path.Combine(app.DataFolder, "AppData", "Configuration", "offline.cfg")))!;
         Assert.Equal(7, ((CommonSetting)new CommonSettingParser().Parse(file.Pset.Common, false)).TotalGang);
+
+        // Connected to that tool (with the virtual tool's display firmware), the file loads into pset 2 as its own.
+        await app.DoAsync("go ///AppSettingPage", "(AppSettingPage)");
+        await app.DoAsync("set IsVirtualModeEnabled false", "IsVirtualModeEnabled =");
+        app.Tool!.Send("display 130");
+        await app.DoAsync("go ///DashboardPage", "(DashboardPage)");
+        // A tool of that generation shows the default passcode popup on connecting.
+        await app.DoAsync("run Connection", "4) [Close]");
+        app.Send("4");
+        await app.ShowUntilAsync("IsToolConnected = True");
+        app.Send("go //MorePsetPage");
+        await app.ShowUntilAsync("{Id=2, Title=");
+        app.Send("run PsetSelected 1");
+        app.Send("View pset");
+        await app.ShowUntilAsync("Title = Pset 2");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Load pset");
+        await app.DoAsync("Load pset", "(LoadPsetPage)");
+        await app.DoAsync("run PsetSelected offline.cfg", "Load pset");
+        await app.DoAsync("Load pset", "[toast] Load successful");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Save pset");
+        await app.DoAsync("Save pset", "(SavePsetPage)");
+        app.Send("set FileName.Value loaded");
+        await app.DoAsync("run Save", "[toast] Save successful");
+        file = JsonSerializer.Deserialize<PsetConfiguration>(
+            File.ReadAllText(Path.Combine(app.DataFolder, "AppData", "Configuration", "loaded.cfg")))!;
+        var common = (CommonSetting)new CommonSettingParser().Parse(file.Pset.Common, false);
+        Assert.Equal((7, 2), (common.TotalGang, common.ConfigurationId));
     }
 }

@@ -38,12 +38,12 @@ public class StartTests
     {
         using var app = await AppSession.StartAsync(family);
         app.Tool!.Send("paired on");
-        await app.DoAsync("run Connection", "Pair to controller");
+        await app.DoAsync("run Connection", "The tool is paired to a controller");
         app.Send("1");
 
         await OpenSetupAsync(app, page);
         Save(app, field, value);
-        await app.WaitForAsync("Pair to controller");
+        await app.WaitForAsync("The tool is paired to a controller");
         await app.DoAsync("1", "Save tool data failed");
 
         Assert.Contains($"{field} = {{ErrorMessage=null, Value={old},", await OpenSetupAsync(app, page));

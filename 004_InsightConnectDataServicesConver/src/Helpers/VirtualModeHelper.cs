@@ -2,6 +2,8 @@ using System.Collections.ObjectModel;
 using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.DataServices.Converters;
+using InsightConnect.DataServices.Parsers.Base;
+using InsightConnect.DataServices.Parsers.QX.Factory;
 using InsightConnect.Interfaces.Services;
 using InsightConnect.Models.PageParsers.QX;
 using InsightConnect.Models.PageParsers.QX.Factory;
@@ -69,12 +71,16 @@ public static class VirtualModeHelper
 	}
 
 	/// <summary>
-	/// The factory pages of the default virtual tool.
+	/// The factory pages of the default virtual tool. FactoryA holds its page bytes as one read from a tool does (the
+	/// get reply: page id and data), since a saved pset file carries them.
 	/// </summary>
 	public static (FactoryA FactoryA, FactoryB FactoryB, FactoryCalibration FactoryCalibration) GetVirtualModeFactories()
 	{
 		var tool = VirtualTools[0];
-		return (new FactoryA { ModelNumber = VirtualModelNumber },
+		var factoryAParser = new FactoryAParser();
+		var setPacket = factoryAParser.GetMessagePacket(new FactoryA { ModelNumber = VirtualModelNumber });
+		var reply = QxBaseParser<FactoryA>.BuildFrame(0, (byte)MessageAckId.GetPageAck, setPacket[(ToolConstants.ResponseParseStartIndex - sizeof(ushort))..^1]);
+		return ((FactoryA)factoryAParser.Parse(reply, false),
 			new FactoryB { NumberofPoles = tool.NumberofPoles },
 			new FactoryCalibration { AscValue = GetASCValue(tool, tool.RatedTorques[0]), TrValue = DefaultTrValue });
 	}

@@ -4,6 +4,7 @@ using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.Common.Observable;
+using InsightConnect.DataServices.Converters;
 using InsightConnect.DataServices.Helpers;
 using InsightConnect.DataServices.Parsers.QX;
 using InsightConnect.DataServices.Parsers.QX.Factory;
@@ -128,6 +129,7 @@ public partial class LoadPsetPageViewModel : BasePageViewModel
 
         var commonSetting = (CommonSetting)new CommonSettingParser().Parse(psetFile.Pset.Common, false);
         commonSetting.PageId = (ushort)startPage;
+        commonSetting.ConfigurationId = ToolValueConverter.GetConfigIdFromStartPage(startPage);
         if (await SetToolMessage(new CommonSettingParser(), commonSetting, true).ConfigureAwait(false) is null) return (false, null);
 
         var stepParser = new PsetStepParser();
@@ -200,8 +202,12 @@ public partial class LoadPsetPageViewModel : BasePageViewModel
         return (isSuccess, LocalizationService.GetValue(isSuccess ? LocalizationKeys.Common_Import_Success : LocalizationKeys.Common_Import_Fail));
     }
 
+    /// <summary>
+    /// Each page of a QX file holds a whole page as the tool sends it: a frame header and its 64 data bytes.
+    /// </summary>
     private static bool IsValidQxFile(PsetConfiguration? psetFile) =>
-        psetFile is { CurrentStatus: not null, FactoryA: not null, Pset.Common: not null };
+        psetFile is { CurrentStatus: { } status, FactoryA: { } factoryA, Pset.Common: { } common }
+        && new[] { status, factoryA, common }.All(page => page.Length >= ToolConstants.ResponseParseStartIndex + ToolConstants.PageDataSize);
 
     private static bool IsValidRtsFile(RtsPsetConfiguration? psetFile) => psetFile is { Pset: not null, ToolInfo: not null };
 
