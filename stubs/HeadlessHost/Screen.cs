@@ -261,7 +261,7 @@ static class Screen
     {
         null => "null",
         _ when IsSimple(value.GetType()) => value.ToString() ?? "",
-        IEnumerable items when items.Cast<object>().ToList() is var list => list.All(i => i is null || IsSimple(i.GetType()))
+        IEnumerable items when Snapshot(items) is var list => list.All(i => i is null || IsSimple(i.GetType()))
             ? $"[{string.Join(", ", list.Take(64))}]"
             : $"[{list.Count}]" + string.Concat(list.Take(50).Select((item, i) => $"\n{new string(' ', 4 * depth + 2)}{i}: {Format(item, depth + 1)}")),
         _ when depth > 3 => value.ToString() ?? "",
@@ -269,6 +269,16 @@ static class Screen
             .Where(p => p.GetIndexParameters().Length == 0 && (IsSimple(p.PropertyType) || depth < 2))
             .Select(p => $"{p.Name}={TryFormat(p, value, depth + 1)}")) + "}"
     };
+
+    /// <summary>The items of a list, which the app may be changing on another thread: read again until a read completes.</summary>
+    static List<object> Snapshot(IEnumerable items)
+    {
+        while (true)
+        {
+            try { return items.Cast<object>().ToList(); }
+            catch (InvalidOperationException) { }
+        }
+    }
 
     static string TryFormat(PropertyInfo p, object owner, int depth)
     {

@@ -40,6 +40,37 @@ public class QxPsetJobTests
         return app;
     }
 
+    /// <summary>
+    /// Saves the landing page's pset to a file of that name; returns the common settings the file holds.
+    /// </summary>
+    private static async Task<CommonSetting> SavePsetAsync(AppSession app, string name)
+    {
+        await app.DoAsync("run Toolbar", "Save pset");
+        await app.DoAsync("Save pset", "(SavePsetPage)");
+        app.Send($"set FileName.Value {name}");
+        await app.DoAsync("run Save", "[toast] Save successful");
+        var file = JsonSerializer.Deserialize<PsetConfiguration>(
+            File.ReadAllText(Path.Combine(app.DataFolder, "AppData", "Configuration", $"{name}.cfg")))!;
+        return (CommonSetting)new CommonSettingParser().Parse(file.Pset.Common, false);
+    }
+
+    /// <summary>
+    /// Opens pset 2 from the More pset page and loads the saved file of that name into it.
+    /// </summary>
+    private static async Task LoadIntoPsetTwoAsync(AppSession app, string name)
+    {
+        app.Send("go //MorePsetPage");
+        await app.ShowUntilAsync("{Id=2, Title=");
+        app.Send("run PsetSelected 1");
+        app.Send("View pset");
+        await app.ShowUntilAsync("Title = Pset 2");
+        await app.ShowUntilAsync(LandingReady);
+        await app.DoAsync("run Toolbar", "Load pset");
+        await app.DoAsync("Load pset", "(LoadPsetPage)");
+        await app.DoAsync($"run PsetSelected {name}.cfg", "Load pset");
+        await app.DoAsync("Load pset", "[toast] Load successful");
+    }
+
     [Fact]
     public async Task LandingSwitchesToPrevailingTorqueAndSetsAnotherPsetActive()
     {
@@ -173,10 +204,7 @@ public class QxPsetJobTests
         app.Send("run TighteningModeChanged Prevailing torque");
         await app.ShowUntilAsync("Title=Final torque");
         await app.ShowUntilAsync(LandingReady);
-        await app.DoAsync("run Toolbar", "Save pset");
-        await app.DoAsync("Save pset", "(SavePsetPage)");
-        app.Send("set FileName.Value prevailing");
-        await app.DoAsync("run Save", "[toast] Save successful");
+        await SavePsetAsync(app, "prevailing");
         await app.ShowUntilAsync(LandingReady);
         await app.DoAsync("run Toolbar", "Save pset");
         await app.DoAsync("Save pset", "(SavePsetPage)");
@@ -184,16 +212,7 @@ public class QxPsetJobTests
         app.Send("run Save");
         await app.ShowUntilAsync("FileName = {ErrorMessage=Filename exist");
 
-        app.Send("go //MorePsetPage");
-        await app.ShowUntilAsync("Psets = [34]");
-        app.Send("run PsetSelected 1");
-        app.Send("View pset");
-        await app.ShowUntilAsync("Title = Pset 2");
-        await app.ShowUntilAsync(LandingReady);
-        await app.DoAsync("run Toolbar", "Load pset");
-        await app.DoAsync("Load pset", "(LoadPsetPage)");
-        await app.DoAsync("run PsetSelected prevailing.cfg", "Load pset");
-        await app.DoAsync("Load pset", "[toast] Load successful");
+        await LoadIntoPsetTwoAsync(app, "prevailing");
         await app.ShowUntilAsync("{Id=113, Title=Final torque, Icon=null}");
         await app.ShowUntilAsync(LandingReady);
 
@@ -231,14 +250,7 @@ public class QxPsetJobTests
         app.Send("set CommonSettingUiModel.BatchCount.Value 7");
         await app.DoAsync("run Save", "Save tool data successful");
         await app.ShowUntilAsync(LandingReady);
-        await app.DoAsync("run Toolbar", "Save pset");
-        await app.DoAsync("Save pset", "(SavePsetPage)");
-        app.Send("set FileName.Value offline");
-        await app.DoAsync("run Save", "[toast] Save successful");
-
-        var file = JsonSerializer.Deserialize<PsetConfiguration>(
-            File.ReadAllText(Path.Combine(app.DataFolder, "AppData", "Configuration", "offline.cfg")))!;
-        Assert.Equal(7, ((CommonSetting)new CommonSettingParser().Parse(file.Pset.Common, false)).TotalGang);
+        Assert.Equal(7, (await SavePsetAsync(app, "offline")).TotalGang);
 
         // Connected to that tool (with the virtual tool's display firmware), the file loads into pset 2 as its own.
         await app.DoAsync("go ///AppSettingPage", "(AppSettingPage)");
@@ -249,24 +261,9 @@ public class QxPsetJobTests
         await app.DoAsync("run Connection", "4) [Close]");
         app.Send("4");
         await app.ShowUntilAsync("IsToolConnected = True");
-        app.Send("go //MorePsetPage");
-        await app.ShowUntilAsync("{Id=2, Title=");
-        app.Send("run PsetSelected 1");
-        app.Send("View pset");
-        await app.ShowUntilAsync("Title = Pset 2");
+        await LoadIntoPsetTwoAsync(app, "offline");
         await app.ShowUntilAsync(LandingReady);
-        await app.DoAsync("run Toolbar", "Load pset");
-        await app.DoAsync("Load pset", "(LoadPsetPage)");
-        await app.DoAsync("run PsetSelected offline.cfg", "Load pset");
-        await app.DoAsync("Load pset", "[toast] Load successful");
-        await app.ShowUntilAsync(LandingReady);
-        await app.DoAsync("run Toolbar", "Save pset");
-        await app.DoAsync("Save pset", "(SavePsetPage)");
-        app.Send("set FileName.Value loaded");
-        await app.DoAsync("run Save", "[toast] Save successful");
-        file = JsonSerializer.Deserialize<PsetConfiguration>(
-            File.ReadAllText(Path.Combine(app.DataFolder, "AppData", "Configuration", "loaded.cfg")))!;
-        var common = (CommonSetting)new CommonSettingParser().Parse(file.Pset.Common, false);
+        var common = await SavePsetAsync(app, "loaded");
         Assert.Equal((7, 2), (common.TotalGang, common.ConfigurationId));
     }
 }
