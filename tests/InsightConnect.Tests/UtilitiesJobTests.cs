@@ -137,8 +137,8 @@ public class UtilitiesJobTests
         await UpdateFirmwareAsync(app, WriteImage(app, "rts.bin", 2, 5));
         await app.DoAsync("1", "Update successful");
         app.Send("1");
-        app.Send("go ToolInfoPage");
-        await app.ShowUntilAsync("Value=2.5.0.0");
+        await OpenAsync(app, "Firmware management");
+        await app.ShowUntilAsync("DisplayVersion = 2.5.0.0");
     }
 
     [Fact]
