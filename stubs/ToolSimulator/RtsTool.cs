@@ -312,10 +312,11 @@ internal sealed class RtsTool : SimulatedTool
             return;
         }
 
+        // The MAC address: 8 bytes within the RTS range the assembly page accepts.
         Store(MessageId.ToolInfo, new ToolInformation
         {
             ModelNumber = "RHTC0240CR5A0", SerialNumber = "R2400117", ToolFamily = ToolFamily.Revolution, ToolModels = 1,
-            HardwareVersion = new Version(1, 0, 0, 0), MacAddress = [0x00, 0x1B, 0x7B, 0x24, 0x01, 0x17],
+            HardwareVersion = new Version(1, 0, 0, 0), MacAddress = [0x00, 0x00, 0x00, 0x02, 0x31, 0x49, 0x01, 0x17],
         });
         Store(MessageId.ToolDynamicInfo, new ToolDynamicInfo { FirmwareVersion = new Version(2, 1, 0, 0), ActivePset = 1, ToolLocation = 1 });
         Store(MessageId.GetToolSettings, new RtsToolSetting { SleepTime = 1, Location = 1, EORBufferCount = 10, Passcode = "0000".ToCharArray() });

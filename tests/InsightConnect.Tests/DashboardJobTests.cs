@@ -106,7 +106,7 @@ public class DashboardJobTests
 
     [Theory]
     [InlineData("qx", "Value=QXX2PT20PFH10", "Value=Q2400117", "Value=125.1.0.0")]
-    [InlineData("rts", "Value=RHTC0240CR5A0", "Value=R2400117", "Value=00:1B:7B:24:01:17")]
+    [InlineData("rts", "Value=RHTC0240CR5A0", "Value=R2400117", "Value=00:00:00:02:31:49:01:17")]
     [InlineData("clutch", "Value=QEC45PT", "Value=C2400117", "Value=45 Nm")]
     [InlineData("accessory", "Value=QC-STKL-4", "Value=A2400117", "Value=2.0.0.0")]
     public async Task ToolInfoShowsWhatTheToolHolds(string family, string model, string serial, string detail)

@@ -300,6 +300,31 @@ public class UtilitiesJobTests
     }
 
     [Fact]
+    public async Task AssemblyWritesANewSerialAndModelToTheRtsTool()
+    {
+        // The service licence stays in force and none is made, so the page is opened by its route.
+        using var app = await AppSession.ConnectAsync("rts");
+        await app.DoAsync("go AssemblyPage", "(AssemblyPage)");
+        app.Send("set SerialNumber.Value R2499001R2499001R24990");
+        app.Send("run Save");
+        await app.ShowUntilAsync("{ErrorMessage=Maximum 16 characters allowed, Value=R2499001R2499001R24990");
+
+        app.Send("set SerialNumber.Value R2499001");
+        app.Send("set SelectedToolModel RHTC0600CR5A0");
+        await app.DoAsync("run Save", "1) OK  2) Cancel");
+        await app.DoAsync("1", "Factory reset success note");
+        app.Send("1");
+        await app.ShowUntilAsync("(DashboardPage)");
+        // The tool reboots; UsbService stops polling the port up to a second after the disconnect, and then the user
+        // connects again.
+        await Task.Delay(1000);
+        app.Send("run Connection");
+        await app.ShowUntilAsync("IsToolConnected = True");
+        app.Send("run NavigateAppSection ToolInfoPage");
+        Assert.Contains("Value=RHTC0600CR5A0", await app.ShowUntilAsync("Value=R2499001"));
+    }
+
+    [Fact]
     public async Task QxWifiCertificateIsOfferedOnAWifiModelAndWrittenToTheTool()
     {
         using var app = await AppSession.StartAsync("qx");
