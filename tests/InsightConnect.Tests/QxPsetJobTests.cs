@@ -55,16 +55,24 @@ public class QxPsetJobTests
     }
 
     /// <summary>
+    /// Views pset 2 (row 1) of the shown More pset page and waits for its landing page.
+    /// </summary>
+    private static async Task ViewPsetTwoAsync(AppSession app)
+    {
+        app.Send("run PsetSelected 1");
+        app.Send("View pset");
+        await app.ShowUntilAsync("Title = Pset 2");
+        await app.ShowUntilAsync(LandingReady);
+    }
+
+    /// <summary>
     /// Opens pset 2 from the More pset page and loads the saved file of that name into it.
     /// </summary>
     private static async Task LoadIntoPsetTwoAsync(AppSession app, string name)
     {
         app.Send("go //MorePsetPage");
         await app.ShowUntilAsync("{Id=2, Title=");
-        app.Send("run PsetSelected 1");
-        app.Send("View pset");
-        await app.ShowUntilAsync("Title = Pset 2");
-        await app.ShowUntilAsync(LandingReady);
+        await ViewPsetTwoAsync(app);
         await app.DoAsync("run Toolbar", "Load pset");
         await app.DoAsync("Load pset", "(LoadPsetPage)");
         await app.DoAsync($"run PsetSelected {name}.cfg", "Load pset");
@@ -80,10 +88,7 @@ public class QxPsetJobTests
         app.Send("go //MorePsetPage");
         await app.ShowUntilAsync("{Id=1, Title=Prevailing torque - ");
 
-        app.Send("run PsetSelected 1");
-        app.Send("View pset");
-        await app.ShowUntilAsync("Title = Pset 2");
-        await app.ShowUntilAsync(LandingReady);
+        await ViewPsetTwoAsync(app);
         await app.DoAsync("run Toolbar", "Set active");
         app.Send("Set active");
         await app.ShowUntilAsync("Title = Pset 2 (active)");

@@ -52,6 +52,19 @@ public class UtilitiesJobTests
         app.Send("1");
     }
 
+    /// <summary>
+    /// Picks a certificate on the open Wi-Fi certificate page and sends it to the tool.
+    /// </summary>
+    private static async Task SendCertificateAsync(AppSession app)
+    {
+        var certificate = WriteFile(app, "client.pem", "-----BEGIN CERTIFICATE-----\nMIIBszCCAVmgAwIBAgIU\n-----END CERTIFICATE-----\n"u8.ToArray());
+        await app.ShowUntilAsync("(WifiCertificatePage)");
+        await app.DoAsync("tap Certificate combined", "[pick file]");
+        app.Send(certificate);
+        await app.ShowUntilAsync("FilePath=" + certificate);
+        await app.DoAsync("run SendCertificate", "Certificate update successful");
+    }
+
     [Theory]
     [InlineData("qx")]
     [InlineData("rts")]
@@ -258,12 +271,7 @@ public class UtilitiesJobTests
     public async Task WifiCertificateIsWrittenToTheToolAndChecked()
     {
         using var app = await OpenAsync("rts", "Wi-Fi certificate");
-        var certificate = WriteFile(app, "client.pem", "-----BEGIN CERTIFICATE-----\nMIIBszCCAVmgAwIBAgIU\n-----END CERTIFICATE-----\n"u8.ToArray());
-        await app.ShowUntilAsync("(WifiCertificatePage)");
-        await app.DoAsync("tap Certificate combined", "[pick file]");
-        app.Send(certificate);
-        await app.ShowUntilAsync("FilePath=" + certificate);
-        await app.DoAsync("run SendCertificate", "Certificate update successful");
+        await SendCertificateAsync(app);
     }
 
     [Fact]
@@ -332,12 +340,7 @@ public class UtilitiesJobTests
         app.Send("run Connection");
         await app.ShowUntilAsync("IsToolConnected = True");
         await OpenAsync(app, "Wi-Fi certificate");
-        var certificate = WriteFile(app, "client.pem", "-----BEGIN CERTIFICATE-----\nMIIBszCCAVmgAwIBAgIU\n-----END CERTIFICATE-----\n"u8.ToArray());
-        await app.ShowUntilAsync("(WifiCertificatePage)");
-        await app.DoAsync("tap Certificate combined", "[pick file]");
-        app.Send(certificate);
-        await app.ShowUntilAsync("FilePath=" + certificate);
-        await app.DoAsync("run SendCertificate", "Certificate update successful");
+        await SendCertificateAsync(app);
         // The tool checks the pages written at the certificate's start page against the image header's checksum.
         await app.Tool.WaitForAsync("image: 2 pages, checksum valid");
     }
