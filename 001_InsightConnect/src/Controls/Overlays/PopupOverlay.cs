@@ -145,6 +145,8 @@ public sealed partial class PopupOverlay
         if (nativeContext == null || _content == null)
         {
             System.Diagnostics.Debug.WriteLine("Cannot show overlay: missing context or content");
+            _resultTcs?.TrySetResult(null);
+            _resultTcs = null;
             return;
         }
 
@@ -167,6 +169,8 @@ public sealed partial class PopupOverlay
             System.Diagnostics.Debug.WriteLine($"Error showing overlay: {ex.Message}");
             _overlayGrid = null;
             _content = null;
+            _resultTcs?.TrySetResult(null);
+            _resultTcs = null;
         }
     }
 
