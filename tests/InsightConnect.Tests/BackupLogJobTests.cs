@@ -95,7 +95,7 @@ public class BackupLogJobTests
         await app.ShowUntilAsync($"Description={description}}}");
 
         var csv = await SaveToolLogAsync(app, "1");
-        Assert.Matches($"^ Date and time, Event code, Description\r?\n [0-9/]+ [0-9:]+ [AP]M, {code}, {description}\r?\n$", File.ReadAllText(csv));
+        Assert.Matches($"^Date and time,Event code,Description\r?\n[0-9/]+ [0-9:]+ [AP]M,{code},{description}\r?\n$", File.ReadAllText(csv));
         // A second PDF in the same run is saved as the first.
         foreach (var _ in new[] { 1, 2 })
         {
@@ -127,9 +127,9 @@ public class BackupLogJobTests
         var csv = await RetrieveCycleLogAsync(app, "csv", "CSV", 4, 22);
         Assert.Equal(
         [
-            " Location ID, Lifetime cycle count, Cycle count, Pset number, Cycle result, Peak torque, Torque result, Peak angle, Angle result, Current batch count, Total batch count, Torque units, Target value, Tightening mode, Index, Torque high, Torque low, Angle high, Angle low, Step number, Motor status",
-            " 1, 1, 1, 1, Pass, 10, Pass, 90, Pass, 0, 1, Nm, 10, Torque, 0, 11, 9, 720, 0, 1, No fault",
-            " 1, 2, 2, 1, Failed, 12, High, 90, Pass, 0, 1, Nm, 10, Torque, 0, 11, 9, 720, 0, 1, Fault",
+            "Location ID,Lifetime cycle count,Cycle count,Pset number,Cycle result,Peak torque,Torque result,Peak angle,Angle result,Current batch count,Total batch count,Torque units,Target value,Tightening mode,Index,Torque high,Torque low,Angle high,Angle low,Step number,Motor status",
+            "1,1,1,1,Pass,10,Pass,90,Pass,0,1,Nm,10,Torque,0,11,9,720,0,1,No fault",
+            "1,2,2,1,Failed,12,High,90,Pass,0,1,Nm,10,Torque,0,11,9,720,0,1,Fault",
         ], File.ReadAllLines(csv));
 
         var pdf = ReadPdfText(await RetrieveCycleLogAsync(app, "pdf", "PDF", 4, 22));

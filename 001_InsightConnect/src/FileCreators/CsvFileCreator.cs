@@ -33,7 +33,7 @@ public class CsvFileCreator
             if (value.IndexOfAny(new char[] { '"', ',' }) != -1)
                 stringBuilder.AppendFormat("\"{0}\"", value.Replace("\"", "\"\""));
             else
-                stringBuilder.Append($" {value}");
+                stringBuilder.Append(value);
         }
         return stringBuilder.ToString();
     }
