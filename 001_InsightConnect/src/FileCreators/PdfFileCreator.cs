@@ -164,9 +164,8 @@ public class PdfFileCreator
 
         // Data
         var rowFont = new XFont(_fontName, tableRow.FontSize, XFontStyle.Regular);
-        const string dataRowStyleName = "DataRowStyle";
-        // The style is added again on every call, so the last table's row settings are the ones
-        // kept in the document.
+        var dataRowStyleName = $"DataRowStyle{_document.Styles.Count}";
+        // Each call adds a style under its own name, so every table keeps its own row settings.
         var dataRowStyle = _document.Styles.AddStyle(dataRowStyleName, "Normal");
         dataRowStyle.Font.Size = Unit.FromPoint(tableRow.FontSize);
         dataRowStyle.ParagraphFormat.Alignment = GetParagraphAlignment(tableRow.AlignmentType);
@@ -195,9 +194,9 @@ public class PdfFileCreator
 
     public void AddParagraph(string text = "", double fontSize = 5, bool isBold = false, int spaceBefore = 0, int spaceAfter = 0, int leftIndent = 0, int rightIndent = 0)
     {
-        const string paraStyleName = "ParagraphStyle";
-        // All paragraphs share this one style name, so each call changes the font size and weight
-        // that earlier paragraphs render with.
+        var paraStyleName = $"ParagraphStyle{_document.Styles.Count}";
+        // Each call adds a style under its own name, so every paragraph keeps its own font size
+        // and weight.
         var paraStyle = _document.Styles.AddStyle(paraStyleName, "Normal");
         paraStyle.Font.Size = Unit.FromPoint(fontSize);
         paraStyle.Font.Bold = isBold;
