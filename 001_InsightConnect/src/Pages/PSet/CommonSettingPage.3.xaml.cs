@@ -17,10 +17,8 @@ public partial class CommonSettingPage : BasePage
     public CommonSettingPage()
     {
         InitializeComponent();
-        // The view model must exist before it is set as BindingContext, so these two steps stay in
-        // this order.
-        ViewModel = new CommonSettingPageViewModel();
-        BindingContext = ViewModel;
+        // The view model is created and set as BindingContext in one step.
+        BindingContext = new CommonSettingPageViewModel();
     }
 
     #endregion Public Constructors
