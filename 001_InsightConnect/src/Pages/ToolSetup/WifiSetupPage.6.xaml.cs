@@ -61,9 +61,9 @@ public partial class WifiSetupPage : BasePage
         serverIpTitle.SetBinding(Label.TextProperty, static (WifiSetupPageViewModel vm) => vm.DeviceIpAddressTitle);
 
         var serverIpEntry = new Entry();
-        // Unlike the key entry and picker, this entry is not bound to CanEdit, so it stays
-        // editable.
+        // Like the key entry and picker, this entry is bound to CanEdit.
         serverIpEntry.SetBinding(Entry.TextProperty, static (WifiSetupPageViewModel vm) => vm.WifiSetting.ServerIp.Value, BindingMode.TwoWay);
+        serverIpEntry.SetBinding(IsEnabledProperty, static (WifiSetupPageViewModel vm) => vm.CanEdit);
 
         var serverIpError = new Label();
         serverIpError.SetBinding(Label.TextProperty, static (WifiSetupPageViewModel vm) => vm.WifiSetting.ServerIp.ErrorMessage);
