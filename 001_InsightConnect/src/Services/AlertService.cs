@@ -37,13 +37,13 @@ internal class AlertService(IMainThreadService mainThreadService) : IAlertServic
 
     public Task DisplaySnackBar(string message, string actionText, Action? action = null, TimeSpan? duration = default)
     {
-        // The action button text uses the same color as the background.
+        // The action button text uses the same color as the message text.
         Color snackBarColor = Color.FromArgb("#EE3124");
         var snackbarOptions = new CommunityToolkit.Maui.Core.SnackbarOptions()
         {
             BackgroundColor = snackBarColor,
             TextColor = Colors.White,
-            ActionButtonTextColor = snackBarColor,
+            ActionButtonTextColor = Colors.White,
             CornerRadius = new CornerRadius(10),
 
             Font = Microsoft.Maui.Font.SystemFontOfSize(14),
@@ -57,16 +57,24 @@ internal class AlertService(IMainThreadService mainThreadService) : IAlertServic
         lock (_lockObject)
         {
             // Only one loader overlay at a time: while one is visible, further calls return at
-            // once and the message is ignored. The field is assigned later on the UI thread, so a
-            // second call made before that runs can still pass this check.
-            if (_loaderOverlay?.IsVisible ?? false)
+            // once and the message is ignored. The field is assigned later on the UI thread; until
+            // then a pending flag makes further calls return at once as well.
+            if (_loaderStarting || (_loaderOverlay?.IsVisible ?? false))
             {
                 return Task.CompletedTask;
             }
+            _loaderStarting = true;
             return _mainThreadService.InvokeOnMainThreadAsync(() =>
             {
-                var loaderView = new LoaderPopup(message);
-                _loaderOverlay = PopupOverlayService.Show(loaderView, PopupOverlayOptions.Blocking);
+                try
+                {
+                    var loaderView = new LoaderPopup(message);
+                    _loaderOverlay = PopupOverlayService.Show(loaderView, PopupOverlayOptions.Blocking);
+                }
+                finally
+                {
+                    lock (_lockObject) { _loaderStarting = false; }
+                }
             });
         }
     }
@@ -75,14 +83,22 @@ internal class AlertService(IMainThreadService mainThreadService) : IAlertServic
     {
         lock (_lockObject)
         {
-            if (_loaderOverlay?.IsVisible ?? false)
+            if (_loaderStarting || (_loaderOverlay?.IsVisible ?? false))
             {
                 return Task.CompletedTask;
             }
+            _loaderStarting = true;
             return _mainThreadService.InvokeOnMainThreadAsync(() =>
             {
-                var loaderView = new LoaderPopup(loader);
-                _loaderOverlay = PopupOverlayService.Show(loaderView, PopupOverlayOptions.Blocking);
+                try
+                {
+                    var loaderView = new LoaderPopup(loader);
+                    _loaderOverlay = PopupOverlayService.Show(loaderView, PopupOverlayOptions.Blocking);
+                }
+                finally
+                {
+                    lock (_lockObject) { _loaderStarting = false; }
+                }
             });
         }
     }
@@ -123,5 +139,6 @@ internal class AlertService(IMainThreadService mainThreadService) : IAlertServic
 
     private readonly IMainThreadService _mainThreadService = mainThreadService;
     private PopupOverlay? _loaderOverlay;
+    private bool _loaderStarting;
     private readonly Lock _lockObject = new();
 }
