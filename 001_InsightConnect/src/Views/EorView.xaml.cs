@@ -201,6 +201,7 @@ public partial class EorView : TemplatedView, IDisposable
         IsOpen = true;
 
         _timer?.Stop();
+        _timer?.Start();
 
         await OnOpenAnimation(this);
     }
@@ -317,8 +318,13 @@ public partial class EorView : TemplatedView, IDisposable
         }
 
         // A low check is strict and a high check is inclusive, so a value equal to the high limit
-        // is flagged as high. When a fault falls inside both limits, nothing here changes colour
-        // or icon, so the values from the previous result remain.
+        // is flagged as high. When a value falls inside both limits, it keeps the default colour
+        // and no icon.
+        TorqueColor = Colors.White;
+        AngleColor = Colors.White;
+        AngleLimitImage = string.Empty;
+        TorqueLimitImage = string.Empty;
+
         if (Eor.FinalAngle < Eor.AngleLowLimit)
         {
             SetAngleLimit(false);
