@@ -10,6 +10,7 @@ public class TimerUtil : IDisposable
     private readonly System.Timers.Timer _timer;
     private readonly Action _callback;
     private CancellationTokenSource _cancellation;
+    private ElapsedEventHandler _handler;
     
     public TimerUtil(TimeSpan timespan, Action callback, bool autoReset)
     {
@@ -25,17 +26,24 @@ public class TimerUtil : IDisposable
         // Capture the source current at Start. Stop replaces the field, and this handler must see
         // the one it then cancels.
         var localToken = _cancellation;
-        _timer.Start();
-        _timer.Elapsed += (s, e) =>
+        ElapsedEventHandler handler = null;
+        handler = (s, e) =>
         {
             if (localToken.IsCancellationRequested)
             {
-                _timer.Stop();
+                _timer.Elapsed -= handler;
+                if (ReferenceEquals(_handler, handler))
+                {
+                    _timer.Stop();
+                }
                 return;
             }
 
             _callback();
         };
+        _handler = handler;
+        _timer.Start();
+        _timer.Elapsed += handler;
     }
     public void Stop()
     {
