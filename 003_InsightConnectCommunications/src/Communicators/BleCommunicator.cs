@@ -116,7 +116,7 @@ internal class BleCommunicator : IBleCommunicator
 
                 if (pairingServiceResponse.Item2 is not 0)
                 {
-                    UnInitialise();
+                    await DisconnectAndUnInitialise().ConfigureAwait(false);
                     response.ErrorMessage = pairingDeclineMessage;
                     return response;
                 }
@@ -124,7 +124,7 @@ internal class BleCommunicator : IBleCommunicator
             catch (CharacteristicReadException exception)
             {
                 _appLogger.ErrorLog($"BLE characteristic read exception : {exception}");
-                UnInitialise();
+                await DisconnectAndUnInitialise().ConfigureAwait(false);
                 response.ErrorMessage = pairingDeclineMessage;
                 return response;
             }
@@ -154,20 +154,20 @@ internal class BleCommunicator : IBleCommunicator
         catch (DeviceConnectionException ex)
         {
             _appLogger.ErrorLog($"BLE device connection exception : {ex}");
-            UnInitialise();
+            await DisconnectAndUnInitialise().ConfigureAwait(false);
             return response;
         }
         catch (TaskCanceledException tcex)
         {
             _appLogger.ErrorLog($"BLE task canceled exception : {tcex}");
-            UnInitialise();
+            await DisconnectAndUnInitialise().ConfigureAwait(false);
             response.ErrorMessage = _localizationService.GetValue("BluetoothToolPage_Error_Connect_PairedTool");
             return response;
         }
         catch (Exception ex)
         {
             _appLogger.ErrorLog($"BLE connect exception : {ex}");
-            UnInitialise();
+            await DisconnectAndUnInitialise().ConfigureAwait(false);
             return response;
         }
     }
@@ -201,11 +201,18 @@ internal class BleCommunicator : IBleCommunicator
         _appLogger.InformationLog("BLE get devices started");
 
         var devices = new List<IRDevice>();
-        // A new handler is added on every call and never removed, so each later discovery also
-        // feeds lists from earlier scans. The list fills while the scan runs for up to ScanTimeout
-        // (5 seconds).
-        _adapter.DeviceDiscovered += (s, args) => { devices.Add(new IRDevice { DeviceId = args.Device.Id, Name = args.Device.Name?.Trim() ?? string.Empty }); };
-        await _adapter.StartScanningForDevicesAsync(new[] { _uuId }).ConfigureAwait(false);
+        // A handler is added for this scan only and removed when the scan ends. The list fills
+        // while the scan runs for up to ScanTimeout (5 seconds).
+        EventHandler<Plugin.BLE.Abstractions.EventArgs.DeviceEventArgs> onDiscovered = (s, args) => { devices.Add(new IRDevice { DeviceId = args.Device.Id, Name = args.Device.Name?.Trim() ?? string.Empty }); };
+        _adapter.DeviceDiscovered += onDiscovered;
+        try
+        {
+            await _adapter.StartScanningForDevicesAsync(new[] { _uuId }).ConfigureAwait(false);
+        }
+        finally
+        {
+            _adapter.DeviceDiscovered -= onDiscovered;
+        }
 
         _appLogger.InformationLog("BLE get devices completed");
 
@@ -286,6 +293,26 @@ internal class BleCommunicator : IBleCommunicator
         _updateCharacteristic = null;
         _writeCharacteristic = null;
         _appLogger.InformationLog("BLE properties are uninitialised");
+    }
+
+    /// <summary>
+    /// Unhooks events, disconnects the current device if any, and clears references.
+    /// </summary>
+    private async Task DisconnectAndUnInitialise()
+    {
+        UnSubscribe();
+        try
+        {
+            if (_connectedDevice != null)
+            {
+                await _adapter.DisconnectDeviceAsync(_connectedDevice).ConfigureAwait(false);
+            }
+        }
+        catch (Exception ex)
+        {
+            _appLogger.ErrorLog($"BLE disconnect exception : {ex}");
+        }
+        UnInitialise();
     }
 
     private void OnBleDeviceConnectionLost(object? sender, Plugin.BLE.Abstractions.EventArgs.DeviceErrorEventArgs e)
