@@ -118,12 +118,7 @@ public sealed class CommunicationTests : IDisposable
 
     public void Dispose()
     {
-        // UsbService stops polling the port up to a second after a disconnect, and a connect before that throws
-        // (its worker is still busy), so a USB test leaves that second to the next.
-        var wasUsb = _communicator.CommunicationType == CommunicationMode.USB;
         _communicator.DisconnectAsync().Wait(Timeout);
-        if (wasUsb)
-            Thread.Sleep(1000);
         _tool?.Dispose();
     }
 }

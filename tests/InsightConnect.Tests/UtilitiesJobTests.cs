@@ -323,9 +323,7 @@ public class UtilitiesJobTests
         await app.DoAsync("1", "Factory reset success note");
         app.Send("1");
         await app.ShowUntilAsync("(DashboardPage)");
-        // The tool reboots; UsbService stops polling the port up to a second after the disconnect, and then the user
-        // connects again.
-        await Task.Delay(1000);
+        // The tool reboots and the user connects again at once.
         app.Send("run Connection");
         await app.ShowUntilAsync("IsToolConnected = True");
         app.Send("run NavigateAppSection ToolInfoPage");

@@ -74,6 +74,7 @@ namespace InsightConnect.Communications.Platforms.Windows.USB
                         continue;
                     }
 
+                    _serialPort?.Dispose();
                     _serialPort = new SerialPort(selectedPort, _baudRate, Parity.None, _dataBits, StopBits.One)
                     {
                         WriteTimeout = _writeWaitMillis,
@@ -131,8 +132,8 @@ namespace InsightConnect.Communications.Platforms.Windows.USB
                 _appLogger.ErrorLog(message: $"Error from Windows USB {e.EventType}");
             };
 
-            // The worker is created once and reused across connections; a busy worker gets a fixed
-            // 500 ms to notice cancellation before it is restarted.
+            // The worker is created once and reused across connections; a busy worker is cancelled
+            // and awaited until it stops before it is restarted.
             if (_backgroundWorker is null)
             {
                 _backgroundWorker = new BackgroundWorker();
@@ -142,7 +143,11 @@ namespace InsightConnect.Communications.Platforms.Windows.USB
             }
             else if (_backgroundWorker.IsBusy)
             {
-                await Task.Delay(500);
+                _backgroundWorker.CancelAsync();
+                while (_backgroundWorker.IsBusy)
+                {
+                    await Task.Delay(100);
+                }
             }
 
             _backgroundWorker.RunWorkerAsync();
