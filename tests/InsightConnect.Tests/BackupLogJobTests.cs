@@ -41,7 +41,7 @@ public class BackupLogJobTests
 
     /// <summary>
     /// A name already in use is refused; a backup of another tool type is imported, once only, and refused on restore;
-    /// backups are shared and deleted.
+    /// backups are shared and deleted; a backup in the older layout is imported.
     /// </summary>
     [Fact]
     public async Task BackupsAreImportedSharedAndDeletedAndAnotherToolTypeIsRefused()
@@ -78,6 +78,18 @@ public class BackupLogJobTests
         await app.DoAsync("1", "-> Yes");
         Assert.DoesNotContain("angle.bac", await app.ShowUntilAsync("SavedBackups = [1]"));
         Assert.False(File.Exists(Path.Combine(app.DataFolder, "AppData", "Backup", "angle.bac")));
+
+        // A backup in the older layout (pages as hex by page id), here of a tool without psets, is imported.
+        var legacy = Path.Combine(app.DataFolder, "old.bac");
+        File.WriteAllText(legacy, new JsonObject
+        {
+            ["-1"] = ToolConstants.Tower,
+            ["0"] = Convert.ToHexString(Convert.FromBase64String((string)backup["CurrentStatus"]!)[7..]),
+            ["50"] = Convert.ToHexString(Convert.FromBase64String((string)backup["RadioSettings"]!)),
+            ["60"] = Convert.ToHexString(Convert.FromBase64String((string)backup["GeneralSettings"]!)),
+        }.ToJsonString());
+        await app.DoAsync("run Import", "[pick file]");
+        await app.DoAsync(legacy, "[toast] Import successful");
     }
 
     /// <summary>

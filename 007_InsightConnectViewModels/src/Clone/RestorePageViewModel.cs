@@ -509,7 +509,7 @@ namespace InsightConnect.ViewModels.Clone
                 }
                 // The last pset opened in the loop has no following 0-ending id to flush it, so it
                 // is added here.
-                psets.Add(currentPsetResponse);
+                if (currentPsetResponse != null) psets.Add(currentPsetResponse);
 
                 var backupResponse = new ToolBackupResponse()
                 {
