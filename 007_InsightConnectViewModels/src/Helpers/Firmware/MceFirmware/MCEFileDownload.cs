@@ -61,9 +61,10 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
 
         public void ParseMCEFile(byte[] fileContent)
         {
-            // Parsing restarts from a fresh 0xFF buffer, but _filePointerPosition is not reset
-            // here. The main header is read from wherever the pointer currently sits.
+            // Parsing restarts from a fresh 0xFF buffer, and _filePointerPosition is reset to the
+            // start of the file before the main header is read.
             Init();
+            _filePointerPosition = 0;
             if (fileContent != null)
             {
                 GetMainHeader(fileContent);
@@ -115,17 +116,10 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
                                 _filePointerPosition = (int)sectionHeader.RawDataFilePointer;
                                 if (ptrRawData != null)
                                 {
-                                    try
-                                    {
-                                        // A section whose raw data runs past the end of the file
-                                        // makes this copy throw, and that is ignored. The section
-                                        // then keeps a zero-filled buffer, which still gets
-                                        // written to flash.
-                                        Array.Copy(fileContent, (int)sectionHeader.RawDataFilePointer, ptrRawData, 0, (int)mCEFileSection.DataLen);
-                                    }
-                                    catch (Exception)
-                                    {
-                                    }
+                                    // A section whose raw data runs past the end of the file
+                                    // makes this copy throw, and that exception is passed on so
+                                    // no partial section is written to flash.
+                                    Array.Copy(fileContent, (int)sectionHeader.RawDataFilePointer, ptrRawData, 0, (int)mCEFileSection.DataLen);
                                     AddData(sectionHeader.VirtualAddress, ptrRawData, dataLen);
                                     if (sectionHeader.VirtualAddress != sectionHeader.PhysicalAddress)
                                     {
