@@ -27,7 +27,7 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
             var dataLen = mCEFileSection.DataLen;
             // Data Buffer
             PtrRawData = new byte[dataLen];
-            if (PtrRawData != null)
+            if (mCEFileSection.PtrRawData != null)
             {
                 System.Array.Copy(mCEFileSection.PtrRawData, PtrRawData, dataLen);
                 DataLen = dataLen;
