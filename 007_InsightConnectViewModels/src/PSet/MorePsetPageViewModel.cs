@@ -285,7 +285,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         var startPage = ToolValueConverter.GetPsetStartPage(GetPsetId(morePset.Id));
 
         //Pset id
-        var psetId = (byte)morePset.Id;
+        var psetId = (byte)(GetPsetId(morePset.Id) + 1);
         
         var commonSettingUpdateSuccess = false;
         
