@@ -127,7 +127,10 @@ public partial class PasscodeSetupPageViewModel : BasePageViewModel
         }
 
         // Hex text fits a ushort only up to four digits, e.g. "1A2F" becomes 0x1A2F = 6703.
-        _ = ushort.TryParse(NewPasscode, NumberStyles.HexNumber, null, out var passcode);
+        if (!ushort.TryParse(NewPasscode, NumberStyles.HexNumber, null, out var passcode))
+        {
+            return false;
+        }
 
         settings.Password = passcode;
         settings.PageId = flashMemory.GeneralSettingStartPage;
