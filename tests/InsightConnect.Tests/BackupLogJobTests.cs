@@ -9,7 +9,7 @@ using InsightConnect.Models.PageParsers.QX;
 namespace InsightConnect.Tests;
 
 /// <summary>
-/// Jobs 30–34 from the program's start: backup and restore, the tool log, the cycle log and the app log.
+/// From the program's start: backup and restore, the tool log, the cycle log and the app log.
 /// </summary>
 public class BackupLogJobTests
 {

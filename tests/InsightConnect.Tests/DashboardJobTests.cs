@@ -5,8 +5,8 @@ using SQLite;
 namespace InsightConnect.Tests;
 
 /// <summary>
-/// Issue 18's jobs from the program's start: dashboard and menu, the live EOR banner, tool information, Bluetooth
-/// tools (and issue 5's data store on its SQLite file), app settings, virtual mode and about.
+/// From the program's start: dashboard and menu, the live EOR banner, tool information, Bluetooth tools (and the
+/// data store on its SQLite file), app settings, virtual mode and about.
 /// </summary>
 public class DashboardJobTests
 {

@@ -6,7 +6,7 @@ using InsightConnect.Models.PageParsers.QX.Pset;
 namespace InsightConnect.Tests;
 
 /// <summary>
-/// QX psets from the program's start against the simulated QX tool (issue 13): each save is read back from the tool
+/// QX psets from the program's start against the simulated QX tool: each save is read back from the tool
 /// on a fresh page, or from the file written.
 /// </summary>
 public class QxPsetJobTests

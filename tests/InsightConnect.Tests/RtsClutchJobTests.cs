@@ -1,7 +1,7 @@
 namespace InsightConnect.Tests;
 
 /// <summary>
-/// The RTS pset, torque estimator and clutch tool jobs (notes/viewmodels.md §1 rows 19–22), typed at the app from its
+/// The RTS pset, torque estimator and clutch tool jobs, typed at the app from its
 /// start and read back from the simulated tool.
 /// </summary>
 public class RtsClutchJobTests

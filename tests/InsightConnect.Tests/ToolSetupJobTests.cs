@@ -1,7 +1,7 @@
 namespace InsightConnect.Tests;
 
 /// <summary>
-/// Tool setup from the program's start (notes/viewmodels.md §1 rows 23-29): each save ends on the simulated tool and is
+/// Tool setup from the program's start: each save ends on the simulated tool and is
 /// read back through the app (the landing page and the network page read the tool again on each visit).
 /// </summary>
 public class ToolSetupJobTests

@@ -1,7 +1,7 @@
 namespace InsightConnect.Tests;
 
 /// <summary>
-/// The Utilities menu run from the program's start against the simulated tool (issue 17). Input files (firmware
+/// The Utilities menu run from the program's start against the simulated tool. Input files (firmware
 /// images, certificates, licences) are made here in the app's data folder, which the session deletes.
 /// </summary>
 public class UtilitiesJobTests

@@ -87,7 +87,6 @@ public partial class StepPageViewModel : BaseStepViewModel
 		else
 		{
 			// set as 1 irrespective of unit(ft-lb, Nm, or Angle),
-			// fix for issue #787
 			StepUiModel.Target.Value = _defaultTargetValue;
 			// Runs the target-changed handling so the reset value is checked against the new
 			// strategy's range.
