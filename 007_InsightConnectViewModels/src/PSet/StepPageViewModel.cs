@@ -102,9 +102,9 @@ public partial class StepPageViewModel : BaseStepViewModel
 		{
 			// The last decimal digit of the step id gives the prevailing step number, e.g. StepId
 			// 21 is step 1 and 22 is step 2.
-			int steṕNumber = StepId % 10;
-			IsPrevailingStep1 = steṕNumber == 1;
-			IsPrevailingStep2 = steṕNumber == 2;
+			int stepNumber = StepId % 10;
+			IsPrevailingStep1 = stepNumber == 1;
+			IsPrevailingStep2 = stepNumber == 2;
 		}
 
 		SetTargetTitle();
