@@ -1,5 +1,0 @@
-namespace InsightConnect.Pages.PSet;
-
-public partial class ReverseParameterPage : BasePage
-{
-}
