@@ -1,4 +1,5 @@
 using System;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 
 namespace InsightConnect.Common.Utils;
@@ -45,8 +46,7 @@ public static class ToolUtil
 
     public static bool IsBasicMode(int psetId)
     {
-        // These are the same ids as ToolConstants.BasicTorquePsetId and BasicAnglePsetId.
-        return psetId is 33 or 34;
+        return psetId is ToolConstants.BasicTorquePsetId or ToolConstants.BasicAnglePsetId;
     }
 
     public static bool IsPrevailingTorque(byte tighteningMode, byte numberOfTighteningSteps)
@@ -63,10 +63,10 @@ public static class ToolUtil
         // 34, which reaches the basic-mode ids 33 and 34, while tubenut tools stop at 32.
         return toolType switch
         {
-            ToolType.Legacy => modelNumber.Substring(2, 1) == "N" ? 1 : 8,
-            ToolType.QX_1_1 => 32,
-            ToolType.QX_MTC => 32,
-            ToolType.Tower or ToolType.Limitless or ToolType.BladeRunner => isTubenutTool ? 32 : 34,
+            ToolType.Legacy => modelNumber.Substring(2, 1) == "N" ? 1 : RangeConstants.LegacyPsetMaxValue,
+            ToolType.QX_1_1 => RangeConstants.PsetMaxValue,
+            ToolType.QX_MTC => RangeConstants.PsetMaxValue,
+            ToolType.Tower or ToolType.Limitless or ToolType.BladeRunner => isTubenutTool ? RangeConstants.PsetMaxValue : 34,
             _ => 0,
         };
     }
@@ -75,7 +75,7 @@ public static class ToolUtil
     {
         return toolFamily switch
         {
-            ToolFamily.Revolution => 8,
+            ToolFamily.Revolution => RangeConstants.RtsPsetMaxValue,
             _ => 0
         };
     }
