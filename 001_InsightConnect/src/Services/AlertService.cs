@@ -15,17 +15,17 @@ internal class AlertService(IMainThreadService mainThreadService) : IAlertServic
     /// </summary>
     public Task DisplayAlert(string title, string message, string cancel, bool defaultAlert = true, bool isDestructive = false)
     {
-        return _mainThreadService.InvokeOnMainThreadAsync(() => ((Shell.Current as Page)!).DisplayAlertAsync(title, message, cancel));
+        return _mainThreadService.InvokeOnMainThreadAsync(() => Shell.Current.DisplayAlertAsync(title, message, cancel));
     }
 
     public async Task<bool> DisplayAlert(string title, string message, string accept, string cancel, bool defaultAlert = true, bool isDestructive = false)
     {
-        return await _mainThreadService.InvokeOnMainThreadAsync(() => ((Shell.Current as Page)!).DisplayAlertAsync(title, message, accept, cancel));
+        return await _mainThreadService.InvokeOnMainThreadAsync(() => Shell.Current.DisplayAlertAsync(title, message, accept, cancel));
     }
 
     public Task<string> DisplayActionSheet(string title, string cancel, params string[] buttons)
     {
-        return _mainThreadService.InvokeOnMainThreadAsync(() => ((Shell.Current as Page)!).DisplayActionSheetAsync(title, cancel, null, buttons));
+        return _mainThreadService.InvokeOnMainThreadAsync(() => Shell.Current.DisplayActionSheetAsync(title, cancel, null, buttons));
     }
 
     public Task DisplayToast(string message)

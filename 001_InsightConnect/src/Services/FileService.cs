@@ -159,9 +159,7 @@ internal class FileService : IFileService
 
         using var reader = new StreamReader(fileStream);
         var text = await reader.ReadToEndAsync();
-        var obj = JsonSerializer.Deserialize<T>(text);
-
-        return obj;
+        return JsonSerializer.Deserialize<T>(text);
     }
 
     public async Task<byte[]> ReadAppPackageFile(string fileName)

@@ -302,7 +302,7 @@ public partial class EorView : TemplatedView, IDisposable
 
         // Only Ok and CalibrationOk count as healthy. Every other motor status shows the limit
         // icons and may recolour torque and angle.
-        var healthStatus = motorStatus == (uint)MotorStatus.Ok || motorStatus == (uint)MotorStatus.CalibrationOk ? true : false;
+        var healthStatus = motorStatus == (uint)MotorStatus.Ok || motorStatus == (uint)MotorStatus.CalibrationOk;
         HasFault = !healthStatus;
         if (!HasFault)
         {

@@ -103,9 +103,7 @@ public partial class PasscodeView : ContentView
 
         // A new Regex is built on each call so that changes to the Regex property take effect
         // immediately.
-        Regex _regex = new Regex(Regex);
-        var isValid = _regex.Match(input).Success;
-        return isValid;
+        return new Regex(Regex).Match(input).Success;
     }
 
     private bool IsValidatePasscode()
