@@ -115,8 +115,8 @@ public partial class AppShell : Shell
         {
             // On other root pages the page gets the first chance to handle back. A true result
             // means the page consumed it, so no dashboard navigation happens.
-            var detached = Current.CurrentPage?.SendBackButtonPressed();
-            if (detached != null && detached.Value)
+            var handled = Current.CurrentPage?.SendBackButtonPressed();
+            if (handled != null && handled.Value)
             {
                 return true;
             }

@@ -80,10 +80,10 @@ public static class MauiProgram
                 // The scope callback resolves the file service through ServicesProvider.Current,
                 // which has to be ready by the time Sentry configures its scope.
                 var fileService = ServicesProvider.Current.GetService<IFileService>();
-                var logFilePath = fileService.GetFileDetails("InsightConnectLog").FirstOrDefault();
+                var logFile = fileService.GetFileDetails("InsightConnectLog").FirstOrDefault();
                 // When no file matches, FirstOrDefault yields null and the attachment path passed
                 // on is null as well.
-                scope.AddAttachment(logFilePath?.FilePath, AttachmentType.Default, "text/plain");
+                scope.AddAttachment(logFile?.FilePath, AttachmentType.Default, "text/plain");
             });
         });
 

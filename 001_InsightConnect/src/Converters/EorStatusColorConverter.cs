@@ -17,15 +17,15 @@ internal class EorStatusColorConverter : IValueConverter
 
     public EorStatusColorConverter()
     {
-        Application.Current.Resources.TryGetValue("Green", out var valueOne);
+        Application.Current.Resources.TryGetValue("Green", out var green);
         // The "Primary" resource is used as the fail color.
-        Application.Current.Resources.TryGetValue("Primary", out var valueTwo);
-        Application.Current.Resources.TryGetValue("Neutral", out var valueThree);
+        Application.Current.Resources.TryGetValue("Primary", out var primary);
+        Application.Current.Resources.TryGetValue("Neutral", out var neutral);
 
         // A missing resource or one of another type leaves the field null.
-        _green = valueOne as Color;
-        _red = valueTwo as Color;
-        _neutral = valueThree as Color;
+        _green = green as Color;
+        _red = primary as Color;
+        _neutral = neutral as Color;
     }
 
     public object Convert(object value, Type targetType, object? parameter, System.Globalization.CultureInfo? culture)

@@ -8,13 +8,13 @@ internal class SignalStrengthColorConverter : IValueConverter
 
     public SignalStrengthColorConverter()
     {
-        Application.Current.Resources.TryGetValue("Green", out var valueOne);
-        Application.Current.Resources.TryGetValue("Orange", out var valueTwo);
-        Application.Current.Resources.TryGetValue("Primary", out var valueThree);
+        Application.Current.Resources.TryGetValue("Green", out var green);
+        Application.Current.Resources.TryGetValue("Orange", out var orange);
+        Application.Current.Resources.TryGetValue("Primary", out var primary);
 
-        _green = valueOne as Color;
-        _orange = valueTwo as Color;
-        _red = valueThree as Color;
+        _green = green as Color;
+        _orange = orange as Color;
+        _red = primary as Color;
     }
 
     /// <summary>

@@ -285,9 +285,9 @@ namespace InsightConnect.Views;
 				return;
 			}
 
-			if (Application.Current.Resources.TryGetValue("Separator", out var midGray))
+			if (Application.Current.Resources.TryGetValue("Separator", out var separator))
 			{
-				_separatorColor = (Color)midGray;
+				_separatorColor = (Color)separator;
 			}
 			if (Application.Current.Resources.TryGetValue("Error", out var error))
 			{

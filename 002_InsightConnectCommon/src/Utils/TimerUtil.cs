@@ -25,11 +25,11 @@ public class TimerUtil : IDisposable
     {
         // Capture the source current at Start. Stop replaces the field, and this handler must see
         // the one it then cancels.
-        var localToken = _cancellation;
+        var startCancellation = _cancellation;
         ElapsedEventHandler handler = null;
         handler = (s, e) =>
         {
-            if (localToken.IsCancellationRequested)
+            if (startCancellation.IsCancellationRequested)
             {
                 _timer.Elapsed -= handler;
                 if (ReferenceEquals(_handler, handler))

@@ -266,7 +266,7 @@ internal class BleCommunicator : IBleCommunicator
         // characteristic object is returned.
         _updateCharacteristic!.ValueUpdated += (obj, cargs) =>
         {
-            var result = BytesToEliminate(cargs.Characteristic.Value);
+            var result = TrimTrailingBytes(cargs.Characteristic.Value);
             if (result.Length > 0)
             {
                 DataReceived?.Invoke(this, result);
@@ -346,7 +346,7 @@ internal class BleCommunicator : IBleCommunicator
     /// <summary>
     /// Returns the leading part of a notification with trailing bytes removed; never returns null.
     /// </summary>
-    private byte[] BytesToEliminate(in byte[] input)
+    private byte[] TrimTrailingBytes(in byte[] input)
     {
         if (input == null || input.Length == 0) // Check if the input is null or empty
         {

@@ -192,14 +192,14 @@ namespace InsightConnect.Communications.Communicators
 
             // A null result from SendDataAsync goes straight to the parser's IsValidResponse.
             // ErrorMessage is set whether or not validation succeeds.
-            if (parser.IsValidResponse(result, isSetPack, page, out string checkSumErrorMsg, _localizationService))
+            if (parser.IsValidResponse(result, isSetPack, page, out string errorMessage, _localizationService))
             {
                 // Convert.ChangeType needs TOut to be a type the parsed value can convert to,
                 // otherwise it throws.
                 response.Value = (TOut)Convert.ChangeType(parser.Parse(result, isSetPack), typeof(TOut));
                 response.IsSuccess = true;
             }
-            response.ErrorMessage = checkSumErrorMsg;
+            response.ErrorMessage = errorMessage;
             return response;
         }
 

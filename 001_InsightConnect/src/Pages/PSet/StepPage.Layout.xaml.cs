@@ -47,8 +47,8 @@ namespace InsightConnect.Pages.PSet
             this.SetValue(TemplatedPage.ControlTemplateProperty, FindResource("EditIrPageTemplate"));
 
             var scrollView = new ScrollView();
-            var _58_1 = new VerticalStackLayout { Spacing = 15.0 };
-            var _56_1 = new VerticalStackLayout { Spacing = 15.0 };
+            var stepLayout = new VerticalStackLayout { Spacing = 15.0 };
+            var limitsLayout = new VerticalStackLayout { Spacing = 15.0 };
 
             var strategies = new DropdownView();
             strategies.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Strategy"));
@@ -59,46 +59,46 @@ namespace InsightConnect.Pages.PSet
             strategies.SetBinding(DropdownView.SelectedItemChangedCommandProperty, new Binding("StrategyChangedCommand"));
             strategies.SetBinding(DropdownView.ErrorMessageProperty, new Binding("StepUiModel.Strategy.ErrorMessage"));
             strategies.SetBinding(DropdownView.IsValidProperty, new Binding("StepUiModel.Strategy.IsValid"));
-            _58_1.Children.Add(strategies);
+            stepLayout.Children.Add(strategies);
 
             var targetRangeInput = new RangeEntry();
             targetRangeInput.SetBinding(BaseControlView.TitleProperty, new Binding("TargetTitle"));
             targetRangeInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Target"));
             BindRangeEntry(targetRangeInput, "StepUiModel.Target", "TargetRange", "TargetChangedCommand");
-            _58_1.Children.Add(targetRangeInput);
+            stepLayout.Children.Add(targetRangeInput);
 
-            var _62_trigger0 = new DataTrigger(typeof(VerticalStackLayout)) { Binding = new Binding("StepStrategy"), Value = Strategy.Angle };
-            _62_trigger0.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = false });
-            _56_1.Triggers.Add(_62_trigger0);
+            var hideForAngleTrigger = new DataTrigger(typeof(VerticalStackLayout)) { Binding = new Binding("StepStrategy"), Value = Strategy.Angle };
+            hideForAngleTrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = false });
+            limitsLayout.Triggers.Add(hideForAngleTrigger);
 
-            var _113_1 = new ContentView();
-            _113_1.SetValue(TemplatedView.ControlTemplateProperty, FindResource("AngleLimitControlTemplate"));
-            _113_1.SetBinding(VisualElement.IsVisibleProperty, new Binding("CanShowTorqueLimitFirst", converter: (IValueConverter)FindResource("InvertedBoolConverter")));
-            _56_1.Children.Add(_113_1);
+            var angleLimitsBeforeTorque = new ContentView();
+            angleLimitsBeforeTorque.SetValue(TemplatedView.ControlTemplateProperty, FindResource("AngleLimitControlTemplate"));
+            angleLimitsBeforeTorque.SetBinding(VisualElement.IsVisibleProperty, new Binding("CanShowTorqueLimitFirst", converter: (IValueConverter)FindResource("InvertedBoolConverter")));
+            limitsLayout.Children.Add(angleLimitsBeforeTorque);
 
-            var torqueHighRangeVm = new RangeEntry();
-            torqueHighRangeVm.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Torque_Hight"));
-            torqueHighRangeVm.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Torque_Hight"));
-            torqueHighRangeVm.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
-            BindRangeEntry(torqueHighRangeVm, "StepUiModel.TorqueHightLimit", "TorqueHighRange", "TorqueHighLimitChangedCommand");
-            _56_1.Children.Add(torqueHighRangeVm);
+            var torqueHighInput = new RangeEntry();
+            torqueHighInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Torque_Hight"));
+            torqueHighInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Torque_Hight"));
+            torqueHighInput.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
+            BindRangeEntry(torqueHighInput, "StepUiModel.TorqueHightLimit", "TorqueHighRange", "TorqueHighLimitChangedCommand");
+            limitsLayout.Children.Add(torqueHighInput);
 
-            var torqueLowRangeVm = new RangeEntry();
-            torqueLowRangeVm.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Torque_Low"));
-            torqueLowRangeVm.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Torque_Low"));
-            torqueLowRangeVm.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
-            BindRangeEntry(torqueLowRangeVm, "StepUiModel.TorqueLowLimit", "TorqueLowRange", "TorqueLowLimitChangedCommand");
-            _56_1.Children.Add(torqueLowRangeVm);
+            var torqueLowInput = new RangeEntry();
+            torqueLowInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Torque_Low"));
+            torqueLowInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Torque_Low"));
+            torqueLowInput.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
+            BindRangeEntry(torqueLowInput, "StepUiModel.TorqueLowLimit", "TorqueLowRange", "TorqueLowLimitChangedCommand");
+            limitsLayout.Children.Add(torqueLowInput);
 
-            var _128_1 = new ContentView();
-            _128_1.SetValue(TemplatedView.ControlTemplateProperty, FindResource("AngleLimitControlTemplate"));
-            _128_1.SetValue(VisualElement.IsVisibleProperty, false);
-            var _109_trigger0 = new MultiTrigger(typeof(ContentView));
-            _109_trigger0.Conditions.Add(new BindingCondition { Binding = new Binding("CanShowAngleLimit"), Value = "True" });
-            _109_trigger0.Conditions.Add(new BindingCondition { Binding = new Binding("CanShowTorqueLimitFirst"), Value = "True" });
-            _109_trigger0.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
-            _128_1.Triggers.Add(_109_trigger0);
-            _56_1.Children.Add(_128_1);
+            var angleLimitsAfterTorque = new ContentView();
+            angleLimitsAfterTorque.SetValue(TemplatedView.ControlTemplateProperty, FindResource("AngleLimitControlTemplate"));
+            angleLimitsAfterTorque.SetValue(VisualElement.IsVisibleProperty, false);
+            var showAngleLimitsAfterTorqueTrigger = new MultiTrigger(typeof(ContentView));
+            showAngleLimitsAfterTorqueTrigger.Conditions.Add(new BindingCondition { Binding = new Binding("CanShowAngleLimit"), Value = "True" });
+            showAngleLimitsAfterTorqueTrigger.Conditions.Add(new BindingCondition { Binding = new Binding("CanShowTorqueLimitFirst"), Value = "True" });
+            showAngleLimitsAfterTorqueTrigger.Setters.Add(new Setter { Property = VisualElement.IsVisibleProperty, Value = true });
+            angleLimitsAfterTorque.Triggers.Add(showAngleLimitsAfterTorqueTrigger);
+            limitsLayout.Children.Add(angleLimitsAfterTorque);
 
             var freeSpeedInput = new RangeEntry();
             freeSpeedInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Free_Speed"));
@@ -110,10 +110,10 @@ namespace InsightConnect.Pages.PSet
             freeSpeedInput.SetBinding(RangeEntry.MinValueProperty, new Binding("FreeSpeedRange.MinValue"));
             freeSpeedInput.SetBinding(RangeEntry.MaxValueProperty, new Binding("FreeSpeedRange.MaxValue"));
             freeSpeedInput.SetBinding(RangeEntry.TextChangedCommandProperty, new Binding("FreeSpeedChangedCommand"));
-            var _134_trigger0 = new DataTrigger(typeof(RangeEntry)) { Binding = new Binding("IsPrevailingStep2"), Value = "True" };
-            _134_trigger0.Setters.Add(new Setter { Property = VisualElement.IsEnabledProperty, Value = false });
-            freeSpeedInput.Triggers.Add(_134_trigger0);
-            _56_1.Children.Add(freeSpeedInput);
+            var disableForPrevailingStep2Trigger = new DataTrigger(typeof(RangeEntry)) { Binding = new Binding("IsPrevailingStep2"), Value = "True" };
+            disableForPrevailingStep2Trigger.Setters.Add(new Setter { Property = VisualElement.IsEnabledProperty, Value = false });
+            freeSpeedInput.Triggers.Add(disableForPrevailingStep2Trigger);
+            limitsLayout.Children.Add(freeSpeedInput);
 
             var shiftDownSpeedInput = new RangeEntry();
             shiftDownSpeedInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Shift_Down_Speed"));
@@ -124,48 +124,48 @@ namespace InsightConnect.Pages.PSet
             shiftDownSpeedInput.SetBinding(RangeEntry.ValidatableObjectProperty, new Binding("StepUiModel.ShiftDownSpeed"));
             shiftDownSpeedInput.SetBinding(RangeEntry.MinValueProperty, new Binding("SdSpeedRange.MinValue"));
             shiftDownSpeedInput.SetBinding(RangeEntry.MaxValueProperty, new Binding("SdSpeedRange.MaxValue"));
-            _56_1.Children.Add(shiftDownSpeedInput);
+            limitsLayout.Children.Add(shiftDownSpeedInput);
 
-            var shiftDownPointVm = new RangeEntry();
-            shiftDownPointVm.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Shift_Down_Point"));
-            shiftDownPointVm.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Shift_Down_Point"));
-            shiftDownPointVm.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
-            BindRangeEntry(shiftDownPointVm, "StepUiModel.ShiftDownPoint", "SdPointRange", "ShiftDownPointChangedCommand");
-            _56_1.Children.Add(shiftDownPointVm);
+            var shiftDownPointInput = new RangeEntry();
+            shiftDownPointInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Shift_Down_Point"));
+            shiftDownPointInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Shift_Down_Point"));
+            shiftDownPointInput.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
+            BindRangeEntry(shiftDownPointInput, "StepUiModel.ShiftDownPoint", "SdPointRange", "ShiftDownPointChangedCommand");
+            limitsLayout.Children.Add(shiftDownPointInput);
 
             var torqueThresholdInput = new RangeEntry();
             torqueThresholdInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Torque_Threshold"));
             torqueThresholdInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Torque_Threshold"));
             torqueThresholdInput.SetBinding(BaseControlView.SubTitleProperty, new Binding("TorqueUnit"));
             BindRangeEntry(torqueThresholdInput, "StepUiModel.TorqueThreshold", "ThresholdRange", "ThresholdChangedCommand");
-            var _148_trigger0 = new DataTrigger(typeof(RangeEntry)) { Binding = new Binding("IsPrevailingStep1"), Value = "True" };
-            _148_trigger0.Setters.Add(new Setter { Property = BaseControlView.TitleProperty, Value = Translate("StepPage_Prevailing_Snug_Torque") });
-            torqueThresholdInput.Triggers.Add(_148_trigger0);
-            _56_1.Children.Add(torqueThresholdInput);
+            var prevailingSnugTitleTrigger = new DataTrigger(typeof(RangeEntry)) { Binding = new Binding("IsPrevailingStep1"), Value = "True" };
+            prevailingSnugTitleTrigger.Setters.Add(new Setter { Property = BaseControlView.TitleProperty, Value = Translate("StepPage_Prevailing_Snug_Torque") });
+            torqueThresholdInput.Triggers.Add(prevailingSnugTitleTrigger);
+            limitsLayout.Children.Add(torqueThresholdInput);
 
             var timeoutInput = new RangeEntry();
             timeoutInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Step_Timeout"));
             timeoutInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Step_Timeout"));
             timeoutInput.SetBinding(BaseControlView.SubTitleProperty, Translate("Unit_Second"));
             BindRangeEntry(timeoutInput, "StepUiModel.StepTimeOut", "TimeoutRange", null);
-            _56_1.Children.Add(timeoutInput);
+            limitsLayout.Children.Add(timeoutInput);
 
             var accelerationInput = new RangeEntry();
             accelerationInput.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Acceleration"));
             accelerationInput.SetBinding(IREntryView.PlaceholderProperty, Translate("StepPage_Acceleration"));
             accelerationInput.SetValue(BaseControlView.SubTitleProperty, "%");
             BindRangeEntry(accelerationInput, "StepUiModel.Acceleration", "AccelerationRange", null);
-            _56_1.Children.Add(accelerationInput);
+            limitsLayout.Children.Add(accelerationInput);
 
             var direction = new DropdownView();
             direction.SetBinding(BaseControlView.TitleProperty, Translate("StepPage_Direction"));
             direction.SetBinding(VisualElement.IsEnabledProperty, new Binding("CanEdit"));
             direction.SetBinding(DropdownView.ItemsSourceProperty, new Binding("Directions"));
             direction.SetBinding(DropdownView.SelectedItemProperty, new Binding("StepUiModel.Direction"));
-            _56_1.Children.Add(direction);
+            limitsLayout.Children.Add(direction);
 
-            _58_1.Children.Add(_56_1);
-            scrollView.Content = _58_1;
+            stepLayout.Children.Add(limitsLayout);
+            scrollView.Content = stepLayout;
             this.SetValue(ContentPage.ContentProperty, scrollView);
         }
 

@@ -101,9 +101,9 @@ public partial class SegmentControl : TemplatedView
         }
         if (e.NewItems != null)
         {
-            foreach (SegmentItem defienition in e.NewItems)
+            foreach (SegmentItem newItem in e.NewItems)
             {
-                AddSegmentedItem(defienition);
+                AddSegmentedItem(newItem);
             }
         }
 
