@@ -128,12 +128,12 @@ public partial class NetworkSettingPageViewModel : BaseEditPageViewModel
             
             // A null FlashMemory or a missing start page skips the tool request and is treated as
             // a fetch failure below.
-            ushort? radioSetting = _appToolState.FlashMemory?.RadioSettingStartPage;
+            ushort? radioSettingStartPage = _appToolState.FlashMemory?.RadioSettingStartPage;
 
             RadioSetting? radioSettingResponse = null;
-            if (radioSetting != null)
+            if (radioSettingStartPage != null)
             {
-                radioSettingResponse = await SetToolMessage(new RadioSettingParser(), new RadioSetting() { PageId = radioSetting.Value })
+                radioSettingResponse = await SetToolMessage(new RadioSettingParser(), new RadioSetting() { PageId = radioSettingStartPage.Value })
                     .ConfigureAwait(false);
             }
             

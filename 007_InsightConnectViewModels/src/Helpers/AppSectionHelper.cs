@@ -152,45 +152,45 @@ namespace InsightConnect.ViewModels.Helpers
 
         private IEnumerable<AppSection> GetOnlineMenuSections(ToolFamily toolFamily, object parameter)
         {
-            // Every online menu starts with Dashboard, and lines 157–158 always end it with
+            // Every online menu starts with Dashboard, and the last two additions always end it with
             // AppSetting and About. Unknown, or any family without a branch, gets only those
             // three.
-            List<AppSection> dashboardSection = [GetDashboardSection()];
+            List<AppSection> menuSections = [GetDashboardSection()];
             if (toolFamily == ToolFamily.QX)
             {
-                dashboardSection.Add(GetActivePsetSection());
-                dashboardSection.Add(GetMorePsetSection());
-                dashboardSection.Add(GetCloneSection());
-                dashboardSection.Add(GetToolLogsSection());
-                dashboardSection.Add(GetUtilitiesSection());
-                // QX and Rts both use "ToolSetupPage"; Clutch passes its own route on line 150.
-                dashboardSection.Add(GetToolSetupSection("ToolSetupPage"));
+                menuSections.Add(GetActivePsetSection());
+                menuSections.Add(GetMorePsetSection());
+                menuSections.Add(GetCloneSection());
+                menuSections.Add(GetToolLogsSection());
+                menuSections.Add(GetUtilitiesSection());
+                // QX and Rts both use "ToolSetupPage"; Clutch passes its own route below.
+                menuSections.Add(GetToolSetupSection("ToolSetupPage"));
             }
             else if (toolFamily == ToolFamily.Revolution)
             {
-                dashboardSection.Add(GetPsetSection("RtsPsetPage"));
-                dashboardSection.Add(GetCloneSection());
-                dashboardSection.Add(GetToolLogsSection());
-                dashboardSection.Add(GetUtilitiesSection());
-                dashboardSection.Add(GetToolSetupSection("ToolSetupPage"));
+                menuSections.Add(GetPsetSection("RtsPsetPage"));
+                menuSections.Add(GetCloneSection());
+                menuSections.Add(GetToolLogsSection());
+                menuSections.Add(GetUtilitiesSection());
+                menuSections.Add(GetToolSetupSection("ToolSetupPage"));
             }
             else if (toolFamily == ToolFamily.ClutchTool && parameter is ClutchToolInformation clutchToolInformation)
             {
                 if (clutchToolInformation.IsProgrammableTool)
                 {
-                    dashboardSection.Add(GetPsetSection("ClutchPsetPage"));
+                    menuSections.Add(GetPsetSection("ClutchPsetPage"));
                 }
-                dashboardSection.Add(GetUtilitiesSection());
-                dashboardSection.Add(GetToolSetupSection("ClutchToolSetupPage"));
+                menuSections.Add(GetUtilitiesSection());
+                menuSections.Add(GetToolSetupSection("ClutchToolSetupPage"));
             }
             else if (toolFamily == ToolFamily.Accessory)
             {
-                dashboardSection.Add(GetUtilitiesSection());
+                menuSections.Add(GetUtilitiesSection());
             }
 
-            dashboardSection.Add(GetAppSettingSection());
-            dashboardSection.Add(GetAboutAppSection());
-            return dashboardSection;
+            menuSections.Add(GetAppSettingSection());
+            menuSections.Add(GetAboutAppSection());
+            return menuSections;
         }
 
         /// <summary>

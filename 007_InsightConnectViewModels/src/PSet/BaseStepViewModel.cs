@@ -492,8 +492,8 @@ public partial class BaseStepViewModel : BaseEditPageViewModel
         // The timeout is parsed as a whole number of seconds, so a decimal input would read as 0.
         // Its rules forbid decimals, and its range of 1 to 65 keeps the milliseconds within
         // ushort, for example 65 s becomes 65000.
-        ushort.TryParse(StepUiModel.StepTimeOut.Value, out var sdTimeout);
-        pSetStep.StepTimeOut = (ushort)TimeConverter.ConvertSecondsToMillisecond(sdTimeout);
+        ushort.TryParse(StepUiModel.StepTimeOut.Value, out var stepTimeout);
+        pSetStep.StepTimeOut = (ushort)TimeConverter.ConvertSecondsToMillisecond(stepTimeout);
 
         pSetStep.ShiftDownSpeed = SpeedPercentToRpm(StepUiModel.ShiftDownSpeed.Value!);
 

@@ -638,15 +638,15 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             ErrorMessage = LocalizationService.GetValue("Error_Common_NoDecimal"),
         };
-        var requiredFaultValue = LocalizationService.GetValue("Error_Common_Required");
-        var minimumFaultValue = LocalizationService.GetValue("Error_Common_GreaterEqual");
-        var maximumFaultValue = LocalizationService.GetValue("Error_Common_LesserEqual");
+        var requiredMessage = LocalizationService.GetValue("Error_Common_Required");
+        var greaterEqualMessage = LocalizationService.GetValue("Error_Common_GreaterEqual");
+        var lesserEqualMessage = LocalizationService.GetValue("Error_Common_LesserEqual");
         // Batch count validations
         var batchCountValidations = new List<IValidationRule<string>>
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Batch_Count"))
             },
             numberValidator,
@@ -654,12 +654,12 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = BatchCountRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, BatchCountRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, BatchCountRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = BatchCountRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, BatchCountRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, BatchCountRange.MaxValue),
             }
         };
         // The rules are appended to the existing list. Loading the data a second time on the same
@@ -670,19 +670,19 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Cycle_Delay")),
             },
             numberValidator,
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = CycleDelayRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, CycleDelayRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, CycleDelayRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = CycleDelayRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, CycleDelayRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, CycleDelayRange.MaxValue),
             }
         };
         CommonSettingUiModel.CycleDelay.Validations.AddRange(cycleDelayValidations);
@@ -691,7 +691,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Config")),
             },
             numberValidator,
@@ -699,12 +699,12 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = ConfigRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, ConfigRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, ConfigRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = ConfigRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, ConfigRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, ConfigRange.MaxValue),
             }
         };
         CommonSettingUiModel.Config.Validations.AddRange(configValidations);
@@ -713,19 +713,19 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Reverse_Target_Torque")),
             },
             numberValidator,
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = ReverseTorqueRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, ReverseTorqueRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, ReverseTorqueRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = ReverseTorqueRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, ReverseTorqueRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, ReverseTorqueRange.MaxValue),
             }
         };
         CommonSettingUiModel.ReverseTargetTorque.Validations.AddRange(reverseTorqueValidations);
@@ -734,7 +734,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Reverse_Forward_Speed")),
             },
             numberValidator,
@@ -742,12 +742,12 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = ReverseForwardSpeedRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, ReverseForwardSpeedRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, ReverseForwardSpeedRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = ReverseForwardSpeedRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, ReverseForwardSpeedRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, ReverseForwardSpeedRange.MaxValue),
             }
         };
         CommonSettingUiModel.ReverseForwardSpeed.Validations.AddRange(reverseForwardSpeedValidations);
@@ -756,7 +756,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Reset_Config_To")),
             },
             numberValidator,
@@ -764,12 +764,12 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = ResetConfigRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, ResetConfigRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, ResetConfigRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = ResetConfigRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, ResetConfigRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, ResetConfigRange.MaxValue),
             }
         };
         CommonSettingUiModel.ResetConfigTo.Validations.AddRange(resetConfigValidations);
@@ -778,7 +778,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Socket_Selection")),
             },
             numberValidator,
@@ -786,36 +786,36 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             new GreaterThanOrEqualToValidator
             {
                 MinimumValue = SocketSelectionRange.MinValue,
-                ErrorMessage = string.Format(minimumFaultValue, SocketSelectionRange.MinValue),
+                ErrorMessage = string.Format(greaterEqualMessage, SocketSelectionRange.MinValue),
             },
             new LesserThanOrEqualToValidator
             {
                 MaximumValue = SocketSelectionRange.MaxValue,
-                ErrorMessage = string.Format(maximumFaultValue, SocketSelectionRange.MaxValue),
+                ErrorMessage = string.Format(lesserEqualMessage, SocketSelectionRange.MaxValue),
             }
         };
         CommonSettingUiModel.SocketSelection.Validations.AddRange(socketSelectionValidations);
         // Current plausibility high limit
-        var isCpEnabledValidator = new GreaterThanOrEqualToValidator
+        var cpMinValidator = new GreaterThanOrEqualToValidator
         {
             MinimumValue = CurrentPlausibilityRange.MinValue,
-            ErrorMessage = string.Format(minimumFaultValue, CurrentPlausibilityRange.MinValue),
+            ErrorMessage = string.Format(greaterEqualMessage, CurrentPlausibilityRange.MinValue),
         };
-        var isCpEnabledMaxValidator = new LesserThanOrEqualToValidator
+        var cpMaxValidator = new LesserThanOrEqualToValidator
         {
             MaximumValue = CurrentPlausibilityRange.MaxValue,
-            ErrorMessage = string.Format(maximumFaultValue, CurrentPlausibilityRange.MaxValue),
+            ErrorMessage = string.Format(lesserEqualMessage, CurrentPlausibilityRange.MaxValue),
         };
         var cpHighLimitValidations = new List<IValidationRule<string>>
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Current_Plausibility_High_Limit")),
             },
             numberValidator,
-            isCpEnabledValidator,
-            isCpEnabledMaxValidator
+            cpMinValidator,
+            cpMaxValidator
         };
         CommonSettingUiModel.CPHighLimit.Validations.AddRange(cpHighLimitValidations);
         // Current plausibility low limit
@@ -823,12 +823,12 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             new RequiredValidator
             {
-                ErrorMessage = string.Format(requiredFaultValue,
+                ErrorMessage = string.Format(requiredMessage,
                     LocalizationService.GetValue("PsetCommonPage_Current_Plausibility_Low_Limit")),
             },
             numberValidator,
-            isCpEnabledValidator,
-            isCpEnabledMaxValidator
+            cpMinValidator,
+            cpMaxValidator
         };
         CommonSettingUiModel.CPLowLimit.Validations.AddRange(cpLowLimitValidations);
         AppLogger.InformationLog("Adding the validation rules completed");

@@ -270,9 +270,9 @@ public partial class ModifyStepPageViewModel(
             _commonSetting = (CommonSetting)query["CommonStepData"];
             TorqueUnit = (TorqueUnit)_commonSetting.TorqueDisplayUnit;
 
-            foreach (var steps in (IEnumerable<IToolPage>)query["PsetSteps"])
+            foreach (var step in (IEnumerable<IToolPage>)query["PsetSteps"])
             {
-                Steps.Add((PsetStep)steps);
+                Steps.Add((PsetStep)step);
             }
         }
     }

@@ -116,7 +116,7 @@ namespace InsightConnect.ViewModels.Revolution
             }
             TorqueLevels = new ObservableCollection<TitleValue<byte>>(torqueLevel);
 
-            List<TitleValue<double>> snugDetectionDelayStrings =
+            List<TitleValue<double>> snugDetectionDelays =
             [
                 new () {Id = (byte)1, Title = offString, Value = 0 }
             ];
@@ -126,9 +126,9 @@ namespace InsightConnect.ViewModels.Revolution
             for (float i = 0.1f; i <= 3f; i += 0.1f)
             {
                 var roundOffValue = NormaliseValue.RoundOff(i, 1);
-                snugDetectionDelayStrings.Add(new TitleValue<double> { Title = $"{roundOffValue:0.0}", Value = roundOffValue });
+                snugDetectionDelays.Add(new TitleValue<double> { Title = $"{roundOffValue:0.0}", Value = roundOffValue });
             }
-            SnugDetectionDelays = new ObservableCollection<TitleValue<double>>(snugDetectionDelayStrings);
+            SnugDetectionDelays = new ObservableCollection<TitleValue<double>>(snugDetectionDelays);
 
 
             // Entry 0 means no next set; 1 to 8 name a set.

@@ -222,10 +222,10 @@ public partial class RtsPsetPageViewModel : PsetSetupViewModel
         AppLogger.InformationLog("Fetching the tool dynamic info");
         // A null result leaves ActivePsetNumber unchanged, so Set Active may still be offered for
         // the pset that is already active.
-        var activePset = await GetToolDynamicInfo(this, _appToolState, AppLogger).ConfigureAwait(false);
-        if (activePset is not null)
+        var toolDynamicInfo = await GetToolDynamicInfo(this, _appToolState, AppLogger).ConfigureAwait(false);
+        if (toolDynamicInfo is not null)
         {
-            ActivePsetNumber = activePset.ActivePset;
+            ActivePsetNumber = toolDynamicInfo.ActivePset;
             AppLogger.InformationLog($"Active pset number : {ActivePsetNumber}");
         }
     }

@@ -120,16 +120,16 @@ namespace InsightConnect.ViewModels.ToolSetup
 
                 // The edits go onto a deep copy, so the settings object received from the caller
                 // is left unchanged if the save fails.
-                var parseResult = _generalSetting!.DeepCopy();
+                var updatedGeneralSetting = _generalSetting!.DeepCopy();
 
-                parseResult.IsArchivingEnabled = IsEorRetryEnabled;
-                parseResult.IsTheftLockEnabled = IsEorBufferingEnabled;
+                updatedGeneralSetting.IsArchivingEnabled = IsEorRetryEnabled;
+                updatedGeneralSetting.IsTheftLockEnabled = IsEorBufferingEnabled;
 
                 // The result of TryParse is ignored. It relies on AreFieldsValid having already
                 // limited the text to a whole number from 1 to 65535; a failed parse would write
                 // 0.
                 ushort.TryParse(EorBufferCount.Value, out var counter);
-                parseResult.TheftLockCounter = counter;
+                updatedGeneralSetting.TheftLockCounter = counter;
 
                 // Without a known general-setting start page in flash memory, nothing is sent, and
                 // the save is reported as failed.
@@ -137,11 +137,11 @@ namespace InsightConnect.ViewModels.ToolSetup
 
                 if (pageNumber != null)
                 {
-                    parseResult.PageId = pageNumber.Value;
+                    updatedGeneralSetting.PageId = pageNumber.Value;
 
                     // The arguments pass true together with 1000 and 3, with the Fpw option. A
                     // null result counts as failure.
-                    var result = await this.SetToolMessage(new DataServices.Parsers.QX.GeneralSettingParser(), parseResult, true, 1000, 3, Common.Enums.ToolMessageOption.Fpw).ConfigureAwait(false);
+                    var result = await this.SetToolMessage(new DataServices.Parsers.QX.GeneralSettingParser(), updatedGeneralSetting, true, 1000, 3, Common.Enums.ToolMessageOption.Fpw).ConfigureAwait(false);
                     isSuccess = result != null;
                 }
             }

@@ -657,31 +657,31 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
         }
 
         var requiredErrorMessage = LocalizationService.GetValue("Error_Common_Required");
-        var maximumLength = LocalizationService.GetValue("Error_Common_MaxLength_Allowed");
+        var maxLengthMessage = LocalizationService.GetValue("Error_Common_MaxLength_Allowed");
         var ipValidator = new IpValidator { ErrorMessage = LocalizationService.GetValue("Error_Common_Invalid_IpAddress") };
 
         WifiSetting.Ssid.Validations.AddRange(new List<IValidationRule<string>>
         {
             new RequiredValidator { ErrorMessage = string.Format(requiredErrorMessage, LocalizationService.GetValue("WifiSetupPage_SSID")) },
-            new MaxLengthValidator { MaximumLength = ssidMaxLength, ErrorMessage = string.Format(maximumLength, ssidMaxLength) }
+            new MaxLengthValidator { MaximumLength = ssidMaxLength, ErrorMessage = string.Format(maxLengthMessage, ssidMaxLength) }
         });
 
         WifiSetting.WifiPassword.Validations.AddRange(new List<IValidationRule<string>>
         {
             new RequiredValidator { ErrorMessage = string.Format(requiredErrorMessage, LocalizationService.GetValue("WifiSetupPage_Network_Password")) },
-            new MaxLengthValidator { MaximumLength = passwordMaxLength, ErrorMessage = string.Format(maximumLength, passwordMaxLength) }
+            new MaxLengthValidator { MaximumLength = passwordMaxLength, ErrorMessage = string.Format(maxLengthMessage, passwordMaxLength) }
         });
 
         WifiSetting.UserIdentity.Validations.AddRange(new List<IValidationRule<string>>
         {
             new RequiredValidator { ErrorMessage = string.Format(requiredErrorMessage, LocalizationService.GetValue("WifiSetupPage_UserIdentity")) },
-            new MaxLengthValidator { MaximumLength = userIdentityMaxLength, ErrorMessage = string.Format(maximumLength, userIdentityMaxLength) }
+            new MaxLengthValidator { MaximumLength = userIdentityMaxLength, ErrorMessage = string.Format(maxLengthMessage, userIdentityMaxLength) }
         });
 
         WifiSetting.UserKey.Validations.AddRange(new List<IValidationRule<string>>
         {
             new RequiredValidator { ErrorMessage = string.Format(requiredErrorMessage, LocalizationService.GetValue("WifiSetupPage_UserPassword")) },
-            new MaxLengthValidator { MaximumLength = userKeyMaxLength, ErrorMessage = string.Format(maximumLength, userKeyMaxLength) }
+            new MaxLengthValidator { MaximumLength = userKeyMaxLength, ErrorMessage = string.Format(maxLengthMessage, userKeyMaxLength) }
         });
 
         WifiSetting.ToolPort.Validations.AddRange(new List<IValidationRule<string>>
@@ -725,8 +725,8 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
         if (WifiSetting.ServerIp.Validations.Any() && WifiSetting.ServerPort.Validations.Any())
         {
             WifiSetting.ServerIp.IsValid = true;
-            var ipValidator = WifiSetting.ServerIp.Validations.First(a => a is RequiredValidator);
-            ipValidator.ErrorMessage = string.Format(requiredErrorMessage, DeviceIpAddressTitle);
+            var requiredValidator = WifiSetting.ServerIp.Validations.First(a => a is RequiredValidator);
+            requiredValidator.ErrorMessage = string.Format(requiredErrorMessage, DeviceIpAddressTitle);
 
             WifiSetting.ServerPort.IsValid = true;
             var portValidator = WifiSetting.ServerPort.Validations.First(a => a is RequiredValidator);
@@ -810,12 +810,12 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
         var isSuccess = false;
         for (var i = 0; i < _wifiMaxPages; i++)
         {
-            WiFiSetting getSetting = setting.DeepCopy();
+            WiFiSetting pageSetting = setting.DeepCopy();
             var page = 620 + i;
-            getSetting.PageId = (ushort)page;
+            pageSetting.PageId = (ushort)page;
             // The save uses 3 retries per page, against 10 when reading. The first page that fails
             // stops the save, which can leave the earlier pages already written.
-            isSuccess = await SetToolMessage<WiFiSetting>(new WiFiSettingParser(_wifiParseVersion, page), getSetting, true, _timeout, 3, _toolMessageOption).ConfigureAwait(false) != null;
+            isSuccess = await SetToolMessage<WiFiSetting>(new WiFiSettingParser(_wifiParseVersion, page), pageSetting, true, _timeout, 3, _toolMessageOption).ConfigureAwait(false) != null;
 
             if (!isSuccess)
                 return false;

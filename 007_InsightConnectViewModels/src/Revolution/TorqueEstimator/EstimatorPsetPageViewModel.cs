@@ -66,12 +66,12 @@ public partial class EstimatorPsetPageViewModel : BasePageViewModel
         {
             await AlertService.StartLoader(LocalizationService.GetValue("Common_Loader_Saving"))
                 .ConfigureAwait(false);
-            foreach (RtsPset setTool in selectedPsets)
+            foreach (RtsPset pset in selectedPsets)
             {
                 // The cast keeps only the low byte, so a torque level above 255 wraps rather than
                 // failing.
-                setTool.TorqueLevel = (byte)_torqueLevel;
-                BaseRtsSetResponse? response = await this.SetToolMessage<BaseRtsSetResponse>(_parser, setTool, true)
+                pset.TorqueLevel = (byte)_torqueLevel;
+                BaseRtsSetResponse? response = await this.SetToolMessage<BaseRtsSetResponse>(_parser, pset, true)
                     .ConfigureAwait(false);
                 // The first failed or null reply stops the loop. Sets already written keep the new
                 // level, but the failure toast is still shown.

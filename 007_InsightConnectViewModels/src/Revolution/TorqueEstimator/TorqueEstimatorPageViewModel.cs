@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.DataServices.Helpers;
@@ -205,35 +206,35 @@ namespace InsightConnect.ViewModels.Revolution.TorqueEstimator
 
         private void SetJointValue(int index, int jointValue)
         {
-            var temp = Joints![index];
-            var torque = "T";
+            var joint = Joints![index];
+            var levelPrefix = ToolConstants.RtsTorqueLevelUnit;
             
             // Only levels 1 to 40 are usable. Out-of-range joints get Id 0 and are switched off,
             // and Apply ignores them.
             if (jointValue < 1)
             {
-                temp.Id = 0;
-                temp.Value = "<" + torque + "1";
-                temp.SwitchValue = false;
+                joint.Id = 0;
+                joint.Value = "<" + levelPrefix + "1";
+                joint.SwitchValue = false;
             }
             else if (jointValue > 40)
             {
-                temp.Id = 0;
-                temp.Value = ">" + torque + "40";
-                temp.SwitchValue = false;
+                joint.Id = 0;
+                joint.Value = ">" + levelPrefix + "40";
+                joint.SwitchValue = false;
             }
             else
             {
                 // Id carries the level itself, because Apply passes Id as the "Torque" navigation
                 // parameter.
-                temp.Id = jointValue;
-                temp.Value = torque + jointValue;
-                temp.SwitchValue = true;
+                joint.Id = jointValue;
+                joint.Value = levelPrefix + jointValue;
+                joint.SwitchValue = true;
             }
 
             // Assigning back into the collection raises a replace notification, so the list
             // redraws the changed item.
-            Joints[index] = temp;
+            Joints[index] = joint;
         }
 
         private (int coefficientA, double coefficientB) GetCoefficients()

@@ -698,11 +698,11 @@ public partial class FirmwarePageViewModel : BasePageViewModel, ILoader
 
         var pack = new QXBaseCommandPage { Command = (byte)Common.Enums.SpecificCommand.UpdateDisplaySoftware, Data = (ushort)0 };
 
-        var flashImage = await SetToolMessage(new DataServices.Parsers.Base.QxBaseCommandParser(), pack, true, 1000, retryCount: 3, options: _toolMessageOptions).ConfigureAwait(false);
+        var response = await SetToolMessage(new DataServices.Parsers.Base.QxBaseCommandParser(), pack, true, 1000, retryCount: 3, options: _toolMessageOptions).ConfigureAwait(false);
 
         // Success here depends only on the tool answering the command; the returned image id is
         // not compared.
-        return (flashImage is not null, flashImage is not null ? string.Empty : LocalizationService.GetValue("FirmwarePage_Invalid_ImageId"));
+        return (response is not null, response is not null ? string.Empty : LocalizationService.GetValue("FirmwarePage_Invalid_ImageId"));
     }
 
     #endregion

@@ -171,7 +171,7 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
         /// Each section header is 48 bytes: an 8-byte name, then 40 bytes of fields read at fixed
         /// offsets. The name is decoded as UTF-8 and keeps any trailing zero bytes.
         /// </summary>
-        private void GetSectionHeader(byte[] fileContent, int sectionCount)
+        private void GetSectionHeader(byte[] fileContent, int sectionIndex)
         {
             var mCEFileSection = new MCEFileSection();
             var sectionHeader = new MCEFileSectionHeader();
@@ -247,14 +247,14 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
                 if (address >= _segmentStartAddress)
                 {
                     // 2 Bytes per FERAM Location
-                    var numBytesInFerram = dataLen / _targetWordSize;
+                    var numWordsInFeram = dataLen / _targetWordSize;
                     var eOffset = 1;  // MSB/LSB swapping
-                    if ((ulong)numBytesInFerram + address <= (ulong)(_segmentStartAddress + _segmentSize))
+                    if ((ulong)numWordsInFeram + address <= (ulong)(_segmentStartAddress + _segmentSize))
                     {
                         // Word address 0x300010 maps to byte offset 0x20. Within each word the two
                         // bytes are swapped, so file bytes {A, B} are stored as {B, A}.
                         var fOffset = ((int)address - _segmentStartAddress) * _targetWordSize;
-                        for (var i = 0; i < numBytesInFerram; i++)
+                        for (var i = 0; i < numWordsInFeram; i++)
                         {
                             var j = i * _targetWordSize;
                             for (var k = 0; k < _targetWordSize; k++)
