@@ -259,8 +259,7 @@ public partial class BasePageViewModel : ObservableObject
 
         if(response.IsSuccess)
         {
-            TOut result = response.Value!;
-            return result;
+            return response.Value!;
         }
 
         // Retrying is decided per failure. With ForceRetry the user gets only a Retry button, and

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Exceptions;
 using InsightConnect.Common.Extensions;
@@ -506,7 +507,7 @@ namespace InsightConnect.ViewModels
 
                 var flashMemory = await SetToolMessage<FlashMemory>(
                                             parser: new FlashMemoryParser(),
-                                            page: new FlashMemory { PageId = 10 },
+                                            page: new FlashMemory { PageId = ToolConstants.Page_10 },
                                             timeOutMs: 1000,
                                             retryCount: 3,
                                             options: toolMessageOptions
@@ -685,7 +686,7 @@ namespace InsightConnect.ViewModels
 
                 var flashMemory = await SetToolMessage<FlashMemory>(
                                             parser: new FlashMemoryParser(),
-                                            page: new FlashMemory { PageId = 10 },
+                                            page: new FlashMemory { PageId = ToolConstants.Page_10 },
                                             timeOutMs: 1000,
                                             retryCount: 3,
                                             options: toolMessageOptions

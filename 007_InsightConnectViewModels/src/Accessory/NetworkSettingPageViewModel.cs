@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Net;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Common.Logger;
 using InsightConnect.DataServices.Parsers.Accessory;
@@ -173,7 +174,7 @@ public partial class NetworkSettingPageViewModel : BaseEditPageViewModel
             
             if (communicationTypeResponse != null)
             {
-                var ethernetRequest = new Ethernet { PageId = 0x0270 };
+                var ethernetRequest = new Ethernet { PageId = ToolConstants.EthernetPage };
                 
                 this._ethernetSetting = await SetToolMessage(new EthernetParser(), ethernetRequest).ConfigureAwait(false);
             }
@@ -350,7 +351,7 @@ public partial class NetworkSettingPageViewModel : BaseEditPageViewModel
                 {
                     var ethernet = GetEthernetModel();
 
-                    ethernet.PageId = 0x0270;
+                    ethernet.PageId = ToolConstants.EthernetPage;
                     var ethernetResponse = await SetToolMessage(new EthernetParser(), ethernet, true, options: toolMessageOptions)
                         .ConfigureAwait(false);
                     

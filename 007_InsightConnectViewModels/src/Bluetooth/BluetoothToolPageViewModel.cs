@@ -387,9 +387,7 @@ public partial class BluetoothToolPageViewModel : BasePageViewModel
 
   private async Task DisplayConnectionStatus(Response response, string deviceName)
   {
-    string message = string.Empty;
-
-    message = response.IsSuccess
+    string message = response.IsSuccess
       ? string.Format(LocalizationService.GetValue("BluetoothToolPage_Connected_Success"), deviceName)
       : response.ErrorMessage;
 

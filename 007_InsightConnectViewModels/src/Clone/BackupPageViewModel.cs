@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.DataServices.Converters;
@@ -238,7 +239,7 @@ public partial class BackupPageViewModel : BasePageViewModel, ILoader
 
             // Psets 33 and 34 (1-based) store a single step and have no reverse page, so Reverse
             // stays null for them and is saved as null.
-            if (p + 1 == 33 || p + 1 == 34)
+            if (p + 1 == ToolConstants.BasicTorquePsetId || p + 1 == ToolConstants.BasicAnglePsetId)
             {
                 maxPosition = 1; // Steps Maximum length is 1 if Pset is 33 and 34
             }
@@ -247,7 +248,7 @@ public partial class BackupPageViewModel : BasePageViewModel, ILoader
                 // Each QX pset spans pages startPageId to startPageId + 9: common settings at +0,
                 // steps at +1 to +8, reverse at +9.
                 reverse = await SetToolMessage(psetStepParser,
-                    new PsetStep { PageId = (ushort)(startPageId + 9) }).ConfigureAwait(false);
+                    new PsetStep { PageId = (ushort)(startPageId + ToolConstants.ReverseStepId) }).ConfigureAwait(false);
                 
                 if (reverse is null)
                 {

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.Common.Observable;
@@ -365,7 +366,7 @@ namespace InsightConnect.ViewModels.Clone
 
                 if (pset.Reverse != null)
                 {
-                    pset.Reverse.PageId = (ushort)(psetStartPage + 9);
+                    pset.Reverse.PageId = (ushort)(psetStartPage + ToolConstants.ReverseStepId);
                     if (await this.SetToolMessage<PsetStep>(_stepParser!, pset.Reverse, isSetPack: true).ConfigureAwait(false) == null) return false;
                 }
             }
@@ -493,13 +494,12 @@ namespace InsightConnect.ViewModels.Clone
                             if (currentPsetResponse != null)
                             {
                                 psets.Add(currentPsetResponse);
-                                currentPsetResponse = null;
                             }
                             currentPsetResponse = new PsetResponse();
                             currentPsetResponse.StartPage = messageId;
                             currentPsetResponse.CommonSetting = (CommonSetting)_commonSettingParser!.Parse(messageBytes, false);
                             break;
-                        case 9:
+                        case ToolConstants.ReverseStepId:
                             currentPsetResponse.Reverse = (PsetStep)_stepParser!.Parse(messageBytes, false);
                             break;
                         default:

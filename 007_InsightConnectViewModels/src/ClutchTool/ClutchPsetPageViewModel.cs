@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Enums.ClutchTool;
@@ -135,7 +136,7 @@ namespace InsightConnect.ViewModels.ClutchTool
             // Step in decimal, not double: 0.1 has no exact binary form, so a double loop drifts
             // and may stop at 9.9 or add 10.0000001. Decimal gives exactly 100 entries, 0.1 to
             // 10.0, whose values match converted delays by equality.
-            for (decimal i = (decimal)0.1; i <= 10; i += (decimal)0.1)
+            for (decimal i = (decimal)0.1; i <= ToolConstants.ClutchRestartDelayMaxValue; i += (decimal)0.1)
             {
                 delayDropdown.Add(new TitleValue<double>
                 {
@@ -179,7 +180,7 @@ namespace InsightConnect.ViewModels.ClutchTool
             AppLogger.InformationLog("Adding the validation rules started");
 
             // Default interval value is 10
-            var interval = _clutchToolInformation.ToolMaxTorque.Equals(_45NmClutchToolMaxTorque) ? 5 : 10;
+            var interval = _clutchToolInformation.ToolMaxTorque.Equals(_45NmClutchToolMaxTorque) ? ToolConstants.ClutchSpeedInterval_45Nm : ToolConstants.ClutchSpeedInterval;
 
             IList<IValidationRule<string>> commonRules = new List<IValidationRule<string>>
             {
@@ -223,7 +224,7 @@ namespace InsightConnect.ViewModels.ClutchTool
             {
                 // Angle must be a multiple of 20 in hundredths, so 0, 20, 40 and so on up to
                 // 18000.
-                var interval = 20;
+                var interval = ToolConstants.ClutchShiftDownAngleInterval;
                 shiftDownValidations.Add(new IntervalValidator
                 {
                     Interval = interval,

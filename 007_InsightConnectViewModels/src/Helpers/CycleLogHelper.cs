@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.DataServices.Converters;
 using InsightConnect.Interfaces.Services;
@@ -200,7 +201,7 @@ public class CycleLogHelper
     {
         return motorFaultCode switch
         {
-            MotorFaultCode.EarlyTriggerRelease => $"{StringConverter.GetHexStringFromValue(262144)}",
+            MotorFaultCode.EarlyTriggerRelease => $"{StringConverter.GetHexStringFromValue(ToolConstants.EorEarlyTriggerRelease)}",
             MotorFaultCode.RehitDetection => "0x4000000",
             _ => $"{StringConverter.GetHexStringFromValue(toolStatus)}",
         };

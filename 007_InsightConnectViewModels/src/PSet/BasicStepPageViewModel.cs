@@ -176,8 +176,8 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
             psetStep.Target = GetTorqueValueInRootUnit(StepUiModel.Target.Value, _currentUnit);
             // Both torque limits are derived from the root-unit target just computed, using the
             // factors 120 and 80, so they always follow the target rather than any user entry.
-            psetStep.TorqueHightLimit = (float)ToolValueConverter.GetValueInPercent(psetStep.Target, 120);
-            psetStep.TorqueLowLimit = (float)ToolValueConverter.GetValueInPercent(psetStep.Target, 80);
+            psetStep.TorqueHightLimit = (float)ToolValueConverter.GetValueInPercent(psetStep.Target, TorqueHighLimitPercent);
+            psetStep.TorqueLowLimit = (float)ToolValueConverter.GetValueInPercent(psetStep.Target, TorqueLowLimitPercent);
         }
         else if (StepStrategy == Strategy.Angle)
         {
@@ -185,8 +185,8 @@ public partial class BasicStepPageViewModel : BaseStepViewModel
 
             // Angle limits are derived from the step's stored target with the factors 110 and 90;
             // only the torque high limit comes from the user here.
-            psetStep.AngleHighLimit = (int)ToolValueConverter.GetValueInPercent(psetStep.Target, 110);
-            psetStep.AngleLowLimit = (int)ToolValueConverter.GetValueInPercent(psetStep.Target, 90);
+            psetStep.AngleHighLimit = (int)ToolValueConverter.GetValueInPercent(psetStep.Target, AngleHighLimitPercent);
+            psetStep.AngleLowLimit = (int)ToolValueConverter.GetValueInPercent(psetStep.Target, AngleLowLimitPercent);
         }
 
         psetStep.PageId = (ushort)(StepId + 1);

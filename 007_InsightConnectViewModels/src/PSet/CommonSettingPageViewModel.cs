@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.Common.Utils;
@@ -321,7 +322,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
         {
             // The reverse step is written to the page nine past the common setting page, separate
             // from the program steps that follow directly after it.
-            _reverseStep.PageId = (ushort)(_stepId + 9);
+            _reverseStep.PageId = (ushort)(_stepId + ToolConstants.ReverseStepId);
             var speed = (ushort)commonSetting.TubenutReverseSpeed;
             _reverseStep.Target = commonSetting.TubenutTorqueThreshold;
             _reverseStep.TorqueHightLimit =
@@ -510,7 +511,7 @@ public partial class CommonSettingPageViewModel : BaseEditPageViewModel
             {
                 // When current plausibility is off, both limits are stored as 20 instead of the
                 // values typed on screen.
-                setting.CPHighLimit = setting.CPLowLimit = 20;
+                setting.CPHighLimit = setting.CPLowLimit = ToolConstants.DefaultCurrentPlausibilityValue;
             }
         }
 

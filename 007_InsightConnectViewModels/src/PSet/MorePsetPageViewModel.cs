@@ -107,7 +107,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         {
             // 33 is the one-based number of the first basic-mode set, that is _towerStandardPset +
             // 1. Activating it moves the tool into basic mode.
-            psetNumber = 33;
+            psetNumber = ToolConstants.BasicTorquePsetId;
         }
 
         try
@@ -358,7 +358,7 @@ public partial class MorePsetPageViewModel : BasePageViewModel
         {
             // The reverse step always sits at startPage + 9, whatever the number of tightening
             // steps.
-            var reverseStepPageIndex = 9;
+            var reverseStepPageIndex = ToolConstants.ReverseStepId;
             var reverseStep = DefaultStrategies.GetReverseStep(_appToolState.IsTubenutTool, _appToolState.ToolMaxTorque);
             reverseStep.PageId = (ushort)(startPage + reverseStepPageIndex);
             commonSettingUpdateSuccess =

@@ -337,9 +337,8 @@ namespace InsightConnect.ViewModels.PSet
             // This flag decides the list layout below and the toolbar options. In prevailing mode
             // the three fixed zone entries replace the numbered steps.
             _isPrevailingTorque = ToolUtil.IsPrevailingTorque(commonSetting.TighteningMode, commonSetting.NumberOfTighteningSteps);
-            // 2 and 0 match _prevailingModeId and _multiModeId, so the First() lookup in
-            // TighteningModes always finds an entry.
-            _selectedTighteningModeId = _isPrevailingTorque ? 2 : 0;
+            // Both ids are in TighteningModes, so the First() lookup always finds an entry.
+            _selectedTighteningModeId = _isPrevailingTorque ? _prevailingModeId : _multiModeId;
             SelectedTighteningMode = TighteningModes.First(t => t.Id == _selectedTighteningModeId);
             AppLogger.InformationLog($"Tightening mode : {SelectedTighteningMode.Title}");
 
@@ -572,15 +571,13 @@ namespace InsightConnect.ViewModels.PSet
 
         private string GetStrategyIcon(Strategy? strategy)
         {
-            string strategyIcon = strategy switch
+            return strategy switch
             {
                 Strategy.Angle => "angle.png",
                 Strategy.Torque => "torque.png",
                 Strategy.Delay => "delay.png",
                 _ => null
             };
-
-            return strategyIcon;
         }
 
         protected override async Task OnInitialDataFetchFailed()

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using InsightConnect.Common.Constants;
 using InsightConnect.DataServices.Parsers.QX.Pset;
 using InsightConnect.Common.Enums;
 using InsightConnect.Interfaces.DataServices.ToolCommunication;
@@ -76,7 +77,7 @@ public partial class ReverseParameterPageViewModel : BaseStepViewModel
                 // send fails.
                 var updatedCommonSetting = CommonSetting.DeepCopy();
                 updatedCommonSetting.IsReverseEnabled = CanShowReverseParameter;
-                updatedCommonSetting.PageId = (ushort)(StepId - 9);
+                updatedCommonSetting.PageId = (ushort)(StepId - ToolConstants.ReverseStepId);
                 var setCommonSettingAsyncResult = await SetToolMessage<CommonSetting>(
                         new CommonSettingParser(), updatedCommonSetting, true).ConfigureAwait(false);
                 if (setCommonSettingAsyncResult is null)

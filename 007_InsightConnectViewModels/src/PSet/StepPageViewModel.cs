@@ -211,15 +211,13 @@ public partial class StepPageViewModel : BaseStepViewModel
 
 	private string GetTargetSubTitle()
 	{
-		string subTitle = StepStrategy switch
+		return StepStrategy switch
 		{
 			Strategy.Torque => $"({TorqueUnit})",
 			Strategy.Angle => "(°)",
 			Strategy.Delay => $"({LocalizationService.GetValue("Unit_Milli_Second")})",
 			_ => string.Empty
 		};
-
-		return subTitle;
 	}
 
 	private void SetLimitControl()

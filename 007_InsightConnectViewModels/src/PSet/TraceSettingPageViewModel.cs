@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.DataServices.Converters;
@@ -78,7 +79,7 @@ public partial class TraceSettingPageViewModel : BaseEditPageViewModel
 
         TraceTimeTypes = new ObservableCollection<TitleId>();
         // Trace time choices are 1 to 10; the id and the shown title are the same number.
-        for (byte i = 1; i <= 10; i++) TraceTimeTypes.Add(new TitleId { Id = i, Title = $"{i}" });
+        for (byte i = 1; i <= ToolConstants.TraceTimeMaxValue; i++) TraceTimeTypes.Add(new TitleId { Id = i, Title = $"{i}" });
 
         TracePoints = new ObservableCollection<TitleId>
         {

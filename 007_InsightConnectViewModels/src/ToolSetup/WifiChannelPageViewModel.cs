@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Logger;
 using InsightConnect.Common.Observable;
@@ -138,8 +139,8 @@ public partial class WifiChannelPageViewModel : BaseEditPageViewModel
         var option = Common.Enums.ToolMessageOption.WiFiSetting;
         // The page id is written into the copy before sending and uses the same value as the
         // parser below.
-        wiFiSetting.PageId = 623;
-        var response = await SetToolMessage(new WiFiSettingParser(2, 623), wiFiSetting, true,
+        wiFiSetting.PageId = ToolConstants.WifiPage_4;
+        var response = await SetToolMessage(new WiFiSettingParser(2, ToolConstants.WifiPage_4), wiFiSetting, true,
             timeOutMs: 3000, options: option).ConfigureAwait(false);
         // A null response is treated as a failed save.
         return response != null;

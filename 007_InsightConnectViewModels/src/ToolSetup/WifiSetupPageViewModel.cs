@@ -7,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Common.Logger;
@@ -466,7 +467,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
         // whole read with failure.
         for (var i = 0; i < _wifiMaxPages; i++)
         {
-            var page = 620 + i;
+            var page = ToolConstants.WifiPage_1 + i;
             WiFiSettingParser parser = new(_wifiParseVersion, page);
             WiFiSetting getSetting = new(null) { PageId = (ushort)page };
 
@@ -811,7 +812,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
         for (var i = 0; i < _wifiMaxPages; i++)
         {
             WiFiSetting pageSetting = setting.DeepCopy();
-            var page = 620 + i;
+            var page = ToolConstants.WifiPage_1 + i;
             pageSetting.PageId = (ushort)page;
             // The save uses 3 retries per page, against 10 when reading. The first page that fails
             // stops the save, which can leave the earlier pages already written.
@@ -831,7 +832,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
     /// </summary>
     private void SetQxWiFiSetting(WiFiSetting wiFiSetting, int page)
     {
-        if (page == 620)
+        if (page == ToolConstants.WifiPage_1)
         {
             _setting = wiFiSetting;
             return;
@@ -842,7 +843,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
             case 1:
             {
                 // Page 621
-                if (page == 621)
+                if (page == ToolConstants.WifiPage_2)
                 {
                     _setting.ToolPort = wiFiSetting.ToolPort;
                     _setting.MacAddress = wiFiSetting.MacAddress;
@@ -854,7 +855,7 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
             case 2:
             {
                 // Page 621
-                if (page == 621)
+                if (page == ToolConstants.WifiPage_2)
                 {
                     _setting.ToolPort = wiFiSetting.ToolPort;
                     _setting.MacAddress = wiFiSetting.MacAddress;
@@ -864,13 +865,13 @@ public partial class WifiSetupPageViewModel : BaseEditPageViewModel
                 }
 
                 // Page 622
-                if (page == 622)
+                if (page == ToolConstants.WifiPage_3)
                 {
                     _setting.WifiPassword = wiFiSetting.WifiPassword;
                 }
 
                 // Page 623
-                if (page == 623)
+                if (page == ToolConstants.WifiPage_4)
                 {
                     _setting.UserKey = wiFiSetting.UserKey;
                     _setting.Channels = wiFiSetting.Channels;

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Common.Logger;
@@ -478,7 +479,7 @@ public partial class ResultPageViewModel : BasePageViewModel
         // When the rollover flag is 1 and the reference is 0, location 1200 is read instead.
         // Otherwise the reference from the tool is used as it is.
         var cycleReference = toolDynamicInfo.CycleLogRolloverFlag == 1 && toolDynamicInfo.CycleLogReference == 0
-                ? (ushort)1200
+                ? (ushort)ToolConstants.ToolMaxCycleLogs
                 : toolDynamicInfo.CycleLogReference;
 
         var rtsEor = new RtsEor { CycleLocationNumber = cycleReference };

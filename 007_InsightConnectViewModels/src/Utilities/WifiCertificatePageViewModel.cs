@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Common.Logger;
@@ -136,7 +137,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
             // Each QX/Accessory slot is 320 pages past the previous one, which is 20480 bytes at 64
             // bytes per page. So the starts are 17208 (combined), 17528 (CA), 17848 (client) and
             // 18168 (key).
-            case ToolFamily.Accessory: return 17208 + 320;
+            case ToolFamily.Accessory: return _qxFlashCertificateStartPage + 320;
             default:
                 throw new NotImplementedException();
         }
@@ -148,7 +149,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         {
             case ToolFamily.Revolution: return 4;
             case ToolFamily.QX:
-            case ToolFamily.Accessory: return 17208 + 640;
+            case ToolFamily.Accessory: return _qxFlashCertificateStartPage + 640;
             default:
                 throw new NotImplementedException();
         }
@@ -160,7 +161,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         {
             case ToolFamily.Revolution: return 6;
             case ToolFamily.QX:
-            case ToolFamily.Accessory: return 17208 + 960;
+            case ToolFamily.Accessory: return _qxFlashCertificateStartPage + 960;
             default:
                 throw new NotImplementedException();
         }
@@ -178,13 +179,13 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
                 return false;
             }
 
-            if (this.SelectedCertificateType.Id == 1)
+            if (this.SelectedCertificateType.Id == _certificate_CombinedId)
             {
                 canSendCertificate = this.CertificateFileCombined.Value != null;
                 return canSendCertificate;
             }
 
-            if (this.SelectedCertificateType.Id == 2)
+            if (this.SelectedCertificateType.Id == _certificate_IndividualId)
             {
                 // At least one of the three files is enough. Files left empty are skipped when
                 // sending.
@@ -282,7 +283,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
         {
             {
                 ToolFamily.Revolution,
-                () => _firmwareHelper.RtsFirmwareUpdate(content, checkSum, 892482310u,
+                () => _firmwareHelper.RtsFirmwareUpdate(content, checkSum, (uint)ToolConstants.CertificateImageId,
                     MessageId.CertificateAction, MessageId.CertificateLoad, Communicator.CommunicationType,
                     (ushort)header.Length, (byte)action)
             },
@@ -393,7 +394,7 @@ public partial class WifiCertificatePageViewModel : BasePageViewModel
 
         await Task.Delay(500);
         //Image ID
-        var data = CommandGenerator.GetFlashImagePack(892482310, (ushort)totalNumberofPages, checkSum,
+        var data = CommandGenerator.GetFlashImagePack(ToolConstants.CertificateImageId, (ushort)totalNumberofPages, checkSum,
             _pageDataSize);
         AppLogger.InformationLog("Sending flash image data to tool");
 

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using InsightConnect.Common.Constants;
 using InsightConnect.Common.Enums;
 using InsightConnect.Common.Extensions;
 using InsightConnect.Common.Logger;
@@ -141,7 +142,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
     {
         var currentStatus = _appToolState.CurrentStatus;
         // Only system Id 2 sets the ETS flag; any other Id clears it.
-        currentStatus.IsEtsCapable = SelectedSystem!.Id == 2;
+        currentStatus.IsEtsCapable = SelectedSystem!.Id == ToolConstants.Virtual_EtsSystem;
 
         _appToolState.SetToolStatus(currentStatus);
     }
@@ -162,7 +163,7 @@ public partial class ToolConfiguratorPageViewModel : BasePageViewModel
         var currentStatus = _appToolState.CurrentStatus;
 
         // Tool Id 21 gets 27000 motor speed with 4 poles; every other tool gets 20000 with 6.
-        if (SelectedTool!.Id == 21)
+        if (SelectedTool!.Id == ToolConstants.Virtual_40vAngleId)
         {
             motorMaxSpeed = 27000;
             numberOfPoles = 4;

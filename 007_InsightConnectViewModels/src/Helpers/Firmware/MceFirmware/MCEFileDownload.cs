@@ -85,21 +85,18 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
                 {
                     for (var i = 0; i < _sections; i++)
                     {
-                        var mCEFileSection = new MCEFileSection();
-                        mCEFileSection = _vecFileSections[i];
+                        var mCEFileSection = _vecFileSections[i];
                         GetSectionData(fileContent, mCEFileSection);
                     }
                 }
                 for (var i = 0; i < _sections; i++)
                 {
-                    var mCEFileSection = new MCEFileSection();
-                    mCEFileSection = _vecFileSections[i];
+                    var mCEFileSection = _vecFileSections[i];
                     GetRelocationSectionData(fileContent, mCEFileSection);
                 }
                 for (var i = 0; i < _sections; i++)
                 {
-                    var mCEFileSection = new MCEFileSection();
-                    mCEFileSection = _vecFileSections[i];
+                    var mCEFileSection = _vecFileSections[i];
                     var sectionHeader = mCEFileSection.SectionHeaderOb;
                     var sectionSizeWords = sectionHeader.SectionSize;
                     if (sectionSizeWords > 0)
@@ -207,7 +204,7 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
             try
             {
                 var sectionRawData = mCEFileSection.PtrRawData;
-                var dataLen = (int)mCEFileSection.SectionHeaderOb.SectionSize * 2;
+                var dataLen = (int)mCEFileSection.SectionHeaderOb.SectionSize * _targetWordSize;
 
                 if (sectionRawData != null)
                 {
@@ -316,14 +313,13 @@ namespace InsightConnect.ViewModels.Helpers.Firmware.MceFirmware
             {
                 for (var i = 0; i < _segmentSize; i++)
                 {
-                    sample = 0;
-                    sample = (ushort)(PtrFlash[i * 2] << 8);
-                    sample += PtrFlash[i * 2 + 1];
+                    sample = (ushort)(PtrFlash[i * _targetWordSize] << 8);
+                    sample += PtrFlash[i * _targetWordSize + 1];
                     sum += sample;
                 }
             }
 
-            return (ushort)sum;
+            return sum;
         }
 
         public ushort GetImageSize()
