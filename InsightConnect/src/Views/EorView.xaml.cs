@@ -304,27 +304,22 @@ public partial class EorView : TemplatedView, IDisposable
         // icons and may recolour torque and angle.
         var healthStatus = motorStatus == (uint)MotorStatus.Ok || motorStatus == (uint)MotorStatus.CalibrationOk;
         HasFault = !healthStatus;
+        TorqueColor = Colors.White;
+        AngleColor = Colors.White;
+
+        // An empty string converts implicitly to an ImageSource, which resets the limit images
+        // that an earlier faulted result may have set.
+        AngleLimitImage = string.Empty;
+        TorqueLimitImage = string.Empty;
+
         if (!HasFault)
         {
-            TorqueColor = Colors.White;
-            AngleColor = Colors.White;
-
-            // An empty string converts implicitly to an ImageSource, which resets the limit images
-            // that an earlier faulted result may have set.
-            AngleLimitImage = string.Empty;
-            TorqueLimitImage = string.Empty;
-
             return;
         }
 
         // A low check is strict and a high check is inclusive, so a value equal to the high limit
         // is flagged as high. When a value falls inside both limits, it keeps the default colour
         // and no icon.
-        TorqueColor = Colors.White;
-        AngleColor = Colors.White;
-        AngleLimitImage = string.Empty;
-        TorqueLimitImage = string.Empty;
-
         if (Eor.FinalAngle < Eor.AngleLowLimit)
         {
             SetAngleLimit(false);
