@@ -91,8 +91,13 @@ public class RadioSetting(ReadOnlyCollection<byte> response) : QXBasePage
     public bool WirelessState { get; set; }
 
     /// <summary>
-    /// MacAddress, RemoteMacAddress and RadioVersion are arrays shared with the original, so
-    /// changing a byte in the copy changes the original as well.
+    /// MacAddress, RemoteMacAddress and RadioVersion are copied as well, so changing a byte in the
+    /// copy leaves the original as it is.
     /// </summary>
-    public RadioSetting DeepCopy() => (RadioSetting)MemberwiseClone();
+    public RadioSetting DeepCopy()
+    {
+        var copy = (RadioSetting)MemberwiseClone();
+        (copy.MacAddress, copy.RemoteMacAddress, copy.RadioVersion) = (MacAddress?.ToArray(), RemoteMacAddress?.ToArray(), RadioVersion?.ToArray());
+        return copy;
+    }
 }

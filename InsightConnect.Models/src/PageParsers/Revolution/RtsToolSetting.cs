@@ -96,8 +96,13 @@ public class RtsToolSetting : BaseRtsMessage
     public int HeadlightTimeout { get; set; }
 
     /// <summary>
-    /// The Passcode array is shared with the original, so editing its characters on the copy
-    /// changes both objects.
+    /// The Passcode array is copied as well, so editing its characters on the copy leaves the
+    /// original as it is.
     /// </summary>
-    public RtsToolSetting DeepCopy() => (RtsToolSetting)MemberwiseClone();
+    public RtsToolSetting DeepCopy()
+    {
+        var copy = (RtsToolSetting)MemberwiseClone();
+        copy.Passcode = Passcode?.ToArray();
+        return copy;
+    }
 }
