@@ -1,4 +1,5 @@
 using System.Text;
+using InsightConnect.Common.Enums;
 using InsightConnect.ViewModels.Helpers;
 using InsightConnect.ViewModels.Helpers.Firmware;
 
@@ -36,5 +37,13 @@ public class ViewModelHelperTests
         var hex = ":0400000001020304F3\n:00000001FF\n";
 
         Assert.Throws<FormatException>(() => new DisplayHexFirmware().ParseDisplaySoftware(Encoding.ASCII.GetBytes(hex)));
+    }
+
+    [Fact]
+    public void BluetoothEntryIsOnTheDashboardOfAClutchToolWhoseInformationIsNotRead()
+    {
+        var (_, dashboard) = new AppSectionHelper(KeyLocalization.Instance).GetAppSections(true, ToolFamily.ClutchTool, CommunicationMode.BLE, null);
+
+        Assert.Equal("BluetoothSettingPage", Assert.Single(dashboard).TargetTypeRoute);
     }
 }

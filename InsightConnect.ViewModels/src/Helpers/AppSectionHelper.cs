@@ -138,13 +138,11 @@ namespace InsightConnect.ViewModels.Helpers
             // dashboard; the menu and offline lists never look at it.
             if (toolFamily != ToolFamily.Unknown && communicationMode == CommunicationMode.BLE)
             {
-                // Needs at least three entries already in the list, or Insert throws
-                // ArgumentOutOfRangeException. That rules out an empty list, which happens when
-                // the family is Clutch but parameter is not a ClutchToolInformation. Index 3 lands
-                // in a different place for each family: after ToolInfo for QX, after Result for
-                // Rts, after AppSetting for Accessory and for programmable Clutch, and at the very end
-                // for non-programmable Clutch.
-                dashboardSection.Insert(3, GetBluetoothToolSettingSection());
+                // Index 3 lands in a different place for each family: after ToolInfo for QX, after
+                // Result for Rts, after AppSetting for Accessory and for programmable Clutch, and at
+                // the very end for non-programmable Clutch. A shorter list, such as the empty one
+                // of a Clutch tool whose parameter is not a ClutchToolInformation, gets it at the end.
+                dashboardSection.Insert(Math.Min(3, dashboardSection.Count), GetBluetoothToolSettingSection());
             }
 
             return dashboardSection;
