@@ -78,6 +78,24 @@ public class UtilitiesJobTests
 
         app.Tool.Send("eor pass");
         Assert.Contains("Fault1 = \n", await app.ShowUntilAsync("CycleStatus = OK"));
+        if (family != "qx")
+            return;
+
+        // With tare compensation the prevailing-torque steps target the angle, so torque is the card that fails.
+        app.Send("go //DashboardPage");
+        app.Send("run NavigateAppSection Active pset");
+        await app.ShowUntilAsync("Toolbar, VirtualConfig");
+        app.Send("run TighteningModeChanged Prevailing torque");
+        await app.ShowUntilAsync("Title=Final torque");
+        await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
+        app.Send("run Edit");
+        app.Send("set CommonSettingUiModel.TareCompensation Tare compensation peak");
+        await app.DoAsync("run Save", "Save tool data successful");
+        app.Tool.Send("eor fail");
+        await OpenAsync(app, "Result");
+        page = await app.ShowUntilAsync("Strategy=AngleWithTare");
+        Assert.Contains("NonTargetStatus = NOK", page);
+        Assert.Contains("\n  TargetStatus = OK", page);
     }
 
     [Fact]

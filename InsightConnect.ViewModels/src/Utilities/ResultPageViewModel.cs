@@ -348,15 +348,15 @@ public partial class ResultPageViewModel : BasePageViewModel
 
         var strategy = GetStrategy(eor);
 
-        // The mapping is the reverse of SetTargetColors. Under an angle strategy the non-target
-        // value is torque, and otherwise it is angle.
-        var underFault = strategy == Strategy.Angle
-            ? MotorFaultCode.UnderTorque
-            : MotorFaultCode.UnderAngle;
+        // The mapping is the reverse of SetTargetColors. Under a torque strategy the non-target
+        // value is angle, and otherwise it is torque.
+        var underFault = strategy == Strategy.Torque
+            ? MotorFaultCode.UnderAngle
+            : MotorFaultCode.UnderTorque;
 
-        var overFault = strategy == Strategy.Angle
-            ? MotorFaultCode.OverTorque
-            : MotorFaultCode.OverAngle;
+        var overFault = strategy == Strategy.Torque
+            ? MotorFaultCode.OverAngle
+            : MotorFaultCode.OverTorque;
 
         if (eor.FaultCodes.Contains(underFault))
         {
