@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Text.RegularExpressions;
 using InsightConnect.Models.Database;
 using SQLite;
@@ -89,16 +90,19 @@ public class DashboardJobTests
         await app.DoAsync("run NavigateAppSection AboutPage", "(AboutPage)");
         await app.ShowUntilAsync("IsToolConnected = True");
         app.Tool!.Send("eor");
-        var page = await app.ShowUntilAsync("CanShowEor = True");
+        // The banner is shown once it has slid in, and hidden once it has slid away.
+        var page = await app.ShowUntilAsync($"  [{Banner}]");
         Assert.Contains("(AboutPage)", page);
         Assert.Contains(result, page);
-        Assert.Contains($"  [{Banner}]", page);
+        Assert.Contains("CanShowEor = True", page);
         await app.Tool.WaitForAsync(acknowledged);
 
         // The banner closes by itself; a tap on the next one opens that result.
-        Assert.DoesNotContain(Banner, await app.ShowUntilAsync("CanShowEor = False"));
+        var closing = Stopwatch.StartNew();
+        while ((await app.ShowUntilAsync("CanShowEor = False")).Contains(Banner))
+            Assert.True(closing.Elapsed < AppSession.Timeout, "The closed banner is still shown.");
         app.Tool.Send("eor");
-        page = await app.ShowUntilAsync("CanShowEor = True");
+        page = await app.ShowUntilAsync($"  [{Banner}]");
         await app.DoAsync($"tap {Banner}", "(ResultPage)");
         string Result(string screen) => screen.Split('\n').First(line => line.StartsWith(result, StringComparison.Ordinal));
         Assert.Equal(Result(page), Result(await app.WaitForAsync("  commands:")));
