@@ -14,7 +14,7 @@ public class QxPsetJobTests
     /// <summary>
     /// The pset landing page has (re)loaded its pset: its commands can run.
     /// </summary>
-    private const string LandingReady = "Toolbar, VirtualConfig";
+    internal const string LandingReady = "Toolbar, VirtualConfig";
 
     /// <summary>
     /// Connects and opens the active pset (pset 1 on a fresh tool).

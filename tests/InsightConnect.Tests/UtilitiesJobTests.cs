@@ -84,7 +84,7 @@ public class UtilitiesJobTests
         // With tare compensation the prevailing-torque steps target the angle, so torque is the card that fails.
         app.Send("go //DashboardPage");
         app.Send("run NavigateAppSection Active pset");
-        await app.ShowUntilAsync("Toolbar, VirtualConfig");
+        await app.ShowUntilAsync(QxPsetJobTests.LandingReady);
         app.Send("run TighteningModeChanged Prevailing torque");
         await app.ShowUntilAsync("Title=Final torque");
         await app.DoAsync("run StepSelected Pset common", "(CommonSettingPage)");
